@@ -26,7 +26,7 @@ namespace MBOXConverterWizard
                         // Cancellation is checked once per mailbox, before any directory for it is
                         // created. A mailbox already inside ReadFolderStructure runs until that
                         // call returns.
-                        if (cb130790e99da5190ee70b1195ed2c30f)
+                        if (exportCancelled)
                             break;
 
 
@@ -52,7 +52,7 @@ namespace MBOXConverterWizard
                             exeName = srcMboxFiles[i].ToString().Substring(index + 1);
                             // Stores the full file name with its extension; exeName only loses the
                             // extension locally and is not used later in this method.
-                            c73a4e316f00906e031642282262192d9 = exeName;
+                            currentMailboxName = exeName;
                             index = exeName.ToString().LastIndexOf('.');
                             if (index != -1)
                                 exeName = exeName.ToString().Substring(0, index);
@@ -83,7 +83,7 @@ namespace MBOXConverterWizard
                             folderpath1 = folderpath;
                             try
                             {
-                                folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + folderpath1;
+                                folderpath1 = outputPathTextBox.Text + '\\' + folderpath1;
                                 if (!System.IO.Directory.Exists(folderpath1))
                                     System.IO.Directory.CreateDirectory(folderpath1);
                             }
@@ -94,7 +94,7 @@ namespace MBOXConverterWizard
                         }
                         else
                         {
-                            folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text;
+                            folderpath1 = outputPathTextBox.Text;
                         }
 
                         // Assumes every source file path starts with strSourceDirectory plus one
@@ -189,45 +189,45 @@ namespace MBOXConverterWizard
                 string strCompleted;
                 // The cancel flag is read again after the loop, so a cancel that arrives after the
                 // last file still reports the export as cancelled.
-                if (cb130790e99da5190ee70b1195ed2c30f)
+                if (exportCancelled)
                     strCompleted = "The export was cancelled.";
                 else
                     strCompleted = "Successfully completed the export.";
-                strCompleted += string.Concat("\nDestination directory: ", c32de840ecaec236b6c563040908f7dd0.Text.Trim());
+                strCompleted += string.Concat("\nDestination directory: ", outputPathTextBox.Text.Trim());
 
                 try
                 {
                     // The text is labelled as the source directory but holds the destination text.
                     // Failures while reporting are caught so they never block the notice below.
-                    string displaytext = "Source directory: " + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-                    ActiveCampaignIntegrationLearnButton_Click1(displaytext);
-                    if (cb130790e99da5190ee70b1195ed2c30f)
+                    string displaytext = "Source directory: " + outputPathTextBox.Text.Trim();
+                    WriteLogLine(displaytext);
+                    if (exportCancelled)
                     {
                         string[] strCampaign = { "You have cancelled the export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                     else
                     {
                         string[] strCampaign = { "You have completed your export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                 }
                 catch { }
                 // The destination is read before ResetControls, because the reset may clear the
                 // text box that this path comes from.
-                string womRequest = c32de840ecaec236b6c563040908f7dd0.Text;
+                string womRequest = outputPathTextBox.Text;
                 ResetControls();
                 // The notice is shown top-most so it appears above other windows. It blocks, so
                 // the browser launches below wait until it is closed.
-                System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 // A second, shorter notice is shown when this flag is set, whether or not the
                 // export was cancelled.
                 if (c1c9911d2a9cdf774dda39efcd07878eb)
                 {
                     strCompleted = "Successfully completed.";
-                    TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                    TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 }
-                string strPKPath = ce3501d9692e179e5a56bbe66c011488d + @"\pk.html";
+                string strPKPath = strSourceDirectory + @"\pk.html";
 
                 // The HTML page is opened only if it exists in that directory; its absence is not
                 // an error.
@@ -267,7 +267,7 @@ namespace MBOXConverterWizard
                 {
                     try
                     {
-                        if (cb130790e99da5190ee70b1195ed2c30f)
+                        if (exportCancelled)
                             break;
 
 
@@ -289,7 +289,7 @@ namespace MBOXConverterWizard
                         if (index != -1)
                         {
                             exeName = srcMboxFiles[i].ToString().Substring(index + 1);
-                            c73a4e316f00906e031642282262192d9 = exeName;
+                            currentMailboxName = exeName;
                             index = exeName.ToString().LastIndexOf('.');
                             if (index != -1)
                                 exeName = exeName.ToString().Substring(0, index);
@@ -318,7 +318,7 @@ namespace MBOXConverterWizard
                             folderpath1 = folderpath;
                             try
                             {
-                                folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + folderpath1;
+                                folderpath1 = outputPathTextBox.Text + '\\' + folderpath1;
                                 if (!System.IO.Directory.Exists(folderpath1))
                                     System.IO.Directory.CreateDirectory(folderpath1);
                             }
@@ -329,7 +329,7 @@ namespace MBOXConverterWizard
                         }
                         else
                         {
-                            folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text;
+                            folderpath1 = outputPathTextBox.Text;
                         }
 
                         // Assumes every source file path starts with strSourceDirectory plus one
@@ -438,39 +438,39 @@ namespace MBOXConverterWizard
                 string strCompleted;
                 // A cancel stops the loop at the next file, and the message then reports the
                 // export as cancelled even though earlier files were already written.
-                if (cb130790e99da5190ee70b1195ed2c30f)
+                if (exportCancelled)
                     strCompleted = "The export was cancelled.";
                 else
                     strCompleted = "Successfully completed the export.";
-                strCompleted += string.Concat("\nDestination directory: ", c32de840ecaec236b6c563040908f7dd0.Text.Trim());
+                strCompleted += string.Concat("\nDestination directory: ", outputPathTextBox.Text.Trim());
 
                 try
                 {
-                    string displaytext = "Source directory: " + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-                    ActiveCampaignIntegrationLearnButton_Click1(displaytext);
-                    if (cb130790e99da5190ee70b1195ed2c30f)
+                    string displaytext = "Source directory: " + outputPathTextBox.Text.Trim();
+                    WriteLogLine(displaytext);
+                    if (exportCancelled)
                     {
                         string[] strCampaign = { "You have cancelled the export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                     else
                     {
                         string[] strCampaign = { "You have completed your export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                 }
                 catch { }
-                string womRequest = c32de840ecaec236b6c563040908f7dd0.Text;
+                string womRequest = outputPathTextBox.Text;
                 ResetControls();
                 // The completion notice is shown after ResetControls, and the destination path is
                 // read before the reset.
-                System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 if (c1c9911d2a9cdf774dda39efcd07878eb)
                 {
                     strCompleted = "Successfully completed.";
-                    TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                    TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 }
-                string strPKPath = ce3501d9692e179e5a56bbe66c011488d + @"\pk.html";
+                string strPKPath = strSourceDirectory + @"\pk.html";
 
                 if (System.IO.File.Exists(strPKPath))
                 {
@@ -502,7 +502,7 @@ namespace MBOXConverterWizard
                 {
                     try
                     {
-                        if (cb130790e99da5190ee70b1195ed2c30f)
+                        if (exportCancelled)
                             break;
 
 
@@ -524,7 +524,7 @@ namespace MBOXConverterWizard
                         if (index != -1)
                         {
                             exeName = srcMboxFiles[i].ToString().Substring(index + 1);
-                            c73a4e316f00906e031642282262192d9 = exeName;
+                            currentMailboxName = exeName;
                             index = exeName.ToString().LastIndexOf('.');
                             if (index != -1)
                                 exeName = exeName.ToString().Substring(0, index);
@@ -552,7 +552,7 @@ namespace MBOXConverterWizard
                             folderpath1 = folderpath;
                             try
                             {
-                                folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + folderpath1;
+                                folderpath1 = outputPathTextBox.Text + '\\' + folderpath1;
                                 if (!System.IO.Directory.Exists(folderpath1))
                                     System.IO.Directory.CreateDirectory(folderpath1);
                             }
@@ -563,7 +563,7 @@ namespace MBOXConverterWizard
                         }
                         else
                         {
-                            folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text;
+                            folderpath1 = outputPathTextBox.Text;
                         }
 
                         // Assumes every source file path starts with strSourceDirectory plus one
@@ -637,37 +637,37 @@ namespace MBOXConverterWizard
                 }
 
                 string strCompleted;
-                if (cb130790e99da5190ee70b1195ed2c30f)
+                if (exportCancelled)
                     strCompleted = "The export was cancelled.";
                 else
                     strCompleted = "Successfully completed the export.";
-                strCompleted += string.Concat("\nDestination directory: ", c32de840ecaec236b6c563040908f7dd0.Text.Trim());
+                strCompleted += string.Concat("\nDestination directory: ", outputPathTextBox.Text.Trim());
 
                 try
                 {
-                    string displaytext = "Source directory: " + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-                    ActiveCampaignIntegrationLearnButton_Click1(displaytext);
-                    if (cb130790e99da5190ee70b1195ed2c30f)
+                    string displaytext = "Source directory: " + outputPathTextBox.Text.Trim();
+                    WriteLogLine(displaytext);
+                    if (exportCancelled)
                     {
                         string[] strCampaign = { "You have cancelled the export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                     else
                     {
                         string[] strCampaign = { "You have completed your export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                 }
                 catch { }
-                string womRequest = c32de840ecaec236b6c563040908f7dd0.Text;
+                string womRequest = outputPathTextBox.Text;
                 ResetControls();
-                TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 if (c1c9911d2a9cdf774dda39efcd07878eb)
                 {
                     strCompleted = "Successfully completed.";
-                    TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                    TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 }
-                string strPKPath = ce3501d9692e179e5a56bbe66c011488d + @"\pk.html";
+                string strPKPath = strSourceDirectory + @"\pk.html";
 
                 if (System.IO.File.Exists(strPKPath))
                 {
@@ -699,7 +699,7 @@ namespace MBOXConverterWizard
                 {
                     try
                     {
-                        if (cb130790e99da5190ee70b1195ed2c30f)
+                        if (exportCancelled)
                             break;
 
 
@@ -721,7 +721,7 @@ namespace MBOXConverterWizard
                         if (index != -1)
                         {
                             exeName = srcMboxFiles[i].ToString().Substring(index + 1);
-                            c73a4e316f00906e031642282262192d9 = exeName;
+                            currentMailboxName = exeName;
                             index = exeName.ToString().LastIndexOf('.');
                             if (index != -1)
                                 exeName = exeName.ToString().Substring(0, index);
@@ -749,7 +749,7 @@ namespace MBOXConverterWizard
                             folderpath1 = folderpath;
                             try
                             {
-                                folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + folderpath1;
+                                folderpath1 = outputPathTextBox.Text + '\\' + folderpath1;
                                 if (!System.IO.Directory.Exists(folderpath1))
                                     System.IO.Directory.CreateDirectory(folderpath1);
                             }
@@ -760,7 +760,7 @@ namespace MBOXConverterWizard
                         }
                         else
                         {
-                            folderpath1 = c32de840ecaec236b6c563040908f7dd0.Text;
+                            folderpath1 = outputPathTextBox.Text;
                         }
 
                         // Assumes every source file path starts with strSourceDirectory plus one
@@ -834,37 +834,37 @@ namespace MBOXConverterWizard
                 }
 
                 string strCompleted;
-                if (cb130790e99da5190ee70b1195ed2c30f)
+                if (exportCancelled)
                     strCompleted = "The export was cancelled.";
                 else
                     strCompleted = "Successfully completed the export.";
-                strCompleted += string.Concat("\nDestination directory: ", c32de840ecaec236b6c563040908f7dd0.Text.Trim());
+                strCompleted += string.Concat("\nDestination directory: ", outputPathTextBox.Text.Trim());
 
                 try
                 {
-                    string displaytext = "Source directory: " + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-                    ActiveCampaignIntegrationLearnButton_Click1(displaytext);
-                    if (cb130790e99da5190ee70b1195ed2c30f)
+                    string displaytext = "Source directory: " + outputPathTextBox.Text.Trim();
+                    WriteLogLine(displaytext);
+                    if (exportCancelled)
                     {
                         string[] strCampaign = { "You have cancelled the export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                     else
                     {
                         string[] strCampaign = { "You have completed your export." };
-                        ActiveCampaignIntegrationLearnButton_Click1(String.Concat(strCampaign));
+                        WriteLogLine(String.Concat(strCampaign));
                     }
                 }
                 catch { }
-                string womRequest = c32de840ecaec236b6c563040908f7dd0.Text;
+                string womRequest = outputPathTextBox.Text;
                 ResetControls();
-                TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 if (c1c9911d2a9cdf774dda39efcd07878eb)
                 {
                     strCompleted = "Successfully completed.";
-                    TopMostMessageBox.Show(strCompleted, cdde1819e73736081df55ffd5c40e8316);
+                    TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 }
-                string strPKPath = ce3501d9692e179e5a56bbe66c011488d + @"\pk.html";
+                string strPKPath = strSourceDirectory + @"\pk.html";
 
                 if (System.IO.File.Exists(strPKPath))
                 {

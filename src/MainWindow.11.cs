@@ -35,7 +35,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                 {
                     // Cancellation is only checked between files, so the file being converted
                     // always finishes first.
-                    if (PstGenerationCanceled == true)
+                    if (exportCancelled == true)
                         break;
 
                     bool IsSubFile = false;
@@ -59,7 +59,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                         // This holds the file name with its extension, for example "Old.mbx". It
                         // is set before ReadFolderStructure runs for this entry, and after the
                         // loop it keeps the last entry's value.
-                        strMboxSubFile = dstFolderName;
+                        currentMailboxName = dstFolderName;
                         index = dstFolderName.ToString().LastIndexOf('.');
                         if (index != -1)
                             dstFolderName = dstFolderName.ToString().Substring(0, index);
@@ -89,7 +89,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                         {
                             // Output is rooted at the target plus the source folder name, for
                             // example "D:\Out\Archive".
-                            strTempDir = txtLocationTarget.Text + "\\" + strTempDir;
+                            strTempDir = outputPathTextBox.Text + "\\" + strTempDir;
                             if (!System.IO.Directory.Exists(strTempDir))
                             {
                                 System.IO.DirectoryInfo dInfo1 = System.IO.Directory.CreateDirectory(strTempDir);
@@ -101,7 +101,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                         }
 
                     }
-                    else strTempDir = txtLocationTarget.Text;
+                    else strTempDir = outputPathTextBox.Text;
                     // With the example above, this becomes "Work\Old.mbx" and then "Work\Old" once
                     // ".mbx" is stripped.
                     string strSubDir = srcMboxFiles[iTemp1].ToString().Substring(dIndex + 1);
@@ -180,25 +180,25 @@ public partial class MainWindow : System.Windows.Forms.Form
             string message = string.Empty;
             // The summary reports "Canceled" whenever the flag is set, even if every file had
             // already been processed.
-            if (PstGenerationCanceled == true)
+            if (exportCancelled == true)
                 message = "Conversion Canceled.";
             else
                 message = "Conversion Performed.";
 
-            message = message + "\n\nMessages converted are stored at:\n" + txtLocationTarget.Text.Trim();
+            message = message + "\n\nMessages converted are stored at:\n" + outputPathTextBox.Text.Trim();
             try
             {
-                string log = "Target Location: " + txtLocationTarget.Text.Trim();
-                logger(log);
+                string log = "Target Location: " + outputPathTextBox.Text.Trim();
+                WriteLogLine(log);
 
 
-                if (PstGenerationCanceled == true)
+                if (exportCancelled == true)
                 {
-                    logger("Task Completed - user canceled the task.");
+                    WriteLogLine("Task Completed - user canceled the task.");
                 }
                 else
                 {
-                    logger("Task Completed");
+                    WriteLogLine("Task Completed");
                 }
 
 
@@ -208,7 +208,7 @@ public partial class MainWindow : System.Windows.Forms.Form
             }
             // This is captured before ResetControls runs, so later changes to the text box do not
             // affect the folder opened below.
-            string targetSrc = txtLocationTarget.Text;
+            string targetSrc = outputPathTextBox.Text;
 
             ResetControls();
             // The message box is modal. The report file is checked and opened only after the user
@@ -223,7 +223,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
             // The report is looked for under TargetPSTDirectory, which can differ from the target
             // folder shown to the user.
-            string pathToFile = TargetPSTDirectory + "\\logreport.doc";
+            string pathToFile = strSourceDirectory + "\\logreport.doc";
             if (System.IO.File.Exists(pathToFile))
             {
                 System.Diagnostics.Process.Start("explorer.exe", pathToFile);
@@ -262,7 +262,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                 {
                     // The check runs once per file, so a cancel takes effect after the current
                     // file.
-                    if (PstGenerationCanceled == true)
+                    if (exportCancelled == true)
                         break;
 
                     bool IsSubFile = false;
@@ -283,7 +283,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                         dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
                         // This must be set before ReadFolderStructure for the same entry.
-                        strMboxSubFile = dstFolderName;
+                        currentMailboxName = dstFolderName;
                         index = dstFolderName.ToString().LastIndexOf('.');
                         if (index != -1)
                             dstFolderName = dstFolderName.ToString().Substring(0, index);
@@ -309,7 +309,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                         try
                         {
-                            strTempDir = txtLocationTarget.Text + "\\" + strTempDir;
+                            strTempDir = outputPathTextBox.Text + "\\" + strTempDir;
                             if (!System.IO.Directory.Exists(strTempDir))
                             {
                                 System.IO.DirectoryInfo dInfo1 = System.IO.Directory.CreateDirectory(strTempDir);
@@ -321,7 +321,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                         }
 
                     }
-                    else strTempDir = txtLocationTarget.Text;
+                    else strTempDir = outputPathTextBox.Text;
                     string strSubDir = srcMboxFiles[iTemp1].ToString().Substring(dIndex + 1);
 
                     if (strSubDir.Length > 4)
@@ -389,25 +389,25 @@ public partial class MainWindow : System.Windows.Forms.Form
             } //end for loop
 
             string message = string.Empty;
-            if (PstGenerationCanceled == true)
+            if (exportCancelled == true)
                 message = "Conversion Canceled.";
             else
                 message = "Conversion Performed.";
 
-            message = message + "\n\nMessages converted are stored at:\n" + txtLocationTarget.Text.Trim();
+            message = message + "\n\nMessages converted are stored at:\n" + outputPathTextBox.Text.Trim();
             try
             {
-                string log = "Target Location: " + txtLocationTarget.Text.Trim();
-                logger(log);
+                string log = "Target Location: " + outputPathTextBox.Text.Trim();
+                WriteLogLine(log);
 
 
-                if (PstGenerationCanceled == true)
+                if (exportCancelled == true)
                 {
-                    logger("Task Completed - user canceled the task.");
+                    WriteLogLine("Task Completed - user canceled the task.");
                 }
                 else
                 {
-                    logger("Task Completed");
+                    WriteLogLine("Task Completed");
                 }
 
 
@@ -416,7 +416,7 @@ public partial class MainWindow : System.Windows.Forms.Form
             {
             }
             // This is read before ResetControls, so the folder that is opened matches this run.
-            string targetSrc = txtLocationTarget.Text;
+            string targetSrc = outputPathTextBox.Text;
 
             ResetControls();
             System.Windows.Forms.DialogResult diaRes = MainWindow.TopMostMessageBox.Show(message, messageBoxTitle);
@@ -427,7 +427,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
             }
 
-            string pathToFile = TargetPSTDirectory + "\\logreport.doc";
+            string pathToFile = strSourceDirectory + "\\logreport.doc";
             if (System.IO.File.Exists(pathToFile))
             {
                 System.Diagnostics.Process.Start("explorer.exe", pathToFile);
@@ -462,7 +462,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                 try
                 {
                     // Cancellation takes effect between files only.
-                    if (PstGenerationCanceled == true)
+                    if (exportCancelled == true)
                         break;
 
                     bool IsSubFile = false;
@@ -484,7 +484,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                         dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
                         // The field holds the current file name with its extension during
                         // ReadFolderStructure.
-                        strMboxSubFile = dstFolderName;
+                        currentMailboxName = dstFolderName;
                         index = dstFolderName.ToString().LastIndexOf('.');
                         if (index != -1)
                             dstFolderName = dstFolderName.ToString().Substring(0, index);
@@ -510,7 +510,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                         try
                         {
-                            strTempDir = txtLocationTarget.Text + "\\" + strTempDir;
+                            strTempDir = outputPathTextBox.Text + "\\" + strTempDir;
                             if (!System.IO.Directory.Exists(strTempDir))
                             {
                                 System.IO.DirectoryInfo dInfo1 = System.IO.Directory.CreateDirectory(strTempDir);
@@ -522,7 +522,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                         }
 
                     }
-                    else strTempDir = txtLocationTarget.Text;
+                    else strTempDir = outputPathTextBox.Text;
                     string strSubDir = srcMboxFiles[iTemp1].ToString().Substring(dIndex + 1);
 
                     if (strSubDir.Length > 4)
@@ -587,25 +587,25 @@ public partial class MainWindow : System.Windows.Forms.Form
             } //end for loop
 
             string message = string.Empty;
-            if (PstGenerationCanceled == true)
+            if (exportCancelled == true)
                 message = "Conversion Canceled.";
             else
                 message = "Conversion Performed.";
 
-            message = message + "\n\nMessages converted are stored at:\n" + txtLocationTarget.Text.Trim();
+            message = message + "\n\nMessages converted are stored at:\n" + outputPathTextBox.Text.Trim();
             try
             {
-                string log = "Target Location: " + txtLocationTarget.Text.Trim();
-                logger(log);
+                string log = "Target Location: " + outputPathTextBox.Text.Trim();
+                WriteLogLine(log);
 
 
-                if (PstGenerationCanceled == true)
+                if (exportCancelled == true)
                 {
-                    logger("Task Completed - user canceled the task.");
+                    WriteLogLine("Task Completed - user canceled the task.");
                 }
                 else
                 {
-                    logger("Task Completed");
+                    WriteLogLine("Task Completed");
                 }
 
 
@@ -614,7 +614,7 @@ public partial class MainWindow : System.Windows.Forms.Form
             {
             }
             // This is captured before ResetControls so the folder opened matches this run.
-            string targetSrc = txtLocationTarget.Text;
+            string targetSrc = outputPathTextBox.Text;
 
             ResetControls();
             System.Windows.Forms.DialogResult diaRes = MainWindow.TopMostMessageBox.Show(message, messageBoxTitle);
@@ -625,7 +625,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
             }
 
-            string pathToFile = TargetPSTDirectory + "\\logreport.doc";
+            string pathToFile = strSourceDirectory + "\\logreport.doc";
             if (System.IO.File.Exists(pathToFile))
             {
                 System.Diagnostics.Process.Start("explorer.exe", pathToFile);
@@ -657,7 +657,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                 {
                     // Breaking here still reaches the writer disposal below, so a cancelled run
                     // also closes the output file.
-                    if (PstGenerationCanceled == true)
+                    if (exportCancelled == true)
                         break;
 
                     bool IsSubFile = false;
@@ -679,7 +679,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                         dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
                         // Set before ReadFolderStructure for the same entry.
-                        strMboxSubFile = dstFolderName;
+                        currentMailboxName = dstFolderName;
                         index = dstFolderName.ToString().LastIndexOf('.');
                         if (index != -1)
                             dstFolderName = dstFolderName.ToString().Substring(0, index);
@@ -688,7 +688,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     // All entries share this folder. The merged output goes through the single
                     // mboxrdWriter field rather than a per-file path.
-                    string strTempDir = txtLocationTarget.Text;
+                    string strTempDir = outputPathTextBox.Text;
                     ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoSINGLEMBOX, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
 
                 }
@@ -704,25 +704,25 @@ public partial class MainWindow : System.Windows.Forms.Form
                 mboxrdWriter.Dispose();
 
             string message = string.Empty;
-            if (PstGenerationCanceled == true)
+            if (exportCancelled == true)
                 message = "Conversion Canceled.";
             else
                 message = "Conversion Performed.";
 
-            message = message + "\n\nMessages converted are stored at:\n" + txtLocationTarget.Text.Trim();
+            message = message + "\n\nMessages converted are stored at:\n" + outputPathTextBox.Text.Trim();
             try
             {
-                string log = "Target Location: " + txtLocationTarget.Text.Trim();
-                logger(log);
+                string log = "Target Location: " + outputPathTextBox.Text.Trim();
+                WriteLogLine(log);
 
                 // The log records the cancel state only, not how many files were merged.
-                if (PstGenerationCanceled == true)
+                if (exportCancelled == true)
                 {
-                    logger("Task Completed - user canceled the task.");
+                    WriteLogLine("Task Completed - user canceled the task.");
                 }
                 else
                 {
-                    logger("Task Completed");
+                    WriteLogLine("Task Completed");
                 }
 
             }
@@ -730,7 +730,7 @@ public partial class MainWindow : System.Windows.Forms.Form
             {
             }
             // This is read before ResetControls, so the folder opened below matches this run.
-            string targetSrc = txtLocationTarget.Text;
+            string targetSrc = outputPathTextBox.Text;
 
             ResetControls();
             System.Windows.Forms.DialogResult diaRes = MainWindow.TopMostMessageBox.Show(message, messageBoxTitle);
@@ -741,7 +741,7 @@ public partial class MainWindow : System.Windows.Forms.Form
             }
 
             // The report is looked for under TargetPSTDirectory, not the merge target.
-            string pathToFile = TargetPSTDirectory + "\\logreport.doc";
+            string pathToFile = strSourceDirectory + "\\logreport.doc";
             if (System.IO.File.Exists(pathToFile))
             {
                 System.Diagnostics.Process.Start("explorer.exe", pathToFile);

@@ -21,7 +21,7 @@ namespace MBOXConverterWizard
                 int intDirStLength = strSourceDirectory.Length;
                 for (int i = 0; i < srcMboxFiles.Count; i++)
                 {
-                    if (cb130790e99da5190ee70b1195ed2c30f)
+                    if (exportCancelled)
                     {
                         break;
                     }
@@ -34,7 +34,7 @@ namespace MBOXConverterWizard
                         int mboxCheck = CheckMboxFile(srcFoldersList[i].ToString());
                         if (mboxCheck == (-1))
                         {
-                            CND_Tick();
+                            ResetControls();
                         }
                         else if (mboxCheck == (1))
                         {
@@ -48,7 +48,7 @@ namespace MBOXConverterWizard
                         if (k != -1)
                         {
                             mboxParentFolderName = srcMboxFiles[i].ToString().Substring(k + 1);
-                            c73a4e316f00906e031642282262192d9 = mboxParentFolderName;
+                            currentMailboxName = mboxParentFolderName;
                             k = mboxParentFolderName.ToString().LastIndexOf('.');
                             if (k != -1)
                                 mboxParentFolderName = mboxParentFolderName.ToString().Substring(0, k);
@@ -76,7 +76,7 @@ namespace MBOXConverterWizard
                             // deeper levels still get built.
                             try
                             {
-                                folderCreatePath = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + folderCreatePath;
+                                folderCreatePath = outputPathTextBox.Text + '\\' + folderCreatePath;
                                 if (!System.IO.Directory.Exists(folderCreatePath))
                                 {
                                     DirectoryInfo DirInfo = Directory.CreateDirectory(folderCreatePath);
@@ -90,7 +90,7 @@ namespace MBOXConverterWizard
                         {
                             // A source root with no backslash puts output straight into the
                             // destination folder, with no top folder.
-                            folderCreatePath = c32de840ecaec236b6c563040908f7dd0.Text;
+                            folderCreatePath = outputPathTextBox.Text;
                         }
                         //---------------------------------------------
                         string strChildFldr = srcMboxFiles[i].ToString().Substring(intDirStLength + 1);
@@ -147,7 +147,7 @@ namespace MBOXConverterWizard
                 string sMsg = "";
                 // The cancel flag is read again after the loop so that a break shows the canceled
                 // message instead of the success one.
-                if (cb130790e99da5190ee70b1195ed2c30f)
+                if (exportCancelled)
                 {
                     sMsg = "Conversion Canceled!";
                 }
@@ -155,39 +155,39 @@ namespace MBOXConverterWizard
                 {
                     sMsg = "Conversion Completed Successfully!";
                 }
-                sMsg += "  " + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+                sMsg += "  " + outputPathTextBox.Text.Trim();
                 try
                 {
 
-                    string tmpDirName = "Destination Folder: " + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-                    CND_Tick(tmpDirName);
-                    if (cb130790e99da5190ee70b1195ed2c30f)
+                    string tmpDirName = "Destination Folder: " + outputPathTextBox.Text.Trim();
+                    WriteLogLine(tmpDirName);
+                    if (exportCancelled)
                     {
-                        CND_Tick(Environment.NewLine + "Conversion Process Aborted.");
+                        WriteLogLine(Environment.NewLine + "Conversion Process Aborted.");
                     }
                     else
                     {
-                        CND_Tick(Environment.NewLine + "Conversion Process Completed Successfully.");
+                        WriteLogLine(Environment.NewLine + "Conversion Process Completed Successfully.");
                     }
                 }
                 catch
                 {
                 }
-                string openDirec = c32de840ecaec236b6c563040908f7dd0.Text;
+                string openDirec = outputPathTextBox.Text;
 
-                CND_Tick();
+                ResetControls();
                 // The progress log is finished before the modal box appears, so the log is
                 // complete while the user reads it.
-                DialogResult result1 = MainWindow.TopMostMessageBox.Show(sMsg, cdde1819e73736081df55ffd5c40e8316);
+                DialogResult result1 = MainWindow.TopMostMessageBox.Show(sMsg, messageBoxTitle);
                 if (c1c9911d2a9cdf774dda39efcd07878eb)
                 {
                     string msg = "Estimated lost email count";
-                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(msg, cdde1819e73736081df55ffd5c40e8316);
+                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(msg, messageBoxTitle);
                 }
 
                 // The report is opened before the destination folder. Each is opened only if it
                 // exists, so a run that wrote nothing opens nothing.
-                string xFileName = ce3501d9692e179e5a56bbe66c011488d + "\\ConversionReport.csv";
+                string xFileName = strSourceDirectory + "\\ConversionReport.csv";
                 if (System.IO.File.Exists(xFileName))
                 {
                     System.Diagnostics.Process Proc = System.Diagnostics.Process.Start("Explorer.exe", xFileName);
@@ -218,7 +218,7 @@ namespace MBOXConverterWizard
                     {
                         // The cancel check sits inside the per-entry try, and break still leaves
                         // the loop from there.
-                        if (cb130790e99da5190ee70b1195ed2c30f)
+                        if (exportCancelled)
                         {
                             break;
                         }
@@ -226,7 +226,7 @@ namespace MBOXConverterWizard
                         int mboxCheck = CheckMboxFile(srcFoldersList[i].ToString());
                         if (mboxCheck == (-1))
                         {
-                            CND_Tick();
+                            ResetControls();
                         }
                         else if (mboxCheck == (1))
                         {
@@ -245,22 +245,22 @@ namespace MBOXConverterWizard
                             string tpath = "";
                             try
                             {
-                                tpath = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + mboxParentFolderName;
+                                tpath = outputPathTextBox.Text + '\\' + mboxParentFolderName;
                                 // The last four characters of the combined path decide whether the
                                 // mbox description is already the suffix. If it is not, it is
                                 // appended, so the top destination folder always ends with it.
                                 tpath = tpath.Substring(tpath.Length - 4);
                                 if (tpath == Aspose.Email.MailStorageFormat.Mbox.GetDescription())
-                                    mboxParentFolderName = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + mboxParentFolderName;
+                                    mboxParentFolderName = outputPathTextBox.Text + '\\' + mboxParentFolderName;
                                 else
-                                    mboxParentFolderName = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + mboxParentFolderName + Aspose.Email.MailStorageFormat.Mbox.GetDescription();
+                                    mboxParentFolderName = outputPathTextBox.Text + '\\' + mboxParentFolderName + Aspose.Email.MailStorageFormat.Mbox.GetDescription();
 
                                 if (!System.IO.Directory.Exists(mboxParentFolderName))
                                 {
                                     DirectoryInfo DirInfo = Directory.CreateDirectory(mboxParentFolderName);
                                     // An empty file named after the source root is created next to
                                     // the suffixed folder, only when that folder is first made.
-                                    ccde8b6ed3634efe4d33f2c0f75cf9616 = c32de840ecaec236b6c563040908f7dd0.Text + '\\' + mboxTmpFolderName;
+                                    ccde8b6ed3634efe4d33f2c0f75cf9616 = outputPathTextBox.Text + '\\' + mboxTmpFolderName;
                                     FileStream xls = File.Create(ccde8b6ed3634efe4d33f2c0f75cf9616);
                                 }
                             }
@@ -269,7 +269,7 @@ namespace MBOXConverterWizard
                             }
                         }
                         else
-                            mboxParentFolderName = c32de840ecaec236b6c563040908f7dd0.Text;
+                            mboxParentFolderName = outputPathTextBox.Text;
                         //------------- Other Sub Folders -------
                         string remainingStr = string.Empty;
                         try
@@ -356,12 +356,12 @@ namespace MBOXConverterWizard
                                     ccde8b6ed3634efe4d33f2c0f75cf9616 = ParentFilePath;
                                     if (!File.Exists(ccde8b6ed3634efe4d33f2c0f75cf9616))
                                     {
-                                        if (c6fc28049492088a674e6f862018ddc73 != null)
+                                        if (mboxrdWriter != null)
                                         {
-                                            c6fc28049492088a674e6f862018ddc73.Dispose();
-                                            c6fc28049492088a674e6f862018ddc73 = null;
+                                            mboxrdWriter.Dispose();
+                                            mboxrdWriter = null;
                                         }
-                                        c6fc28049492088a674e6f862018ddc73 = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                                        mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
                                     }
                                 }
                                 else
@@ -423,12 +423,12 @@ namespace MBOXConverterWizard
                                     ccde8b6ed3634efe4d33f2c0f75cf9616 = ParentFilePath;
                                     if (!File.Exists(ccde8b6ed3634efe4d33f2c0f75cf9616))
                                     {
-                                        if (c6fc28049492088a674e6f862018ddc73 != null)
+                                        if (mboxrdWriter != null)
                                         {
-                                            c6fc28049492088a674e6f862018ddc73.Dispose();
-                                            c6fc28049492088a674e6f862018ddc73 = null;
+                                            mboxrdWriter.Dispose();
+                                            mboxrdWriter = null;
                                         }
-                                        c6fc28049492088a674e6f862018ddc73 = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                                        mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
                                     }
                                 }
                                 else
@@ -447,17 +447,17 @@ namespace MBOXConverterWizard
                 {
                     // The last writer is disposed after the loop so its file is complete before
                     // the results are opened.
-                    if (c6fc28049492088a674e6f862018ddc73 != null)
+                    if (mboxrdWriter != null)
                     {
-                        c6fc28049492088a674e6f862018ddc73.Dispose();
-                        c6fc28049492088a674e6f862018ddc73 = null;
+                        mboxrdWriter.Dispose();
+                        mboxrdWriter = null;
                     }
                 }
                 catch
                 {
                 }
                 string sMsg = "";
-                if (cb130790e99da5190ee70b1195ed2c30f)
+                if (exportCancelled)
                 {
                     sMsg = "Conversion Canceled!";
                 }
@@ -465,18 +465,18 @@ namespace MBOXConverterWizard
                 {
                     sMsg = "Conversion Completed Successfully!";
                 }
-                string folderpath2 = c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+                string folderpath2 = outputPathTextBox.Text.Trim();
                 sMsg += "  " + folderpath2;
-                string openDirec = c32de840ecaec236b6c563040908f7dd0.Text;
-                CND_Tick();
-                DialogResult result1 = MainWindow.TopMostMessageBox.Show(sMsg, cdde1819e73736081df55ffd5c40e8316);
+                string openDirec = outputPathTextBox.Text;
+                ResetControls();
+                DialogResult result1 = MainWindow.TopMostMessageBox.Show(sMsg, messageBoxTitle);
                 if (c1c9911d2a9cdf774dda39efcd07878eb)
                 {
                     string msg = "Estimated lost email count";
-                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(msg, cdde1819e73736081df55ffd5c40e8316);
+                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(msg, messageBoxTitle);
                 }
 
-                string xFileName = ce3501d9692e179e5a56bbe66c011488d + "\\ConversionReport.csv";
+                string xFileName = strSourceDirectory + "\\ConversionReport.csv";
                 if (System.IO.File.Exists(xFileName))
                 {
                     System.Diagnostics.Process.Start("Explorer.exe", xFileName);
@@ -520,7 +520,7 @@ namespace MBOXConverterWizard
                     strMessAge = "Conversion in progress!" + Environment.NewLine + "Please wait till conversion is not completed!" + Environment.NewLine + "It may take few minutes! ";
                     msgButtons = MessageBoxButtons.OK;
                     DialogResult result;
-                    result = MessageBox.Show(strMessAge, cdde1819e73736081df55ffd5c40e8316, msgButtons, MessageBoxIcon.Warning);
+                    result = MessageBox.Show(strMessAge, messageBoxTitle, msgButtons, MessageBoxIcon.Warning);
                     if (cf3dd0e268c88fba6ba12a28b26cef9b6 != null)
                         cf3dd0e268c88fba6ba12a28b26cef9b6.Resume();
                     e.Cancel = true;
@@ -529,7 +529,7 @@ namespace MBOXConverterWizard
                 strMessAge = "Are you sure you want to exit application?";
                 msgButtons = MessageBoxButtons.YesNo;
                 DialogResult res;
-                res = MessageBox.Show(strMessAge, cdde1819e73736081df55ffd5c40e8316, msgButtons, MessageBoxIcon.Question);
+                res = MessageBox.Show(strMessAge, messageBoxTitle, msgButtons, MessageBoxIcon.Question);
                 if (res == DialogResult.Yes)
                 {
                     try
@@ -557,6 +557,8 @@ namespace MBOXConverterWizard
 
         private void SelectDesinationButton_Click(object sender, System.EventArgs e)
         {
+            if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
+                outputPathTextBox.Text = ToWindowsPath(saveFileDialog.FileName);
         }
 
         #region LABLE PORTION
@@ -596,12 +598,12 @@ namespace MBOXConverterWizard
         /// </summary>
         public void Add1(System.Windows.Forms.TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
-            c1b99a0edf634a3922304a80f076b06fd.Text = strSource + " will be seen upon conversion commencement.";
-            if (c7d60ed9375989319731d89dedb18b7fe.Nodes.Count == 0)
+            lbStatus.Text = strSource + " will be seen upon conversion commencement.";
+            if (treeView1.Nodes.Count == 0)
             {
-                c44639f27143bd4fe58a200e3417cba78 = c7d60ed9375989319731d89dedb18b7fe.Nodes.Add(strSource, strSource, iImage, yImage);
-                c7d60ed9375989319731d89dedb18b7fe.SelectedNode = c7d60ed9375989319731d89dedb18b7fe.Nodes[0];
-                c7d60ed9375989319731d89dedb18b7fe.Focus();
+                addedTreeNode = treeView1.Nodes.Add(strSource, strSource, iImage, yImage);
+                treeView1.SelectedNode = treeView1.Nodes[0];
+                treeView1.Focus();
             }
             else
             {
@@ -609,16 +611,16 @@ namespace MBOXConverterWizard
                 {
                     if (treeNodes.Level == 0)
                     {
-                        c44639f27143bd4fe58a200e3417cba78 = treeNodes.Nodes.Add(strSource, strSource, 23, 23);
+                        addedTreeNode = treeNodes.Nodes.Add(strSource, strSource, 23, 23);
                     }
                     else
                     {
-                        c44639f27143bd4fe58a200e3417cba78 = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                        addedTreeNode = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
                     }
                 }
                 else
                 {
-                    c44639f27143bd4fe58a200e3417cba78 = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                    addedTreeNode = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
                 }
             }
         }

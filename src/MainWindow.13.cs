@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data.SQLite;
 using System.Data;
-using Aspose.Words;
 
 namespace MBOXConverterWizard
 {
@@ -20,10 +19,11 @@ namespace MBOXConverterWizard
             {
                 string entryPath = System.String.Empty;
                 string[] files = Directory.GetFiles(folderPath, "*.*", SearchOption.TopDirectoryOnly);
+                files = Array.ConvertAll(files, ToWindowsPath);
 
                 for (int fileIndex = 0; fileIndex < files.Length; fileIndex++)
                 {
-                    if (!isCancelled)
+                    if (!exportCancelled)
                     {
                         entryPath = files[fileIndex];
                         // The test runs on the full path, not just the file name. Since "cache" is
@@ -205,7 +205,7 @@ namespace MBOXConverterWizard
                             bool isMailbox;
                             try
                             {
-                                isMailbox = IsMailboxFile(entryPath);
+                                isMailbox = IsZipFile(entryPath);
                             }
                             catch
                             {
@@ -289,12 +289,13 @@ namespace MBOXConverterWizard
                 // come before folder nodes under the same parent.
                 entryPath = string.Empty;
                 string[] folders = Directory.GetDirectories(folderPath, "*.*", SearchOption.TopDirectoryOnly);
+                folders = Array.ConvertAll(folders, ToWindowsPath);
 
                 for (int folderIndex = 0; folderIndex < folders.Length; folderIndex++)
                 {
                     // Cancellation stops the folder walk at this level. Callers higher up stop at
                     // their next check.
-                    if (isCancelled)
+                    if (exportCancelled)
                         break;
 
                     entryPath = folders[folderIndex];
@@ -335,7 +336,7 @@ namespace MBOXConverterWizard
 
                             for (int messageIndex = 0; messageIndex < folderFiles.Length; messageIndex++)
                             {
-                                if (isCancelled)
+                                if (exportCancelled)
                                     break;
 
                                 string candidatePath = folderFiles[messageIndex];
@@ -392,7 +393,7 @@ namespace MBOXConverterWizard
                         // names.
                         for (int scanIndex = 0; scanIndex < allFiles.Length; scanIndex++)
                         {
-                            if (isCancelled)
+                            if (exportCancelled)
                                 break;
 
                             string scanPath = allFiles[scanIndex];
@@ -410,7 +411,7 @@ namespace MBOXConverterWizard
                             bool isScannedMailbox;
                             try
                             {
-                                isScannedMailbox = IsMailboxFile(scanPath);
+                                isScannedMailbox = IsZipFile(scanPath);
                             }
                             catch
                             {
@@ -459,13 +460,13 @@ namespace MBOXConverterWizard
 
                                             for (int countIndex = 0; countIndex < allFiles.Length; countIndex++)
                                             {
-                                                if (isCancelled) break;
+                                                if (exportCancelled) break;
                                                 string countedPath = allFiles[countIndex];
 
                                                 bool isCountedMailbox = false;
                                                 try
                                                 {
-                                                    isCountedMailbox = IsMailboxFile(countedPath);
+                                                    isCountedMailbox = IsZipFile(countedPath);
                                                 }
                                                 catch
                                                 { }

@@ -7,17 +7,13 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Exchange;
 using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Mapi;
-using MessageClass = Aspose.Email.MessageClass;
 using System.Net.Mail;
 using System.Data.SQLite;
 using System.Linq;
-using Aspose.Email.Mime;
 using System.IO.Compression;
 using Microsoft.Identity.Client;
 using Aspose.Email;
@@ -25,8 +21,6 @@ using System.Security.Cryptography.X509Certificates;
 using File = System.IO.File;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
-using Person = Aspose.Email.Mapi.Person;
-using Document = iTextSharp.text.Document;
 
 namespace MBOXConverterWizard
 {
@@ -91,7 +85,7 @@ namespace MBOXConverterWizard
                 {
                     try
                     {
-                        if (boolWorkingStopMigration == true)
+                        if (exportCancelled == true)
                             break;
 
                         bool boolNotesFile = false;
@@ -102,7 +96,7 @@ namespace MBOXConverterWizard
 
                         if (checkStatus == -1)
                         {
-                            Migrating_Threads__Stop();
+                            ResetControls();
                         }
                         else if (checkStatus == 1)
                         {
@@ -153,7 +147,7 @@ namespace MBOXConverterWizard
                                     tmp = "..." + tmp;
                                 }
 
-                                gblsourceMBOXfilename = tmp;
+                                currentMailboxName = tmp;
                             }
 
                             // "Z" serves as the internal path delimiter from here on and is later
@@ -185,9 +179,9 @@ namespace MBOXConverterWizard
                             }
                         }
 
-                        string dstDirPath = txtDestinationMigrationFolder.Text.ToString() + "Z" + dstgfn;
+                        string dstDirPath = outputPathTextBox.Text.ToString() + "Z" + dstgfn;
 
-                        gblDestinationRootFolder = txtDestinationMigrationFolder.Text.ToString();
+                        gblDestinationRootFolder = outputPathTextBox.Text.ToString();
 
                         ExchangeFolderInfo destinationFolderExch = new ExchangeFolderInfo();
 
@@ -278,7 +272,7 @@ namespace MBOXConverterWizard
                                         // well-known folder URI used below.
                                         ExchangeMailboxInfo mbi = Client.GetMailboxInfo(userEmail);
 
-                                        cl_tempEM = mbi;
+                                        mailboxInfo = mbi;
 
                                         string lvar_userEmail = userEmail;
 
@@ -293,10 +287,10 @@ namespace MBOXConverterWizard
                                                     string strMsg = string.Empty;
 
                                                     strMsg = "Not Found SourceDirectory for " + "_" + StringSource;
-                                                    Output(strMsg);
+                                                    WriteLogLine(strMsg);
 
                                                     strMsg = MigrationStrings.MailboxUserMessage + "_" + lvar_userEmail;
-                                                    Output(strMsg);
+                                                    WriteLogLine(strMsg);
                                                 }
                                                 catch { }
                                             }
@@ -410,23 +404,23 @@ namespace MBOXConverterWizard
                                         string lastFolder = dstgfn;
 
                                         if (lastFolder.ToLower().EndsWith(MigrationStrings.NotesSuffix))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.NotesUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.NotesUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.TasksSuffix))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.TasksUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.TasksUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.Inbox))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.InboxUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.InboxUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.DeletedItems))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.DeletedItemsUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.DeletedItemsUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.Drafts))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.DraftsUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.DraftsUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.SentItems) || lastFolder.ToLower().EndsWith(MigrationStrings.SentSuffix))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.SentItemsUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.SentItemsUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.Outbox))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.OutboxUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.OutboxUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.JournalSuffix))
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.JournalUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.JournalUri);
                                         else if (testFlag == true)
-                                            destinationFolderExch = Client.GetFolderInfo(cl_tempEM.ContactsUri);
+                                            destinationFolderExch = Client.GetFolderInfo(mailboxInfo.ContactsUri);
                                         else if (folderPath.IndexOf(MigrationStrings.AltParentMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             // Marked paths lose their prefix, and the rest is
@@ -448,20 +442,20 @@ namespace MBOXConverterWizard
                                             folderPath = folderPath.Replace(MigrationStrings.NotesPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.NotesUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.NotesUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.NotesUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.NotesUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.TasksMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.TasksPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.TasksUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.TasksUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.TasksUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.TasksUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.InboxMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
                                                  folderPath.IndexOf(inboxName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
@@ -476,10 +470,10 @@ namespace MBOXConverterWizard
                                             folderPath = folderPath.Replace(MigrationStrings.InboxPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.InboxUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.InboxUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.InboxUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.InboxUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.DeletedItemsMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
                                                  folderPath.IndexOf(deletedItemsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
@@ -490,10 +484,10 @@ namespace MBOXConverterWizard
                                             folderPath = folderPath.Replace(MigrationStrings.DeletedItemsPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.DeletedItemsUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.DeletedItemsUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.DeletedItemsUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.DeletedItemsUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.DraftsMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
                                                  folderPath.IndexOf(draftsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
@@ -504,10 +498,10 @@ namespace MBOXConverterWizard
                                             folderPath = folderPath.Replace(MigrationStrings.DraftsPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.DraftsUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.DraftsUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.DraftsUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.DraftsUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.SentItemsMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
                                                  folderPath.IndexOf(MigrationStrings.SentMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
@@ -519,30 +513,30 @@ namespace MBOXConverterWizard
                                             folderPath = folderPath.Replace(MigrationStrings.SentItemsPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.SentItemsUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.SentItemsUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.SentItemsUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.SentItemsUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.OutboxMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.OutboxPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.OutboxUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.OutboxUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.OutboxUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.OutboxUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.JournalMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.JournalPrefix, "");
                                             exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
 
-                                            Client.FolderExists(cl_tempEM.JournalUri, exchangeFolderName, out destinationFolderExch);
+                                            Client.FolderExists(mailboxInfo.JournalUri, exchangeFolderName, out destinationFolderExch);
 
                                             if (destinationFolderExch == null)
-                                                destinationFolderExch = Client.CreateFolder(cl_tempEM.JournalUri, exchangeFolderName);
+                                                destinationFolderExch = Client.CreateFolder(mailboxInfo.JournalUri, exchangeFolderName);
                                         }
                                         else
                                         {
@@ -553,10 +547,10 @@ namespace MBOXConverterWizard
 
                                             try
                                             {
-                                                Client.FolderExists(cl_tempEM.RootUri, exchangeFolderName, out destinationFolderExch);
+                                                Client.FolderExists(mailboxInfo.RootUri, exchangeFolderName, out destinationFolderExch);
 
                                                 if (destinationFolderExch == null)
-                                                    destinationFolderExch = Client.CreateFolder(cl_tempEM.RootUri, exchangeFolderName);
+                                                    destinationFolderExch = Client.CreateFolder(mailboxInfo.RootUri, exchangeFolderName);
                                             }
                                             catch { }
                                         }
@@ -571,10 +565,10 @@ namespace MBOXConverterWizard
 
                                     try
                                     {
-                                        Client.FolderExists(cl_tempEM.RootUri, exchangeFolderName, out destinationFolderExch);
+                                        Client.FolderExists(mailboxInfo.RootUri, exchangeFolderName, out destinationFolderExch);
 
                                         if (destinationFolderExch == null)
-                                            destinationFolderExch = Client.CreateFolder(cl_tempEM.RootUri, exchangeFolderName);
+                                            destinationFolderExch = Client.CreateFolder(mailboxInfo.RootUri, exchangeFolderName);
                                     }
                                     catch { }
                                 }
@@ -669,7 +663,7 @@ namespace MBOXConverterWizard
                                     Client.UseSlashAsFolderSeparator = false;
                                     // Contacts folders are always created, with no existence check
                                     // first.
-                                    destinationFolderExch = Client.CreateFolder(cl_tempEM.ContactsUri, fullFolderName, ExchangeFolderType.Contact);
+                                    destinationFolderExch = Client.CreateFolder(mailboxInfo.ContactsUri, fullFolderName, ExchangeFolderType.Contact);
                                     Client.UseSlashAsFolderSeparator = true;
                                 }
                                 else
@@ -683,7 +677,7 @@ namespace MBOXConverterWizard
                                     // The parent is either the mailbox root or the fixed alternate
                                     // parent, depending on the option.
                                     if (chkMigrateToRootFolder.Checked == true)
-                                        parentFolderUri = cl_tempEM.RootUri;
+                                        parentFolderUri = mailboxInfo.RootUri;
                                     else
                                         parentFolderUri = MigrationStrings.AltParentFolderUri;
 
@@ -702,7 +696,7 @@ namespace MBOXConverterWizard
                         // with the destination folder resolved above.
                         string sourcefolderToUpper = srcFoldersList[j].ToString();
 
-                        gblMigrated_MBOX_File = srcMboxFiles[j].ToString();
+                        strCurrentSourceFile = srcMboxFiles[j].ToString();
 
                         ReadFolderStructure(
                                             j,
@@ -723,7 +717,7 @@ namespace MBOXConverterWizard
                     {
                         // Any error in one archive stops the whole run, not only that archive.
                         MessageBox.Show(exc.Message);
-                        Migrating_Threads__Stop();
+                        ResetControls();
                         return;
                     }
 
@@ -733,52 +727,52 @@ namespace MBOXConverterWizard
 
                 string aout = string.Empty;
 
-                if (boolWorkingStopMigration == true)
+                if (exportCancelled == true)
                     aout = MSG_MigrationCompleted;
                 else
-                    aout = Msg_SimulationCompleted;
+                    aout = MSG_SimulationCompleted;
 
                 // Destination folder shown as the log location. It is left blank when special
                 // folders are imported, because the destination root is not used in that mode.
-                string x1 = txtDestinationMigrationFolder.Text.Trim();
+                string x1 = outputPathTextBox.Text.Trim();
 
                 if (chkImportSpecialClassFolders.Checked == true)
                     x1 = string.Empty;
 
-                aout += MSG_LogFileisLocatedAt + x1;
+                aout += MSG_LogFileIsLocatedAt + x1;
 
                 // A failure while logging does not keep the user from being told the run has
                 // ended.
                 try
                 {
                     string Message = MSG_LogFileIsLocatedAt + x1;
-                    Output(Message);
+                    WriteLogLine(Message);
 
-                    if (boolWorkingStopMigration == true)
+                    if (exportCancelled == true)
                     {
                         string Message0 = MSG_MigrationCompleted;
-                        Output(Message0);
+                        WriteLogLine(Message0);
                     }
                     else
                     {
                         string Message2 = MSG_SimulationCompleted;
-                        Output(Message2);
+                        WriteLogLine(Message2);
                     }
                 }
                 catch { }
 
                 // Worker threads are stopped before the modal message boxes are shown.
-                Migrating_Threads__Stop();
+                ResetControls();
 
-                TopMostMessageBox.Show(aout, MSG_PSTMigrator);
+                TopMostMessageBox.Show(aout, messageBoxTitle);
 
                 if (boolFolderMaintenece == true)
                 {
                     aout = MSG_FolderStructurePerserved;
-                    TopMostMessageBox.Show(aout, MSG_PSTMigrator);
+                    TopMostMessageBox.Show(aout, messageBoxTitle);
                 }
 
-                string pstFullPath = gblSourceMBOXPathForNewName + @"_New.pst";
+                string pstFullPath = strResultStorePath + @"_New.pst";
 
                 // Explorer is opened only when the derived PST file exists.
                 if (File.Exists(pstFullPath))
@@ -790,7 +784,7 @@ namespace MBOXConverterWizard
             {
                 // Any error outside the per-archive loop is shown and stops the run as well.
                 DialogResult activeDR = MessageBox.Show(exc.Message);
-                Migrating_Threads__Stop();
+                ResetControls();
             }
         }
 

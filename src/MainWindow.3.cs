@@ -26,7 +26,7 @@ namespace MBOXConverterWizard
 				{
 					try
 					{
-						if (blnStopExport)
+						if (exportCancelled)
 						{
 							break;
 						}
@@ -39,7 +39,7 @@ namespace MBOXConverterWizard
 						int intCheckResult = CheckMboxFile(strTmpSourceFile);
 						if (intCheckResult == -1)
 						{
-							this.clearVariables();
+							this.ResetControls();
 						}
 						else if (intCheckResult == 1)
 						{
@@ -87,7 +87,7 @@ namespace MBOXConverterWizard
 									strTempPstFile = "..." + strTempPstFile;
 								}
 
-								strPstFileDisplayName = strTempPstFile;
+								currentMailboxName = strTempPstFile;
 							}
 
 							strCurrentFolder = strCurrentFolder.Replace("\\", "/");
@@ -112,7 +112,7 @@ namespace MBOXConverterWizard
 							}
 						}
 
-						strDestinationRootFolder = cmbOutputPstPath.Text.ToString();
+						gblDestinationRootFolder = outputPathTextBox.Text.ToString();
 
 						ExchangeFolderInfo destFolderInfo = new ExchangeFolderInfo();
 						bool blnCreateFolder = false;
@@ -120,7 +120,7 @@ namespace MBOXConverterWizard
 						#region Added Condition to check Mailboxes/Public folders
 
 						// Added Condition to check Mailboxes/Public folders
-						if (rbtnMailboxes.Checked == true) 
+						if (chk_UserExists.Checked == true) 
 						{
 							try
 							{
@@ -143,7 +143,7 @@ namespace MBOXConverterWizard
 								}
 
 								// Find DisplayName relative to Thunderbird Folder
-								for (int ii = 0; ii < strMboxFoldersList.Count; ii++)
+								for (int ii = 0; ii < sourceFoldersList.Count; ii++)
 								{
 									try
 									{
@@ -151,10 +151,10 @@ namespace MBOXConverterWizard
 										// the first hit wins, so list order decides between
 										// overlapping names. An exception from either comparison
 										// only skips that entry.
-										if (strMboxFileName.IndexOf(strMboxFoldersList[ii], 0, strMboxFileName.Length, StringComparison.OrdinalIgnoreCase) == 0 ||
-											strMboxFoldersList[ii].IndexOf(strMboxFileName, 0, strMboxFileName.Length, StringComparison.OrdinalIgnoreCase) == 0)
+										if (strMboxFileName.IndexOf(sourceFoldersList[ii], 0, strMboxFileName.Length, StringComparison.OrdinalIgnoreCase) == 0 ||
+											sourceFoldersList[ii].IndexOf(strMboxFileName, 0, strMboxFileName.Length, StringComparison.OrdinalIgnoreCase) == 0)
 										{
-											strEmailTmp = strEmailFoldersList[ii];
+											strEmailTmp = sourceFoldersUser[ii];
 											break;
 										}
 									}
@@ -176,7 +176,7 @@ namespace MBOXConverterWizard
 
 										// tmpMailboxInfo supplies every well-known folder URI used
 										// below. It stays set from the last account that resolved.
-										tmpMailboxInfo = Client.GetMailboxInfo(strEmailTmp);
+										mailboxInfo = Client.GetMailboxInfo(strEmailTmp);
 
 										string strFirstAccountName1 = strEmailTmp;
 
@@ -191,10 +191,10 @@ namespace MBOXConverterWizard
 												{
 													string strInfoTmp = string.Empty;
 													strInfoTmp = "[Mbox2Pst] Findiing Mbox2PstPublic Folder - Mailoboxes" + " : " + strMboxFileName;
-													WriteInfoLog(strInfoTmp);
+													WriteLogLine(strInfoTmp);
 
 													strInfoTmp = "[Mbox2Pst] Findiing Mbox2Pst Public Folder - Thunderbird" + " : " + strFirstAccountName1;
-													WriteInfoLog(strInfoTmp);
+													WriteLogLine(strInfoTmp);
 												}
 												catch { }
 											}
@@ -223,7 +223,7 @@ namespace MBOXConverterWizard
 						}
 						else
 						{
-							if (blnFoundAccountName == true && blnProceed == true)
+							if (boolFirstFolderIsUser == true && blnProceed == true)
 							{
 								// current mbox file name
 								string strCurrentAccountName1 = srcMboxFiles[i].ToString();
@@ -240,7 +240,7 @@ namespace MBOXConverterWizard
 									blnCreateFolder = true;
 								}
 							}
-							else if (blnFoundAccountName == false && blnProceed == true)
+							else if (boolFirstFolderIsUser == false && blnProceed == true)
 							{
 								blnCreateFolder = true;
 							}
@@ -254,7 +254,7 @@ namespace MBOXConverterWizard
 						try
 						{
 							string tmpDestMBoxFilePath = intermediateFolderStructure;
-							if (chkAccountInfo.Checked == true)
+							if (chkImportSpecialClassFolders.Checked == true)
 							{
 								if (strCurrentAccountName.Length > 0)
 								{
@@ -279,8 +279,8 @@ namespace MBOXConverterWizard
 
 									// Localizing first lets the inbox, trash, draft and sent
 									// prefix checks below match translated folder names.
-									if (chkLocalizeFolderNames.Checked)
-										LocalizeFolderNames(ref strTrashName, ref strInboxName, ref strOutboxName, ref strDraftName, ref strSentName, ref strOtherFolderName1, ref strOtherFolderName2);
+									if (chkTranslateFolderNames.Checked)
+										GetLocalizedFolderNames(ref strTrashName, ref strInboxName, ref strOutboxName, ref strDraftName, ref strSentName, ref strOtherFolderName1, ref strOtherFolderName2);
 
 									string strInboxFolderCreate = intermediateFolderStructure;
 
@@ -290,24 +290,24 @@ namespace MBOXConverterWizard
 										// well-known folder and are tested before the substring
 										// rules below. The first matching branch wins.
 										if (strInboxFolderCreate.ToLower().EndsWith("/notes"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.NotesUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.NotesUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/tasks"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.TasksUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.TasksUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/inbox"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.InboxUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.InboxUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/trash"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.DeletedItemsUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.DeletedItemsUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/draft"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.DraftsUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.DraftsUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/sent") ||
 											strInboxFolderCreate.ToLower().EndsWith("/sent-mail"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.SentItemsUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.SentItemsUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/outbox"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.OutboxUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.OutboxUri);
 										else if (strInboxFolderCreate.ToLower().EndsWith("/journal"))
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.JournalUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.JournalUri);
 										else if (blnCheckDestFolder == true)
-											destFolderInfo = Client.GetFolderInfo(tmpMailboxInfo.ContactsUri);
+											destFolderInfo = Client.GetFolderInfo(mailboxInfo.ContactsUri);
 										else
 										{
 											// Additional default structures to handle conversion of thunderbird folder structure to PST
@@ -330,18 +330,18 @@ namespace MBOXConverterWizard
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Calendar", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.NotesUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.NotesUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.NotesUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.NotesUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Tasks", StringComparison.OrdinalIgnoreCase) != -1)
 											{
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Tasks", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.TasksUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.TasksUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.TasksUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.TasksUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Important", StringComparison.OrdinalIgnoreCase) != -1 ||
 												tmpDestMBoxFilePath.IndexOf(strInboxName + "/", StringComparison.OrdinalIgnoreCase) != -1)
@@ -358,9 +358,9 @@ namespace MBOXConverterWizard
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Important", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.InboxUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.InboxUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.InboxUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.InboxUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Trash", StringComparison.OrdinalIgnoreCase) != -1 ||
 												tmpDestMBoxFilePath.IndexOf(strTrashName + "/", StringComparison.OrdinalIgnoreCase) != -1)
@@ -375,9 +375,9 @@ namespace MBOXConverterWizard
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Trash", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.DeletedItemsUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.DeletedItemsUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.DeletedItemsUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.DeletedItemsUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Drafts", StringComparison.OrdinalIgnoreCase) != -1 ||
 												tmpDestMBoxFilePath.IndexOf(strDraftName + "/", StringComparison.OrdinalIgnoreCase) != -1)
@@ -392,9 +392,9 @@ namespace MBOXConverterWizard
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Drafts", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.DraftsUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.DraftsUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.DraftsUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.DraftsUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Sent Mail", StringComparison.OrdinalIgnoreCase) != -1 ||
 												tmpDestMBoxFilePath.IndexOf("/Sent Items", StringComparison.OrdinalIgnoreCase) != -1 ||
@@ -411,27 +411,27 @@ namespace MBOXConverterWizard
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Sent Mail", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.SentItemsUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.SentItemsUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.SentItemsUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.SentItemsUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Outbox", StringComparison.OrdinalIgnoreCase) != -1)
 											{
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Outbox", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.OutboxUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.OutboxUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.OutboxUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.OutboxUri, strTmp);
 											}
 											else if (tmpDestMBoxFilePath.IndexOf("/Journal", StringComparison.OrdinalIgnoreCase) != -1)
 											{
 												tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace("/Journal", "");
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 
-												Client.FolderExists(tmpMailboxInfo.JournalUri, strTmp, out destFolderInfo);
+												Client.FolderExists(mailboxInfo.JournalUri, strTmp, out destFolderInfo);
 												if (destFolderInfo == null)
-													destFolderInfo = Client.CreateFolder(tmpMailboxInfo.JournalUri, strTmp);
+													destFolderInfo = Client.CreateFolder(mailboxInfo.JournalUri, strTmp);
 											}
 											else
 											{
@@ -441,9 +441,9 @@ namespace MBOXConverterWizard
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 												try
 												{
-													Client.FolderExists(tmpMailboxInfo.RootUri, strTmp, out destFolderInfo);
+													Client.FolderExists(mailboxInfo.RootUri, strTmp, out destFolderInfo);
 													if (destFolderInfo == null)
-														destFolderInfo = Client.CreateFolder(tmpMailboxInfo.RootUri, strTmp);
+														destFolderInfo = Client.CreateFolder(mailboxInfo.RootUri, strTmp);
 												}
 												catch { }
 											}
@@ -460,16 +460,16 @@ namespace MBOXConverterWizard
 
 									try
 									{
-										Client.FolderExists(tmpMailboxInfo.RootUri, strTmp, out destFolderInfo);
+										Client.FolderExists(mailboxInfo.RootUri, strTmp, out destFolderInfo);
 										if (destFolderInfo == null)
-											destFolderInfo = Client.CreateFolder(tmpMailboxInfo.RootUri, strTmp);
+											destFolderInfo = Client.CreateFolder(mailboxInfo.RootUri, strTmp);
 									}
 									catch { }
 								}
 							}
 							else
 							{
-								if (chkLocalizeFolderNames.Checked)
+								if (chkTranslateFolderNames.Checked)
 								{
 									int intSeparator = 0;
 									string strRemaining = tmpDestMBoxFilePath;
@@ -491,8 +491,8 @@ namespace MBOXConverterWizard
 											}
 
 											string strLocalizedName = string.Empty;
-											if (chkLocalizeFolderNames.Checked)
-												strLocalizedName = LocalizeFolderName(ref strFolderLevel);
+											if (chkTranslateFolderNames.Checked)
+												strLocalizedName = TranslateFolderName(ref strFolderLevel);
 
 											if (strLocalizedName.Length > 0)
 												strFolderLevel = strLocalizedName;
@@ -510,8 +510,8 @@ namespace MBOXConverterWizard
 										else
 										{
 											string strLocalizedName = string.Empty;
-											if (chkLocalizeFolderNames.Checked)
-												strLocalizedName = LocalizeFolderName(ref strRemaining);
+											if (chkTranslateFolderNames.Checked)
+												strLocalizedName = TranslateFolderName(ref strRemaining);
 
 											if (strLocalizedName.Length > 0)
 												strRemaining = strLocalizedName;
@@ -533,25 +533,25 @@ namespace MBOXConverterWizard
 									string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 									// The whole tree is placed under the root folder name typed in
 									// the output box.
-									string strFolderPath = strDestinationRootFolder + "\\" + strTmp;
+									string strFolderPath = gblDestinationRootFolder + "\\" + strTmp;
 
 									// The separator setting is switched to backslash only for this
 									// call, so strFolderPath is split on "\\". It is restored
 									// afterwards for the other calls.
 									Client.UseSlashAsFolderSeparator = false;
-									destFolderInfo = Client.CreateFolder(tmpMailboxInfo.ContactsUri, strFolderPath, ExchangeFolderType.Contact);
+									destFolderInfo = Client.CreateFolder(mailboxInfo.ContactsUri, strFolderPath, ExchangeFolderType.Contact);
 									Client.UseSlashAsFolderSeparator = true;
 								}
 								else
 								{
 									string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
-									string strFolderPath = strDestinationRootFolder + "\\" + strTmp;
+									string strFolderPath = gblDestinationRootFolder + "\\" + strTmp;
 
 									string strParentFolder = string.Empty;
 									// The parent is either the mailbox root or the top of the
 									// visible folder tree, depending on the checkbox.
-									if (chkCreateUnderRoot.Checked)
-										strParentFolder = tmpMailboxInfo.RootUri;
+									if (chkMigrateToRootFolder.Checked)
+										strParentFolder = mailboxInfo.RootUri;
 									else
 										strParentFolder = "TopIpmSubtree";
 
@@ -580,7 +580,7 @@ namespace MBOXConverterWizard
 						// the whole run after resetting state, so later files are not exported.
 						DialogResult dialogResult = MessageBox.Show(d1.Message);
 
-						this.clearVariables();
+						this.ResetControls();
 
 						return;
 					}
@@ -589,46 +589,46 @@ namespace MBOXConverterWizard
 				String strMessage;
 
 				// The wording differs for a stopped run, but both versions report success.
-				if (blnStopExport == true)
+				if (exportCancelled == true)
 					strMessage = "Mbox file(s) have been successfully exported to ";
 				else
 					strMessage = "Mbox archive(s) have been successfully exported to ";
 
-				string strTmpDestination = cmbOutputPstPath.Text.Trim();
+				string strTmpDestination = outputPathTextBox.Text.Trim();
 				// In account mode messages go to each user's own mailbox, so no single destination
 				// name is shown.
-				if (chkAccountInfo.Checked == true)
+				if (chkImportSpecialClassFolders.Checked == true)
 					strTmpDestination = string.Empty;
 				strMessage += "\'" + strTmpDestination;
 
 				try
 				{
 					string strInfomation = "[Mbox2Pst] " + strTmpDestination;
-					WriteInfoLog(strInfomation);
+					WriteLogLine(strInfomation);
 
-					if (blnStopExport == true)
+					if (exportCancelled == true)
 					{
 						strInfomation = "[Mbox2Pst] Thanks you so much for using the MBOX Converter Wizard.";
-						WriteInfoLog(strInfomation);
+						WriteLogLine(strInfomation);
 					}
 					else
 					{
 						strInfomation = "[Mbox2Pst] Thanks you so much for using the MBOX Converter Wizard.";
-						WriteInfoLog(strInfomation);
+						WriteLogLine(strInfomation);
 					}
 				}
 				catch { }
 
 				// State is cleared before the blocking message boxes, so the wizard is reset even
 				// while the dialog is open.
-				this.clearVariables();
+				this.ResetControls();
 
-				MainWindow.TopMostMessageBox.Show(strMessage, toolTipTitle);
+				MainWindow.TopMostMessageBox.Show(strMessage, messageBoxTitle);
 
 				if (blnMakeOutlookDestination == true)
 				{
 					string strVerbose = string.Empty;
-					DialogResult nShowMsg = MainWindow.TopMostMessageBox.Show(strVerbose, toolTipTitle);
+					DialogResult nShowMsg = MainWindow.TopMostMessageBox.Show(strVerbose, messageBoxTitle);
 				}
 
 				string strOutPutFile = strResultStorePath + "";
@@ -644,7 +644,7 @@ namespace MBOXConverterWizard
 				// if access denied issue occurs this exception raised
 				DialogResult dialogResult1 = MessageBox.Show(scanEx.Message);
 
-				this.clearVariables();
+				this.ResetControls();
 			}
 		}
 	}

@@ -24,21 +24,21 @@ namespace MBOXConverterWizard
 
                 if (!createFolder.Checked)
                 {
-                    dbname = newfilename.Text;
+                    dbname = outputPathTextBox.Text;
 
                     dbname1 = dbname;
-                    dbname2 = myFolderBrowserDialog.FileName;
+                    dbname2 = saveFileDialog.FileName;
 
-                    personalStorage = PersonalStorage.Create(newfilename.Text.Trim(), FileFormatVersion.Unicode);
+                    personalStorage = PersonalStorage.Create(outputPathTextBox.Text.Trim(), FileFormatVersion.Unicode);
 
-                    personalStorage.Store.ChangeDisplayName(myFolderBrowserDialog.FileName);
+                    personalStorage.Store.ChangeDisplayName(saveFileDialog.FileName);
 
                     srcDirLength = strSourceDirectory.Length;
                 }
                 else
                 {
                     System.IO.DirectoryInfo DirInf;
-                    DirInf = System.IO.Directory.CreateDirectory(newfilename.Text.Trim());
+                    DirInf = System.IO.Directory.CreateDirectory(outputPathTextBox.Text.Trim());
                 }
                 
                 // This stays true until the first file that fits no per-account layout. After that
@@ -51,7 +51,7 @@ namespace MBOXConverterWizard
                 {
                     try
                     {
-                        if (stopRequested)
+                        if (exportCancelled)
                             break;
 
                         // Each file decides on its own whether its folders start at the PST root,
@@ -139,9 +139,9 @@ namespace MBOXConverterWizard
                                         // newfilename.
                                         recoverMergeSkipNoPst = false;
 
-                                        personalStorage = PersonalStorage.Create(newfilename.Text.Trim(), FileFormatVersion.Unicode);
+                                        personalStorage = PersonalStorage.Create(outputPathTextBox.Text.Trim(), FileFormatVersion.Unicode);
 
-                                        personalStorage.Store.ChangeDisplayName(myFolderBrowserDialog.FileName);
+                                        personalStorage.Store.ChangeDisplayName(saveFileDialog.FileName);
 
                                         srcDirLength = strSourceDirectory.Length;
                                     }
@@ -210,7 +210,7 @@ namespace MBOXConverterWizard
                                     if (personalStorage != null)
                                         personalStorage.Dispose();
 
-                                    string newPstName = newfilename.Text.Substring(0, newfilename.Text.Length);
+                                    string newPstName = outputPathTextBox.Text.Substring(0, outputPathTextBox.Text.Length);
 
                                     newPstName = newPstName + Path.DirectorySeparatorChar + currentMBoxDBName + ".pst";
 
@@ -222,7 +222,7 @@ namespace MBOXConverterWizard
 
                                     personalStorage = PersonalStorage.Create(newPstName.Trim(), FileFormatVersion.Unicode);
 
-                                    strFFFF = myFolderBrowserDialog.FileName + Path.DirectorySeparatorChar + currentMBoxDBName;
+                                    strFFFF = saveFileDialog.FileName + Path.DirectorySeparatorChar + currentMBoxDBName;
                                     personalStorage.Store.ChangeDisplayName(strFFFF);
 
                                     currDBName = currentMBoxDBName;
@@ -447,7 +447,7 @@ namespace MBOXConverterWizard
                 
                 string statmessage = string.Empty;
 
-                if (stopRequested)
+                if (exportCancelled)
                 {
                     statmessage = "Recovered : ";
                 }
@@ -456,7 +456,7 @@ namespace MBOXConverterWizard
                     statmessage = "Merged : ";
                 }
 
-                string pstPath = newfilename.Text.Trim();
+                string pstPath = outputPathTextBox.Text.Trim();
 
                 // In per-account mode the reported path is the output folder name with ".pst"
                 // added. That is not one of the files actually written.
@@ -471,15 +471,15 @@ namespace MBOXConverterWizard
                 try
                 {
                     string strstatus = "Status: " + pstPath;
-                    lblStats(strstatus);
+                    WriteLogLine(strstatus);
 
-                    if (stopRequested)
+                    if (exportCancelled)
                     {
                         string strstatus1 = new string(new Char[] { '-', ' ' });
 
                         strstatus1 += "Recovered" + new string(new Char[] { ' ', '-', ' ' });
 
-                        lblStats(strstatus1);
+                        WriteLogLine(strstatus1);
                     }
                     else
                     {
@@ -487,7 +487,7 @@ namespace MBOXConverterWizard
 
                         strstatus1 += "Merged" + new string(new Char[] { ' ', '-', ' ' });
 
-                        lblStats(strstatus1);
+                        WriteLogLine(strstatus1);
                     }
                 } catch
                 {
@@ -497,19 +497,19 @@ namespace MBOXConverterWizard
 
                 // With no backslash in the output path, destinPath stays empty and the
                 // Directory.Exists check below keeps Explorer from opening.
-                int lastSlash = newfilename.Text.LastIndexOf('\\');
+                int lastSlash = outputPathTextBox.Text.LastIndexOf('\\');
 
                 if (lastSlash != -1)
                 {
                     if (createFolder.Checked)
                     {
-                        destinPath = newfilename.Text.Substring(0);
+                        destinPath = outputPathTextBox.Text.Substring(0);
                     }
                     else
                     {
                         // In single-file mode only the folder part is kept, up to and including
                         // the last backslash.
-                        destinPath = newfilename.Text.Substring(0);
+                        destinPath = outputPathTextBox.Text.Substring(0);
                         destinPath = destinPath.Remove(lastSlash + 1);
                     }
 
@@ -517,12 +517,12 @@ namespace MBOXConverterWizard
 
                 ResetControls();
 
-                DialogResult res = MainWindow.TopMostMessageBox.Show(statmessage, msgCaption);
+                DialogResult res = MainWindow.TopMostMessageBox.Show(statmessage, messageBoxTitle);
                 
-                if (requestTermination)
+                if (exportCancelled)
                 {
                     statmessage = "Process aborted !";
-                    DialogResult resp = MainWindow.TopMostMessageBox.Show(statmessage, msgCaption);
+                    DialogResult resp = MainWindow.TopMostMessageBox.Show(statmessage, messageBoxTitle);
                 }
 
                 // The log is opened only when a file named after logElapsedTime with ".txt"

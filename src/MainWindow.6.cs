@@ -29,7 +29,7 @@ namespace MBOXConverterWizard
 							// Checked before each file, so stopping takes effect between
 							// mailboxes; the file that is being read when the flag is set still
 							// runs to the end.
-							if(cb130790e99da5190ee70b1195ed2c30f == true) break;
+							if(exportCancelled == true) break;
 							
 							
 							bool rootfoldercreation = false;
@@ -40,7 +40,7 @@ namespace MBOXConverterWizard
 							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex].ToString()));
 							if(DFilePre == -1) //directory non readable
 							{
-								cleanup();
+								ResetControls();
 							}
 							else if(DFilePre == 1)	//profile directory
 							{
@@ -54,7 +54,7 @@ namespace MBOXConverterWizard
 							if(myindex != -1)	//found
 							{
 								itemSubject = srcMboxFiles[strMboxFileIndex].ToString().Substring(myindex+1);
-								c73a4e316f00906e031642282262192d9 = itemSubject;
+								currentMailboxName = itemSubject;
 							}
 		
 							String rootlocation = String.Empty;
@@ -87,7 +87,7 @@ namespace MBOXConverterWizard
 									// create it is swallowed here, and the CreateDirectory calls
 									// further down, which create parent directories too, raise it
 									// again.
-									tmproot = c32de840ecaec236b6c563040908f7dd0.Text + "\\" + "Thunderbird_-_Migration" + "\\" + rootlocation;
+									tmproot = outputPathTextBox.Text + "\\" + "Thunderbird_-_Migration" + "\\" + rootlocation;
 								
 									if( !Directory.Exists(tmproot) )
 									{					
@@ -99,7 +99,7 @@ namespace MBOXConverterWizard
 								}
 							}else
 							{
-								tmproot = c32de840ecaec236b6c563040908f7dd0.Text;
+								tmproot = outputPathTextBox.Text;
 							}
 							
 							
@@ -189,8 +189,8 @@ namespace MBOXConverterWizard
 								// Order matters: the output tree is moved first, and then the log
 								// is written to a path inside
 								// "Thunderbird_-_Migration\MigrationLogs".
-								string copysourcedirposition = c32de840ecaec236b6c563040908f7dd0.Text + "\\" + "Thunderbird_-_Migration";
-								string copytargetdirposition =  c32de840ecaec236b6c563040908f7dd0.Text + "\\" + "MigrationLogs";
+								string copysourcedirposition = outputPathTextBox.Text + "\\" + "Thunderbird_-_Migration";
+								string copytargetdirposition =  outputPathTextBox.Text + "\\" + "MigrationLogs";
 								FMove(copysourcedirposition,copytargetdirposition);
 							}
 							catch
@@ -204,15 +204,15 @@ namespace MBOXConverterWizard
 								string tmplocalDateTime = myDate.ToString("yyyy-MM-dd-HHmmss");
 								
 								string logfilename = "Thunderbird_-_Migration\\MigrationLogs\\migration_log_"+tmplocalDateTime+".txt";
-								string movelogfile = c32de840ecaec236b6c563040908f7dd0.Text.ToString()+"\\"+logfilename;
-								SaveMigrationLog(c32de840ecaec236b6c563040908f7dd0.Text.ToString(), movelogfile);
+								string movelogfile = outputPathTextBox.Text.ToString()+"\\"+logfilename;
+								SaveMigrationLog(outputPathTextBox.Text.ToString(), movelogfile);
 								
 							}catch
 							{}
 							
 							try
 							{							
-								string tmpfoldercleanup = c32de840ecaec236b6c563040908f7dd0.Text.ToString() + "\\" +@"WW9IlWR10vbrJazIUll0Xi3E69a2QGNn";
+								string tmpfoldercleanup = outputPathTextBox.Text.ToString() + "\\" +@"WW9IlWR10vbrJazIUll0Xi3E69a2QGNn";
 								SetProgressState(-2);
 								// Deletes the fixed-name working folder under the target together
 								// with everything inside it. If the folder is missing, the
@@ -228,36 +228,36 @@ namespace MBOXConverterWizard
 					
 					
 					String messageDone;
-					if(cb130790e99da5190ee70b1195ed2c30f == true)
+					if(exportCancelled == true)
 						messageDone = "Finish uploading mbox-file: ";
 					else
 						messageDone = "Finish uploading ";
-					messageDone += StringTable.Get(27837) + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+					messageDone += StringTable.Get(27837) + outputPathTextBox.Text.Trim();
 					
 					try
 					{
-						WriteLogEntry(StringTable.Get(27904) + c32de840ecaec236b6c563040908f7dd0.Text.Trim());
-						if(cb130790e99da5190ee70b1195ed2c30f == true)
-							WriteLogEntry(StringTable.Get(27943));
+						WriteLogLine(StringTable.Get(27904) + outputPathTextBox.Text.Trim());
+						if(exportCancelled == true)
+							WriteLogLine(StringTable.Get(27943));
 						else
-							WriteLogEntry(StringTable.Get(27998));
+							WriteLogLine(StringTable.Get(27998));
 					}
 					catch
 					{}
 					
-					String resultFolder = c32de840ecaec236b6c563040908f7dd0.Text;
+					String resultFolder = outputPathTextBox.Text;
 					// resultFolder is read from the text box before cleanup() runs, so the folder
 					// opened below is the one this run wrote to.
-					cleanup();
-					TopMostMessageBox.Show(messageDone, cdde1819e73736081df55ffd5c40e8316);
+					ResetControls();
+					TopMostMessageBox.Show(messageDone, messageBoxTitle);
 					
 					if(c1c9911d2a9cdf774dda39efcd07878eb == true)
 					{
 						messageDone = "Repeat process with another directory!";
-						DialogResult dlgRepeat = TopMostMessageBox.Show(messageDone, cdde1819e73736081df55ffd5c40e8316);						
+						DialogResult dlgRepeat = TopMostMessageBox.Show(messageDone, messageBoxTitle);						
 					}
 					
-					string logfile = ce3501d9692e179e5a56bbe66c011488d + StringTable.Get(3309);
+					string logfile = strSourceDirectory + StringTable.Get(3309);
 					if(File.Exists(logfile))
 						System.Diagnostics.Process.Start(StringTable.Get(28337), logfile);
 					if(Directory.Exists(resultFolder))
@@ -296,7 +296,7 @@ namespace MBOXConverterWizard
 						catch
 						{
 							MessageBoxButtons message_buttonUnlockFailed = MessageBoxButtons.OK;
-							DialogResult dlgUnlockFailed = MessageBox.Show(StringTable.Get(25827), cdde1819e73736081df55ffd5c40e8316, message_buttonUnlockFailed, MessageBoxIcon.Hand);
+							DialogResult dlgUnlockFailed = MessageBox.Show(StringTable.Get(25827), messageBoxTitle, message_buttonUnlockFailed, MessageBoxIcon.Hand);
 							return;
 						}
 						
@@ -306,11 +306,11 @@ namespace MBOXConverterWizard
 						_imap.Port = c0f679b90590a705ab07c9681b062e5dc;
 						
 						//Login
-						bool _connected = _imap.Connect(c9ac2c3ab01435868db821d44e04032a4);
+						bool _connected = _imap.Connect(serverNameTextBox.Text);
 						
 						if(_connected == true)
 						{
-							_success = _imap.Login(cc045c7102061582cfa57f39f8a0f7bb1, cef005777dea762e0c34098735e84c615);						
+							_success = _imap.Login(txtUserName.Text, txtPasswd.Text);						
 						}
 						if(_connected == false || _success == false)
 						{
@@ -320,41 +320,41 @@ namespace MBOXConverterWizard
 							// Provider codes 14 and 26 get a generic credentials hint and a help
 							// page, 15 an ICS business-mailbox note, and 27 a GMX settings note.
 							// Other codes show no message and only clean up.
-							if(c4284a3502f1252bfaf407dcc6759b5b9 == 14 || c4284a3502f1252bfaf407dcc6759b5b9 == 26)
+							if(FormatChoice == 14 || FormatChoice == 26)
 							{
 								String messageLoginFailed = "Connection to IMAP Server/Login failed! Please check your provided credentials...";
-								dlgLoginFailed = MessageBox.Show(messageLoginFailed, cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);						
+								dlgLoginFailed = MessageBox.Show(messageLoginFailed, messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 								System.Diagnostics.Process.Start(@"http://www.migration-help.example/technote?document=67");
 							}
-							else if(c4284a3502f1252bfaf407dcc6759b5b9 == 15)
+							else if(FormatChoice == 15)
 							{
-								dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);	
+								dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);	
 								System.Diagnostics.Process.Start(@"https://www.migration-help.example/doku.php?id=mbox-converter:mbox2ics:account");								
 							}																		
-							else if(c4284a3502f1252bfaf407dcc6759b5b9 == 27)
+							else if(FormatChoice == 27)
 							{ 
-								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);						
+								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 							}
 							
-							cleanup();
+							ResetControls();
 							return;
 						}
 						
 						//create missing folders
 						try
 						{
-							String FolderNameNew = c32de840ecaec236b6c563040908f7dd0.Text.ToString();
+							String FolderNameNew = outputPathTextBox.Text.ToString();
 							// Some servers only allow new folders below INBOX, so when the plain
 							// name is refused it is tried again with the "INBOX." prefix.
 							_success = _imap.CreateMailbox(FolderNameNew);
 							
 							if (!_success)
 							{
-								FolderNameNew="INBOX."+c32de840ecaec236b6c563040908f7dd0.Text.ToString();
+								FolderNameNew="INBOX."+outputPathTextBox.Text.ToString();
 								_success = _imap.CreateMailbox(FolderNameNew);
 								if(_success == true)
 								{
-									addText2Log ("Folder with rootlocation created: "+FolderNameNew);
+									WriteLogLine ("Folder with rootlocation created: "+FolderNameNew);
 					                                c29f2cf104196735f1efae925315465a7 = true;								                                				            					        
 								}
 							}
@@ -369,7 +369,7 @@ namespace MBOXConverterWizard
 								{
 									if(cc6da2a3b20b2e174f63219da7ed7749d.Checked == true)
 									{
-										bool dFileExists2= _imap.DeleteMailbox(c32de840ecaec236b6c563040908f7dd0.Text.ToString());
+										bool dFileExists2= _imap.DeleteMailbox(outputPathTextBox.Text.ToString());
 									}
 								}
 							}
@@ -388,24 +388,24 @@ namespace MBOXConverterWizard
 							DialogResult dlgLoginFailed;
 							MessageBoxButtons message_buttonLoginFailed = MessageBoxButtons.OK;
 								
-							if(c4284a3502f1252bfaf407dcc6759b5b9 == 14 || c4284a3502f1252bfaf407dcc6759b5b9 == 26)
+							if(FormatChoice == 14 || FormatChoice == 26)
 							{
 								String messageLoginFailed = "Connection to IMAP Server/Login failed! Please check your provided credentials...";
-								dlgLoginFailed = MessageBox.Show(messageLoginFailed, cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);							
+								dlgLoginFailed = MessageBox.Show(messageLoginFailed, messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);							
 								System.Diagnostics.Process.Start(@"http://www.migration-help.example/technote?document=67");
 							}
 								
-							else if(c4284a3502f1252bfaf407dcc6759b5b9 == 15) 
+							else if(FormatChoice == 15) 
 							{
-								dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);	
+								dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);	
 								System.Diagnostics.Process.Start(@"https://www.migration-help.example/doku.php?id=mbox-converter:mbox2ics:account");							
 							}		
-							else if(c4284a3502f1252bfaf407dcc6759b5b9 == 27)
+							else if(FormatChoice == 27)
 							{
-								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);								
+								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);								
 							}
 															
-							cleanup();
+							ResetControls();
 							return;						
 						}
 					}
@@ -413,7 +413,7 @@ namespace MBOXConverterWizard
 					{
 						try
 						{
-							_imap_aspose = new Aspose.Email.Clients.Imap.ImapClient(c9ac2c3ab01435868db821d44e04032a4, c0f679b90590a705ab07c9681b062e5dc, cc045c7102061582cfa57f39f8a0f7bb1, cef005777dea762e0c34098735e84c615);
+							_imap_aspose = new Aspose.Email.Clients.Imap.ImapClient(serverNameTextBox.Text, c0f679b90590a705ab07c9681b062e5dc, txtUserName.Text, txtPasswd.Text);
 							// The timeout is long so that uploads of large messages do not fail
 							// partway.
 							_imap_aspose.Timeout=400000;
@@ -423,23 +423,23 @@ namespace MBOXConverterWizard
 							DialogResult dlgLoginFailed;
 							MessageBoxButtons message_buttonLoginFailed = MessageBoxButtons.OK;
 							
-							if(c4284a3502f1252bfaf407dcc6759b5b9 == 14 || c4284a3502f1252bfaf407dcc6759b5b9 == 26)
+							if(FormatChoice == 14 || FormatChoice == 26)
 							{
 								String messageLoginFailed = "Connection to IMAP Server/Login failed! Please check your provided credentials...";
-								dlgLoginFailed = MessageBox.Show(messageLoginFailed, cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);						
+								dlgLoginFailed = MessageBox.Show(messageLoginFailed, messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 								System.Diagnostics.Process.Start(@"http://www.migration-help.example/technote?document=67");
 							}
-							else if(c4284a3502f1252bfaf407dcc6759b5b9 == 15)
+							else if(FormatChoice == 15)
 							{
-								dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);	
+								dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);	
 								System.Diagnostics.Process.Start(@"https://www.migration-help.example/doku.php?id=mbox-converter:mbox2ics:account");								
 							}																		
-							else if(c4284a3502f1252bfaf407dcc6759b5b9 == 27)
+							else if(FormatChoice == 27)
 							{ 
-								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);						
+								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 							}
 							
-							cleanup();
+							ResetControls();
 							return;
 						}
 						
@@ -448,7 +448,7 @@ namespace MBOXConverterWizard
 						{
 							if(cc6da2a3b20b2e174f63219da7ed7749d.Checked == true)
 							{
-								_imap_aspose.DeleteFolder(c32de840ecaec236b6c563040908f7dd0.Text.ToString());
+								_imap_aspose.DeleteFolder(outputPathTextBox.Text.ToString());
 							}
 						}
 						catch
@@ -463,7 +463,7 @@ namespace MBOXConverterWizard
 					{
 						try
 						{
-							if(cb130790e99da5190ee70b1195ed2c30f == true) break;
+							if(exportCancelled == true) break;
 							
 							
 							bool rootfoldercreation = false;
@@ -471,7 +471,7 @@ namespace MBOXConverterWizard
 							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex].ToString()));
 							if(DFilePre == -1) //directory non readable
 							{
-								cleanup();
+								ResetControls();
 							}
 							else if(DFilePre == 1)	//profile directory
 							{
@@ -512,7 +512,7 @@ namespace MBOXConverterWizard
 										shortFileName = shortFileName.Remove(0, shortFileName.Length - 40);
 										shortFileName = StringTable.Get(5351) + shortFileName;
 									}
-									c73a4e316f00906e031642282262192d9 = shortFileName;
+									currentMailboxName = shortFileName;
 								}
 								
 								// The separator that StringTable.Get(28688) returns is turned into
@@ -548,7 +548,7 @@ namespace MBOXConverterWizard
 							// rewrite, they go to the relative path straight from the account
 							// root.
 							if(cc6da2a3b20b2e174f63219da7ed7749d.Checked == false)
-								targetFolder = c32de840ecaec236b6c563040908f7dd0.Text.ToString() + StringTable.Get(25195) + imapFolderPath;
+								targetFolder = outputPathTextBox.Text.ToString() + StringTable.Get(25195) + imapFolderPath;
 							else
 								targetFolder = imapFolderPath;
 							
@@ -558,7 +558,7 @@ namespace MBOXConverterWizard
 								// failure above has already returned.
 								if(_success == true)
 								{
-									ca3eb36955816a8470d6c317aa9b72987 = srcMboxFiles[strMboxFileIndex].ToString();
+									strCurrentSourceFile = srcMboxFiles[strMboxFileIndex].ToString();
 									ReadFolderStructure(strMboxFileIndex, 21, null, targetFolder, srcFoldersList[strMboxFileIndex].ToString(), "", null, _imap, null, srcMboxFiles[strMboxFileIndex].ToString());
 								}
 								else
@@ -566,29 +566,29 @@ namespace MBOXConverterWizard
 									DialogResult dlgLoginFailed;
 									MessageBoxButtons message_buttonLoginFailed = MessageBoxButtons.OK;
 									
-									if(c4284a3502f1252bfaf407dcc6759b5b9 == 14 || c4284a3502f1252bfaf407dcc6759b5b9 == 26)
+									if(FormatChoice == 14 || FormatChoice == 26)
 									{
 										String messageLoginFailed = "Connection to IMAP Server/Login failed! Please check your provided credentials...";
-										dlgLoginFailed = MessageBox.Show(messageLoginFailed, cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);						
+										dlgLoginFailed = MessageBox.Show(messageLoginFailed, messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 										System.Diagnostics.Process.Start(@"http://www.migration-help.example/technote?document=67");
 									}
-									else if(c4284a3502f1252bfaf407dcc6759b5b9 == 15)
+									else if(FormatChoice == 15)
 									{
-										dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);	
+										dlgLoginFailed=MessageBox.Show("ICS Providers do NOT allow IMAP access unless ordered explicitely as a business mailbox! Please contact your administrator...", messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);	
 										System.Diagnostics.Process.Start(@"https://www.migration-help.example/doku.php?id=mbox-converter:mbox2ics:account");								
 									}																		
-									else if(c4284a3502f1252bfaf407dcc6759b5b9 == 27)
+									else if(FormatChoice == 27)
 									{ 
-										dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , cdde1819e73736081df55ffd5c40e8316 , message_buttonLoginFailed, MessageBoxIcon.Warning);						
+										dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 									}
 									
-									cleanup();
+									ResetControls();
 									return;
 								}
 							}
 							else
 							{
-								ca3eb36955816a8470d6c317aa9b72987 = srcMboxFiles[strMboxFileIndex].ToString();
+								strCurrentSourceFile = srcMboxFiles[strMboxFileIndex].ToString();
 								ReadFolderStructure(strMboxFileIndex, 21, null, targetFolder, srcFoldersList[strMboxFileIndex].ToString(), "", _imap_aspose, null, null, srcMboxFiles[strMboxFileIndex].ToString());
 							}
 						}
@@ -597,7 +597,7 @@ namespace MBOXConverterWizard
 							// Unlike the local conversion, an error on one mailbox here stops the
 							// whole upload.
 							MessageBox.Show(exc.Message);
-							cleanup();
+							ResetControls();
 							return;
 						}
 					}
@@ -622,31 +622,31 @@ namespace MBOXConverterWizard
 					}
 					
 					String messageDone;
-					if(cb130790e99da5190ee70b1195ed2c30f == true)
+					if(exportCancelled == true)
 						messageDone = "Finish uploading mbox-file: ";
 					else
 						messageDone = "Finish uploading ";
 						
-					String imapFolder = c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+					String imapFolder = outputPathTextBox.Text.Trim();
 					messageDone += "\nIMAP folder: "+ imapFolder;
 	
-					cleanup();
-					TopMostMessageBox.Show(messageDone, cdde1819e73736081df55ffd5c40e8316);
+					ResetControls();
+					TopMostMessageBox.Show(messageDone, messageBoxTitle);
 					
 					if(c1c9911d2a9cdf774dda39efcd07878eb == true)
 					{
 						messageDone = "Repeat process with another directory!";
-						DialogResult dlgRepeat = TopMostMessageBox.Show(messageDone, cdde1819e73736081df55ffd5c40e8316);						
+						DialogResult dlgRepeat = TopMostMessageBox.Show(messageDone, messageBoxTitle);						
 					}	
 					
-					string logfile = ce3501d9692e179e5a56bbe66c011488d + StringTable.Get(3309);
+					string logfile = strSourceDirectory + StringTable.Get(3309);
 					if(File.Exists(logfile))
 						System.Diagnostics.Process.Start(StringTable.Get(28337), logfile);
 				}
 		                catch (Exception exc)
 				{
 					System.Windows.Forms.DialogResult dlgPop3Login = MessageBox.Show(exc.Message);
-					cleanup();
+					ResetControls();
 				}
 			}
 

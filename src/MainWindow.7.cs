@@ -25,7 +25,7 @@ namespace MBOXConverterWizard
                     MappedData = null;
                 }
 
-                SetProgressText("Reading source mail data.", false);
+                SwitchLogString("Reading source mail data.", false);
                 MappedData = ReadMailDataFromSource(SourceFilePath, false, true);
                 if (MappedData == null)
                 {
@@ -157,13 +157,13 @@ namespace MBOXConverterWizard
                 int r = 1;
                 while (r < MappedData.Rows.Count)
                 {
-                    if (ExportCanceled)
+                    if (exportCancelled)
                     {
                         break;
                     }
 
                     string ProgressText = "Source Email Extracted " + (r.ToString() + " / " + MappedData.Rows.Count) + " - please wait...";
-                    SetProgressText(ProgressText, false);
+                    SwitchLogString(ProgressText, false);
 
                     if (ShowFirst25Rows)
                     {
@@ -278,7 +278,7 @@ namespace MBOXConverterWizard
                     r++;
                 }
 
-                SetProgressText("Saving converted mail data.", false);
+                SwitchLogString("Saving converted mail data.", false);
 
                 // Encoding.Default is the system ANSI code page, so characters outside it may not
                 // survive.
@@ -300,7 +300,7 @@ namespace MBOXConverterWizard
 
             // The cancel flag is cleared only on success; a canceled run still writes the records
             // gathered so far.
-            ExportCanceled = false;
+            exportCancelled = false;
             return true;
         }
 
@@ -312,7 +312,7 @@ namespace MBOXConverterWizard
                 FileStream fs = null;
                 // The log sits beside the source path; a missing file is created, otherwise lines
                 // are appended, and any failure is ignored.
-                string LogFilePath = SourcePath + "\\conversion.log";
+                string LogFilePath = strSourceDirectory + "\\conversion.log";
                 FileInfo fi = new FileInfo(LogFilePath);
                 if (!fi.Exists)
                 {

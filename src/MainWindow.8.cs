@@ -3,8 +3,6 @@ using Aspose.Email.Clients.Exchange;
 using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Mapi;
 using Chilkat;
-using Domino;
-using Aspose.Pdf;
 using Aspose.Email;
 using Microsoft.Win32;
 using Microsoft.Identity.Client;
@@ -77,7 +75,7 @@ namespace MBOXConverterWizard
 		/// </summary>
 		public bool ConnectDB(string strDBPath, ref StreamWriter FinalStream)
 		{
-			logMessage("Exporting Database: ", true);
+			SwitchLogString("Exporting Database: ", true);
 
 			intCurrentMessage = 0;
 			SQLiteConnection conn = null;
@@ -286,7 +284,7 @@ namespace MBOXConverterWizard
 						if (FinalStream != null)
 						{
 							string sTag = "<type>Converted Email</type><tag>" + (intCurrentMessage + 1);
-							logMessage(sTag, true);
+							SwitchLogString(sTag, true);
 							intCurrentMessage++;
 
 							string sMessageData = string.Empty;

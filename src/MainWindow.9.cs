@@ -26,7 +26,7 @@ public partial class MainWindow : Form
 					// When this flag is set, the loop converts nothing and only the final
 					// messages, log and Explorer windows follow. The same flag chooses between
 					// "Mail" and "Folder" in the completion text.
-					if (!cb130790e99da5190ee70b1195ed2c30f) {
+					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
 						// CheckMboxFile decides how the mailbox's own folder is handled: -1 clears
 						// the cache database before continuing, 1 sets copy-folders-only so the
@@ -35,7 +35,7 @@ public partial class MainWindow : Form
 						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
 						if (checkResult == -1)
 						{
-							DeleteCacheDB();
+							ResetControls();
 						}
 						else {
 							if (checkResult == 1)
@@ -51,7 +51,7 @@ public partial class MainWindow : Form
 						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
 						if (chCharacters != -1) {
 							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
-							c73a4e316f00906e031642282262192d9 = subDirectory;
+							currentMailboxName = subDirectory;
 							chCharacters = subDirectory.ToString().LastIndexOf('.');
 							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
 						}
@@ -73,14 +73,14 @@ public partial class MainWindow : Form
 							// continues and any later CreateDirectory under it recreates the
 							// missing parents.
 							try {
-								subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text + "\\" + subDirectory2;
+								subDirectory2 = outputPathTextBox.Text + "\\" + subDirectory2;
 								if (!Directory.Exists(subDirectory2)) {
 									DirectoryInfo info = Directory.CreateDirectory(subDirectory2);
 								}
 							}
 							catch {}
 						}
-						else subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text;
+						else subDirectory2 = outputPathTextBox.Text;
 						// Relative path of this mailbox under the source root; the +1 skips the
 						// separator, so every entry in srcMboxFiles must start with
 						// strSourceDirectory or Substring throws and the per-file catch silently
@@ -150,35 +150,35 @@ public partial class MainWindow : Form
 				catch {}
 			}
 			string strMessage2;
-			if (cb130790e99da5190ee70b1195ed2c30f) strMessage2 = "Mail Migration Process Completed";
+			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
 			else strMessage2 = "Folder Migration Process Completed";
-			strMessage2 += "\n\n" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+			strMessage2 += "\n\n" + outputPathTextBox.Text.Trim();
 			try {
 				// The destination path is joined directly onto the log name with no separator, and
 				// that string is written as a log entry rather than used as a file path.
-				string strFile = ".\\MigrationLog\\ThunderbirdMigrationLog.txt" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-				WriteToLog(strFile);
-				if (cb130790e99da5190ee70b1195ed2c30f)
-					WriteToLog("Mail Migration Process Completed");
+				string strFile = ".\\MigrationLog\\ThunderbirdMigrationLog.txt" + outputPathTextBox.Text.Trim();
+				WriteLogLine(strFile);
+				if (exportCancelled)
+					WriteLogLine("Mail Migration Process Completed");
 				else
-					WriteToLog("Folder Migration Process Completed");
+					WriteLogLine("Folder Migration Process Completed");
 			}
 			catch {}
-			string strDestFile = c32de840ecaec236b6c563040908f7dd0.Text;
+			string strDestFile = outputPathTextBox.Text;
 			// Clears the cache database once at the end, after every mailbox, even when no
 			// per-file check requested it.
-			DeleteCacheDB();
-			DialogResult result = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+			ResetControls();
+			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			// This flag is set elsewhere when folder names were changed during migration. The
 			// second box then tells the user that the name mapping is in the error log.
 			if (c1c9911d2a9cdf774dda39efcd07878eb)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
-				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			}
 			// The log is opened only if it exists, so a run that wrote nothing opens no window.
 			// The destination folder is opened afterwards, only if it still exists.
-			string strLog = ce3501d9692e179e5a56bbe66c011488d + "ThunderbirdMigrationLog.log";
+			string strLog = strSourceDirectory + "ThunderbirdMigrationLog.log";
 			if (File.Exists(strLog))
 				Process.Start("Explorer.exe", strLog);
 			if (System.IO.Directory.Exists(strDestFile))
@@ -203,12 +203,12 @@ public partial class MainWindow : Form
 			{
 				try
 				{
-					if (!cb130790e99da5190ee70b1195ed2c30f) {
+					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
 						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
 						if (checkResult == -1)
 						{
-							DeleteCacheDB();
+							ResetControls();
 						}
 						else {
 							if (checkResult == 1)
@@ -220,7 +220,7 @@ public partial class MainWindow : Form
 						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
 						if (chCharacters != -1) {
 							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
-							c73a4e316f00906e031642282262192d9 = subDirectory;
+							currentMailboxName = subDirectory;
 							chCharacters = subDirectory.ToString().LastIndexOf('.');
 							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
 						}
@@ -235,13 +235,13 @@ public partial class MainWindow : Form
 							}
 							subDirectory2 = firstDir;
 							try {
-								subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text + "\\" + subDirectory2;
+								subDirectory2 = outputPathTextBox.Text + "\\" + subDirectory2;
 								if (!Directory.Exists(subDirectory2))
 									Directory.CreateDirectory(subDirectory2);
 							}
 							catch {}
 						}
-						else subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text;
+						else subDirectory2 = outputPathTextBox.Text;
 						string strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
 						if (strFolders.Length > 4) {
 							string lastFourchars = strFolders.Substring(strFolders.Length - 4, 4);
@@ -288,27 +288,27 @@ public partial class MainWindow : Form
 				catch {}
 			}
 			string strMessage2;
-			if (cb130790e99da5190ee70b1195ed2c30f) strMessage2 = "Mail Migration Process Completed";
+			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
 			else strMessage2 = "Folder Migration Process Completed";
-			strMessage2 += "\n\n" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+			strMessage2 += "\n\n" + outputPathTextBox.Text.Trim();
 			try {
-				string strFile = ".\\MigrationLog\\AppleMailMigrationLog.txt" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-				WriteToLog(strFile);
-				if (cb130790e99da5190ee70b1195ed2c30f)
-					WriteToLog("Mail Migration Process Completed");
+				string strFile = ".\\MigrationLog\\AppleMailMigrationLog.txt" + outputPathTextBox.Text.Trim();
+				WriteLogLine(strFile);
+				if (exportCancelled)
+					WriteLogLine("Mail Migration Process Completed");
 				else
-					WriteToLog("Folder Migration Process Completed");
+					WriteLogLine("Folder Migration Process Completed");
 			}
 			catch {}
-			string strDestFile = c32de840ecaec236b6c563040908f7dd0.Text;
-			DeleteCacheDB();
-			DialogResult result = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+			string strDestFile = outputPathTextBox.Text;
+			ResetControls();
+			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			if (c1c9911d2a9cdf774dda39efcd07878eb)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
-				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			}
-			string strLog = ce3501d9692e179e5a56bbe66c011488d + "AppleMailMigrationLog.log";
+			string strLog = strSourceDirectory + "AppleMailMigrationLog.log";
 			if (File.Exists(strLog))
 			{
 				Process procLog = Process.Start("Explorer.exe", strLog);
@@ -332,12 +332,12 @@ public partial class MainWindow : Form
 			{
 				try
 				{
-					if (!cb130790e99da5190ee70b1195ed2c30f) {
+					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
 						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
 						if (checkResult == -1)
 						{
-							DeleteCacheDB();
+							ResetControls();
 						}
 						else {
 							if (checkResult == 1)
@@ -349,7 +349,7 @@ public partial class MainWindow : Form
 						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
 						if (chCharacters != -1) {
 							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
-							c73a4e316f00906e031642282262192d9 = subDirectory;
+							currentMailboxName = subDirectory;
 							chCharacters = subDirectory.ToString().LastIndexOf('.');
 							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
 						}
@@ -364,13 +364,13 @@ public partial class MainWindow : Form
 							}
 							subDirectory2 = firstDir;
 							try {
-								subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text + "\\" + subDirectory2;
+								subDirectory2 = outputPathTextBox.Text + "\\" + subDirectory2;
 								if (!Directory.Exists(subDirectory2))
 									Directory.CreateDirectory(subDirectory2);
 							}
 							catch {}
 						}
-						else subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text;
+						else subDirectory2 = outputPathTextBox.Text;
 						string strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
 						if (strFolders.Length > 4) {
 							string lastFourchars = strFolders.Substring(strFolders.Length - 4, 4);
@@ -414,27 +414,27 @@ public partial class MainWindow : Form
 				catch {}
 			}
 			string strMessage2;
-			if (cb130790e99da5190ee70b1195ed2c30f) strMessage2 = "Mail Migration Process Completed";
+			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
 			else strMessage2 = "Folder Migration Process Completed";
-			strMessage2 += "\n\n" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+			strMessage2 += "\n\n" + outputPathTextBox.Text.Trim();
 			try {
-				string strFile = ".\\MigrationLog\\SeaMonkeyMigrationLog.txt" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-				WriteToLog(strFile);
-				if (cb130790e99da5190ee70b1195ed2c30f)
-					WriteToLog("Mail Migration Process Completed");
+				string strFile = ".\\MigrationLog\\SeaMonkeyMigrationLog.txt" + outputPathTextBox.Text.Trim();
+				WriteLogLine(strFile);
+				if (exportCancelled)
+					WriteLogLine("Mail Migration Process Completed");
 				else
-					WriteToLog("Folder Migration Process Completed");
+					WriteLogLine("Folder Migration Process Completed");
 			}
 			catch {}
-			string strDestFile = c32de840ecaec236b6c563040908f7dd0.Text;
-			DeleteCacheDB();
-			DialogResult result = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+			string strDestFile = outputPathTextBox.Text;
+			ResetControls();
+			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			if (c1c9911d2a9cdf774dda39efcd07878eb)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
-				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			}
-			string strLog = ce3501d9692e179e5a56bbe66c011488d + "SeaMonkeyMigrationLog.log";
+			string strLog = strSourceDirectory + "SeaMonkeyMigrationLog.log";
 			if (File.Exists(strLog))
 			{
 				Process procLog = Process.Start("Explorer.exe", strLog);
@@ -459,12 +459,12 @@ public partial class MainWindow : Form
 			{
 				try
 				{
-					if (!cb130790e99da5190ee70b1195ed2c30f) {
+					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
 						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
 						if (checkResult == -1)
 						{
-							DeleteCacheDB();
+							ResetControls();
 						}
 						else {
 							if (checkResult == 1)
@@ -476,7 +476,7 @@ public partial class MainWindow : Form
 						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
 						if (chCharacters != -1) {
 							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
-							c73a4e316f00906e031642282262192d9 = subDirectory;
+							currentMailboxName = subDirectory;
 							chCharacters = subDirectory.ToString().LastIndexOf('.');
 							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
 						}
@@ -491,13 +491,13 @@ public partial class MainWindow : Form
 							}
 							subDirectory2 = firstDir;
 							try {
-								subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text + "\\" + subDirectory2;
+								subDirectory2 = outputPathTextBox.Text + "\\" + subDirectory2;
 								if (!Directory.Exists(subDirectory2))
 									Directory.CreateDirectory(subDirectory2);
 							}
 							catch {}
 						}
-						else subDirectory2 = c32de840ecaec236b6c563040908f7dd0.Text;
+						else subDirectory2 = outputPathTextBox.Text;
 						string strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
 						if (strFolders.Length > 4) {
 							string lastFourchars = strFolders.Substring(strFolders.Length - 4, 4);
@@ -538,27 +538,27 @@ public partial class MainWindow : Form
 				catch {}
 			}
 			string strMessage2;
-			if (cb130790e99da5190ee70b1195ed2c30f) strMessage2 = "Mail Migration Process Completed";
+			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
 			else strMessage2 = "Folder Migration Process Completed";
-			strMessage2 += "\n\n" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
+			strMessage2 += "\n\n" + outputPathTextBox.Text.Trim();
 			try {
-				string strFile = ".\\MigrationLog\\MboxMigrationLog.txt" + c32de840ecaec236b6c563040908f7dd0.Text.Trim();
-				WriteToLog(strFile);
-				if (cb130790e99da5190ee70b1195ed2c30f)
-					WriteToLog("Mail Migration Process Completed");
+				string strFile = ".\\MigrationLog\\MboxMigrationLog.txt" + outputPathTextBox.Text.Trim();
+				WriteLogLine(strFile);
+				if (exportCancelled)
+					WriteLogLine("Mail Migration Process Completed");
 				else
-					WriteToLog("Folder Migration Process Completed");
+					WriteLogLine("Folder Migration Process Completed");
 			}
 			catch {}
-			string strDestFile = c32de840ecaec236b6c563040908f7dd0.Text;
-			DeleteCacheDB();
-			TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+			string strDestFile = outputPathTextBox.Text;
+			ResetControls();
+			TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			if (c1c9911d2a9cdf774dda39efcd07878eb)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
-				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, cdde1819e73736081df55ffd5c40e8316);
+				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			}
-			string strLog = ce3501d9692e179e5a56bbe66c011488d + "MboxMigrationLog.log";
+			string strLog = strSourceDirectory + "MboxMigrationLog.log";
 			if (File.Exists(strLog))
 				Process.Start("Explorer.exe", strLog);
 			if (System.IO.Directory.Exists(strDestFile))

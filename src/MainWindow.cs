@@ -514,7 +514,7 @@ namespace MBOXConverterWizard
                         {
                             string message = "Please Is there Mail Client configured on your system (Please Check  Microsoft Outlook or Apple MAC Email Client)?";
                             System.Windows.Forms.MessageBoxButtons buts = System.Windows.Forms.MessageBoxButtons.OK;
-                            DialogResult result2 = System.Windows.Forms.MessageBox.Show(message, errorCaption, buts, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                            DialogResult result2 = System.Windows.Forms.MessageBox.Show(message, messageBoxTitle, buts, System.Windows.Forms.MessageBoxIcon.Exclamation);
                             return;
                         }
                         string pLID = string.Empty;
@@ -567,7 +567,7 @@ namespace MBOXConverterWizard
                         {
                             string message = "Please Check Mail Client configured on your system (Please Check  Microsoft Outlook or Apple MAC Client)? ";
                             System.Windows.Forms.MessageBoxButtons buts = System.Windows.Forms.MessageBoxButtons.OK;
-                            DialogResult result2 = System.Windows.Forms.MessageBox.Show(message, errorCaption, buts, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                            DialogResult result2 = System.Windows.Forms.MessageBox.Show(message, messageBoxTitle, buts, System.Windows.Forms.MessageBoxIcon.Exclamation);
                         }
                     }
                     else
