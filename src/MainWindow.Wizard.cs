@@ -140,7 +140,9 @@ namespace MBOXConverterWizard
             scanButton.Enabled = false;
             Thread scan = new Thread(() =>
             {
-                FillTreeView1(strSourceDirectory, null);
+                treeView1.Invoke(new Add(Add1), new object[] { null, sourceFolderName, 21, 21 });
+                addedTreeNode.Tag = strSourceDirectory;
+                FillTreeView1(strSourceDirectory, addedTreeNode);
                 BeginInvoke(new MethodInvoker(() =>
                 {
                     CollectMailboxFiles(treeView1.Nodes);

@@ -17,20 +17,19 @@ namespace MBOXConverterWizard.Tests
     /// </summary>
     public sealed class WizardHarness : IDisposable
     {
-        private static readonly Thread uiThread;
         private static Control marshal;
         public readonly MainWindow Window;
         public readonly List<string> Shown = new List<string>();
         public readonly string Root;
 
-        static WizardHarness()
+        private static void StartUiThread()
         {
             ManualResetEvent ready = new ManualResetEvent(false);
-            uiThread = new Thread(() =>
+            Control control = null;
+            Thread uiThread = new Thread(() =>
             {
-                marshal = new Control();
-                marshal.CreateControl();
-                IntPtr handle = marshal.Handle;
+                control = new Control();
+                IntPtr handle = control.Handle;
                 ready.Set();
                 Application.Run();
             });
@@ -38,10 +37,13 @@ namespace MBOXConverterWizard.Tests
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.Start();
             ready.WaitOne();
+            marshal = control;
         }
 
         public WizardHarness()
         {
+            if (marshal == null)
+                StartUiThread();
             Root = Path.Combine(Path.GetTempPath(), "wizard-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Root);
             Window = Ui(() => { MainWindow w = new MainWindow(); w.Show(); return w; });
@@ -121,7 +123,8 @@ namespace MBOXConverterWizard.Tests
             int closed = 0;
             foreach (Form form in MessageBoxes())
             {
-                string text = string.Join(" ", AllControls(form).Select(c => c.Text).Concat(new[] { form.Text }));
+                FieldInfo textField = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                string text = form.Text + ": " + (textField == null ? "" : textField.GetValue(form));
                 lock (Shown)
                     Shown.Add(text);
                 try
@@ -139,16 +142,6 @@ namespace MBOXConverterWizard.Tests
         public static List<Form> MessageBoxes()
         {
             return Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox) && f.Visible).ToList();
-        }
-
-        public static IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control d in AllControls(c))
-                    yield return d;
-            }
         }
 
         public static void WaitFor(Func<bool> condition, int seconds)
