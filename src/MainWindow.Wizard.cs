@@ -146,6 +146,7 @@ namespace MBOXConverterWizard
                 BeginInvoke(new MethodInvoker(() =>
                 {
                     CollectMailboxFiles(treeView1.Nodes);
+                    treeView1.ExpandAll();
                     lbStatus.Text = srcMboxFiles.Count + " mailboxes found.";
                     scanButton.Enabled = true;
                     CancelButton_Click(formatComboBox, EventArgs.Empty);
