@@ -155,7 +155,7 @@ namespace MBOXConverterWizard
 
                                 if (!usedMailboxFlag)
                                 {
-                                    int sourceFileName1 = srcMboxFiles[bv].ToString().IndexOf(Path.DirectorySeparatorChar, sourceFileName);
+                                    int sourceFileName1 = srcMboxFiles[bv].ToString().IndexOf('\\', sourceFileName);
 
                                     if (sourceFileName1 != -1)
                                     {

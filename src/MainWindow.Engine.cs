@@ -135,6 +135,7 @@ namespace MBOXConverterWizard
         {
             string name = string.IsNullOrEmpty(subject) ? "No Subject" : subject;
             checkNameOfItem(ref name);
+            name = name.Replace('\\', '_');
             if (name.Length > 100)
                 name = name.Substring(0, 100);
             Directory.CreateDirectory(folder);

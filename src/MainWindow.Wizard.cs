@@ -347,11 +347,12 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// Replaces the characters that a folder or file name cannot hold.
+        /// Replaces the characters that a folder or file name cannot hold. The backslash stays:
+        /// CommitModel passes a folder path through here and splits it at the backslashes after.
         /// </summary>
         private void checkNameOfItem(ref string name)
         {
-            foreach (char c in "\\/:*?\"<>|\t\r\n")
+            foreach (char c in "/:*?\"<>|\t\r\n")
                 name = name.Replace(c, '_');
             name = name.Trim().TrimEnd('.');
         }
