@@ -22,7 +22,7 @@ namespace MBOXConverterWizard.Tests
                 Dictionary<string, string> store = ReadStore(pst);
                 Assert.Contains("DisplayName: Mail\n", store["store.txt"]);
                 Assert.Equal(new[] { "Mail/", "Mail/Inbox.sbd/", "Mail/Inbox.sbd/Work/", "Mail/Inbox/" }, Folders(store));
-Assert.Equal(2, store.Keys.Count(k => k.StartsWith("Mail/Inbox/") && k.EndsWith(".eml")));
+                Assert.Equal(2, store.Keys.Count(k => k.StartsWith("Mail/Inbox/") && k.EndsWith(".eml")));
                 Assert.Contains("Subject: Report", store["Mail/Inbox.sbd/Work/Report.eml"]);
                 Assert.Contains("Merged : ", string.Join("\n", w.Shown));
             }
