@@ -1,8 +1,8 @@
 // Stand-in for Aspose.Email (paid licence, not to be had): the mbox reader and writer of
 // Aspose.Email.Storage.Mbox that src/ and the conversion engine use. Written from the callers
-// only. Reads and writes mboxrd: a "From sender date" line starts each message, and a body line
-// that matches ^>*From  gets one more '>' when written and loses one when read. The MIME part
-// of each message hands on to MimeKit.
+// only. Reads and writes mboxrd: a "From sender date" line (the first, or one after a blank
+// line) starts each message, and a body line that matches ^>*From  gets one more '>' when
+// written and loses one when read. The MIME part of each message hands on to MimeKit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,14 +68,18 @@ namespace Aspose.Email.Storage.Mbox
             var content = new MemoryStream();
             var body = new List<byte[]>();
             byte[] next;
+            bool afterBlank = false;
             while ((next = lines.ReadLine()) != null)
             {
-                if (MboxFormat.IsSeparator(next))
+                // Only a "From " line after a blank line starts the next message, so an unquoted
+                // "From " line inside a body (mboxo sources) stays in its message.
+                if (afterBlank && MboxFormat.IsSeparator(next))
                 {
                     pendingSeparator = next;
                     break;
                 }
                 body.Add(next);
+                afterBlank = MboxFormat.IsBlank(next);
             }
             // The blank line that ends each message in the mbox is not part of the message.
             if (body.Count > 0 && MboxFormat.IsBlank(body[body.Count - 1]))
@@ -112,10 +116,14 @@ namespace Aspose.Email.Storage.Mbox
         {
             var reader = new MboxLineReader(input);
             int count = 0;
+            bool afterBlank = true;
             byte[] line;
             while ((line = reader.ReadLine()) != null)
-                if (MboxFormat.IsSeparator(line))
+            {
+                if (afterBlank && MboxFormat.IsSeparator(line))
                     count++;
+                afterBlank = MboxFormat.IsBlank(line);
+            }
             return count;
         }
 

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Aspose.Email;
+using Aspose.Email.Storage.Mbox;
+using Xunit;
+
+namespace MBOXConverterWizard.Tests
+{
+    public class MboxTests
+    {
+        /// <summary>The messages of a written mbox file, read back.</summary>
+        private static List<MailMessage> ReadBack(string path)
+        {
+            Assert.True(File.Exists(path), "missing " + path);
+            List<MailMessage> messages = new List<MailMessage>();
+            using (MboxrdStorageReader reader = new MboxrdStorageReader(path))
+            {
+                MailMessage msg;
+                while ((msg = reader.ReadNextMessage()) != null)
+                    messages.Add(msg);
+            }
+            return messages;
+        }
+
+        /// <summary>Inbox and Work of the sample, each read back from its own file.</summary>
+        private static void CheckMailboxes(string inboxFile, string workFile)
+        {
+            List<MailMessage> inbox = ReadBack(inboxFile);
+            Assert.Equal(new[] { "Hello Bob", Sample.NonAsciiSubject }, inbox.Select(m => m.Subject));
+            Assert.Contains("\nFrom here on a quoted line", inbox[0].Body.Replace("\r\n", "\n"));
+            Assert.Contains("\n>From here on a quoted line", File.ReadAllText(inboxFile));
+            List<MailMessage> work = ReadBack(workFile);
+            Assert.Equal("Report", work.Single().Subject);
+            Assert.Equal("report.txt", work[0].Attachments.Single().Name);
+            using (StreamReader attached = new StreamReader(work[0].Attachments[0].ContentStream))
+                Assert.Equal("attached figures", attached.ReadToEnd().Trim());
+        }
+
+        [Theory]
+        [InlineData(7)]
+        [InlineData(8)]
+        [InlineData(9)]
+        [InlineData(10)]
+        public void MailClientFoldersHoldOneMboxAMailbox(int format)
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                w.Scan(Sample.Create(w.Root));
+                string output = Path.Combine(w.Root, "out");
+                w.Choose(format, output);
+                w.Convert();
+                string mail = Path.Combine(output, "Mail");
+                CheckMailboxes(Path.Combine(mail, "Inbox", "Inbox.mbox"), Path.Combine(mail, "Inbox.sbd", "Work", "Work.mbox"));
+            }
+        }
+
+        [Fact]
+        public void AppleMailWritesIntoTheMailProfile()
+        {
+            string apple = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer");
+            bool existed = Directory.Exists(apple);
+            string profile = Path.Combine(apple, "Preferences", "TestMailProfile");
+            Directory.CreateDirectory(profile);
+            try
+            {
+                using (WizardHarness w = new WizardHarness())
+                {
+                    w.Scan(Sample.Create(w.Root));
+                    w.Choose(22);
+                    w.Convert();
+                    string mail = Path.Combine(profile, "Accounts", "Mail");
+                    CheckMailboxes(Path.Combine(mail, "Inbox", "Inbox.mbox"), Path.Combine(mail, "Inbox.sbd", "Work", "Work.mbox"));
+                }
+            }
+            finally
+            {
+                Directory.Delete(existed ? profile : apple, true);
+            }
+        }
+
+        [Fact]
+        public void SingleMboxHoldsAllMessagesAndASecondRunStartsANewFile()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                w.Scan(Sample.Create(w.Root));
+                string output = Path.Combine(w.Root, "out");
+                w.Choose(11, output);
+                w.Convert();
+                string single = Path.Combine(output, "Mail.mbox");
+                File.AppendAllText(single, Sample.Message("old@example.com", "bob@example.com", "Stale", "Mon, 02 Mar 2020 10:00:00 +0000", "left over"));
+                w.Convert();
+                List<MailMessage> all = ReadBack(single);
+                Assert.Equal(new[] { "Hello Bob", Sample.NonAsciiSubject, "Report" }, all.Select(m => m.Subject));
+                Assert.Single(all[2].Attachments);
+            }
+        }
+
+        [Fact]
+        public void ThunderbirdTreeHasAFileAndAnSbdFolderPerLevel()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                w.Scan(Sample.Create(w.Root));
+                string output = Path.Combine(w.Root, "out");
+                w.Choose(12, output);
+                w.Convert();
+                Assert.True(File.Exists(Path.Combine(output, "Mail")));
+                string sbd = Path.Combine(output, "Mail.sbd");
+                Assert.True(Directory.Exists(Path.Combine(sbd, "Inbox.sbd", "Work.sbd")));
+                CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
+            }
+        }
+    }
+}
