@@ -78,7 +78,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
 {
     public interface IEWSClient : IDisposable
     {
-        /// <summary>True: folder names given to FolderExists/CreateFolder are paths split at '/'.</summary>
+        /// <summary>Folder names given to FolderExists/CreateFolder are paths split at '/' when true, at '\\' when false.</summary>
         bool UseSlashAsFolderSeparator { get; set; }
 
         /// <summary>The mailbox of that user (the signed-in or impersonated user when empty), created on first use.</summary>
@@ -305,9 +305,8 @@ namespace Aspose.Email.Clients.Exchange.WebService
         {
             if (string.IsNullOrEmpty(folderName))
                 return new string[0];
-            if (!UseSlashAsFolderSeparator)
-                return new[] { folderName };
-            return folderName.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            // Exchange's folder separator is '\\'; UseSlashAsFolderSeparator makes it '/'.
+            return folderName.Split(new[] { UseSlashAsFolderSeparator ? '/' : '\\' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         static ExchangeFolderInfo Info(string path)

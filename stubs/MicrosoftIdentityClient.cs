@@ -37,11 +37,10 @@ namespace Microsoft.Identity.Client
             this.clientId = clientId;
         }
 
+        /// <summary>Any client id is taken (the caller passes the user box, which may be empty).</summary>
         public static PublicClientApplicationBuilder Create(string clientId)
         {
-            if (string.IsNullOrEmpty(clientId))
-                throw new ArgumentException("No client id was given.", "clientId");
-            return new PublicClientApplicationBuilder(clientId);
+            return new PublicClientApplicationBuilder(clientId ?? string.Empty);
         }
 
         public IPublicClientApplication Build()
