@@ -79,8 +79,7 @@ namespace MBOXConverterWizard.Tests
                 w.Scan(source);
                 // The mailbox becomes a pipe, so the conversion waits in it until the test writes.
                 string inbox = Path.Combine(source, "Inbox");
-                string text = File.ReadAllText(inbox);
-                File.Delete(inbox);
+                File.Move(inbox, inbox + ".mbox");
                 System.Diagnostics.Process.Start("mkfifo", inbox).WaitForExit();
                 w.Choose(25, Path.Combine(w.Root, "out"));
                 Thread worker = WizardHarness.Ui(() =>
@@ -94,7 +93,8 @@ namespace MBOXConverterWizard.Tests
                 Assert.Contains("Conversion in progress!", string.Join("\n", w.Shown));
                 Assert.True(WizardHarness.Ui(() => w.Window.Visible));
 
-                File.WriteAllText(inbox, text);
+                // Another process writes, as this one's file sharing rules would refuse it.
+                System.Diagnostics.Process.Start("sh", "-c \"cat '" + inbox + ".mbox' > '" + inbox + "'\"");
                 WizardHarness.WaitFor(() => { w.CloseMessageBoxes(); return worker.Join(50); }, 60);
                 w.Shown.Clear();
                 WizardHarness.Ui(() => w.Window.BeginInvoke(new MethodInvoker(w.Window.Close)));
