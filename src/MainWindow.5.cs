@@ -576,7 +576,7 @@ namespace MBOXConverterWizard
 
                 try
                 {
-                    htmlheader = htmlheader + strSep + msg.Subject + strSep + strCommaSep;
+                    htmlheader = htmlheader + strSep + msg.Subject.Replace(strSep, "") + strSep + strCommaSep;
                 }
                 catch
                 {

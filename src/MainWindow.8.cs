@@ -449,7 +449,7 @@ namespace MBOXConverterWizard
 			string strFrom = string.Empty;
 			try
 			{
-				strFrom = msg.DisplayTo;
+				strFrom = msg.SenderName + " " + msg.SenderEmailAddress;
 			}
 			catch (Exception e)
 			{
@@ -457,10 +457,9 @@ namespace MBOXConverterWizard
 			}
 
 			// A default DateTime (year 1) means no date was passed, so the message's delivery date
-			// is used. The test compares culture-formatted text, so it only detects the default
-			// under a culture that prints it exactly this way.
+			// is used.
 			DateTime dtSent = d;
-			if (d.ToString() != "1/1/0001 12:00:00 AM")
+			if (d != default(DateTime))
 				dtSent = d;
 			else
 				dtSent = msg.DeliveryTime.Date;
