@@ -151,7 +151,7 @@ namespace MBOXConverterWizard.Tests
                 {
                     w.Get<CheckBox>("chkDates").Checked = true;
                     w.Get<DateTimePicker>("dtBegin").Value = new DateTime(2020, 3, 1);
-                    w.Get<DateTimePicker>("dtFinish").Value = new DateTime(2020, 3, 2);
+                    w.Get<DateTimePicker>("dtFinish").Value = new DateTime(2020, 3, 3);
                 }),
             };
             string[] kept = { Items[2], Items[1], Items[0] };
