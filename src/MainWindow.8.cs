@@ -389,10 +389,9 @@ namespace MBOXConverterWizard
 								}
 
 								// The Date line is the time of export, not a value from the store.
-								// The "hh" pattern is a 12-hour clock with no AM/PM, so 14:05 and
-								// 02:05 print the same.
+								// The "HH" pattern is a 24-hour clock.
 								System.DateTime today = System.DateTime.Now;
-								string currDateTime = today.ToString("yyyy-MM-dd hh:mm:ss");
+								string currDateTime = today.ToString("yyyy-MM-dd HH:mm:ss");
 
 								sMessageData += "Date: ";
 								sMessageData += currDateTime;
