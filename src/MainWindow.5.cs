@@ -703,9 +703,9 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// This writes a fixed JSON opening, then the source bytes unchanged, then "] }]", and then
-        /// deletes the source. The source content has to be the message list items already in JSON
-        /// form.
+        /// This writes a JSON opening ["count",{ "Messages": [ (count quoted), then the source
+        /// bytes unchanged, then "] }]", and then deletes the source. The source content has to be
+        /// the message list items already in JSON form.
         /// </summary>
         public void FMove(string source, string destination)
         {
@@ -720,7 +720,7 @@ namespace MBOXConverterWizard
             using (System.IO.FileStream fs2 = new System.IO.FileStream(destination, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None, bufferSize))
             using (System.IO.BinaryWriter bw = new System.IO.BinaryWriter(fs2))
             {
-                string beginMboxStrJSON = String.Concat("[", srcMessagesCount, "\"", ",{" + Environment.NewLine + "  " + "\"Messages\": [");
+                string beginMboxStrJSON = String.Concat("[\"", srcMessagesCount, "\"", ",{" + Environment.NewLine + "  " + "\"Messages\": [");
                 bw.Write(Encoding.UTF8.GetBytes(beginMboxStrJSON));
 
                 while (true)
