@@ -109,7 +109,7 @@ namespace MBOXConverterWizard
                             case (int)ConvertBoxTypes.MBOXtoJSON:
                                 string json = MessageToJson(msg);
                                 NormalizeSpecialCharacters(ref json);
-                                File.AppendAllText(destination, (srcMessagesCount > 0 ? "," + Environment.NewLine : "") + json, Encoding.UTF8);
+                                File.AppendAllText(destination, (srcMessagesCount > 0 ? "," + Environment.NewLine : "") + json, new UTF8Encoding(false));
                                 srcMessagesCount++;
                                 break;
                             default:

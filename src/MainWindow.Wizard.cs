@@ -226,6 +226,7 @@ namespace MBOXConverterWizard
 
         private void ConvertCsvFiles()
         {
+            Directory.CreateDirectory(outputPathTextBox.Text);
             foreach (string file in Directory.GetFiles(strSourceDirectory, "*.csv"))
             {
                 string name = ToWindowsPath(file);
@@ -255,7 +256,15 @@ namespace MBOXConverterWizard
             for (int i = 0; i < srcMboxFiles.Count && !exportCancelled; i++)
             {
                 currentMailboxName = srcMboxFiles[i].Substring(srcMboxFiles[i].LastIndexOf('\\') + 1);
-                ReadFolderStructure(i, (int)ConvertBoxTypes.MBOXtoJSON, null, tempFile, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
+                // As in the other routines, a mailbox that cannot be read is skipped.
+                try
+                {
+                    ReadFolderStructure(i, (int)ConvertBoxTypes.MBOXtoJSON, null, tempFile, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
+                }
+                catch (Exception e)
+                {
+                    WriteLogLine(currentMailboxName + ": " + e.Message);
+                }
             }
             FMove(tempFile, outputPathTextBox.Text.Trim());
             ResetControls();
