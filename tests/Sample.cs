@@ -34,7 +34,7 @@ namespace MBOXConverterWizard.Tests
             string mail = Path.Combine(root, "Mail");
             Directory.CreateDirectory(Path.Combine(mail, "Inbox.sbd"));
             File.WriteAllText(Path.Combine(mail, "Inbox"),
-                Message("alice@example.com", "bob@example.com", "Hello Bob", "Mon, 02 Mar 2020 10:00:00 +0000", "first message\nFrom here on a quoted line") +
+                Message("alice@example.com", "bob@example.com", "Hello Bob", "Mon, 02 Mar 2020 10:00:00 +0000", "first message\n>From here on a quoted line") +
                 Message("carol@example.com", "bob@example.com", "=?UTF-8?B?R3LDvMOfZSBhdXMgS8O2bG4=?=", "Tue, 15 Jun 2021 12:00:00 +0000", "second message"),
                 new UTF8Encoding(false));
             File.WriteAllText(Path.Combine(mail, "Inbox.sbd", "Work"),
