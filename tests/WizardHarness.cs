@@ -65,11 +65,6 @@ namespace MBOXConverterWizard.Tests
             return (T)field.GetValue(Window);
         }
 
-        public void Set(string name, object value)
-        {
-            typeof(MainWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Window, value);
-        }
-
         public static string Win(string path)
         {
             return path.Replace('/', '\\');
