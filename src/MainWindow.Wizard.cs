@@ -205,8 +205,7 @@ namespace MBOXConverterWizard
                 sourceFoldersUser.Clear();
                 foreach (string folder in Directory.GetDirectories(strSourceDirectory))
                 {
-                    string name = ToWindowsPath(folder);
-                    name = name.Substring(name.LastIndexOf('\\') + 1);
+                    string name = Path.GetFileName(folder);
                     sourceFoldersList.Add(name);
                     sourceFoldersUser.Add(name);
                 }
@@ -224,11 +223,7 @@ namespace MBOXConverterWizard
         {
             Directory.CreateDirectory(outputPathTextBox.Text);
             foreach (string file in Directory.GetFiles(strSourceDirectory, "*.csv"))
-            {
-                string name = ToWindowsPath(file);
-                name = name.Substring(name.LastIndexOf('\\') + 1);
-                ConvertMailBoxDataToCSV(file, outputPathTextBox.Text + "\\" + name.Substring(0, name.Length - 4) + ".mbox");
-            }
+                ConvertMailBoxDataToCSV(file, outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".mbox");
             ResetControls();
         }
 
@@ -237,9 +232,7 @@ namespace MBOXConverterWizard
             Directory.CreateDirectory(outputPathTextBox.Text);
             foreach (string file in Directory.GetFiles(strSourceDirectory, "*.sqlite", SearchOption.AllDirectories))
             {
-                string name = ToWindowsPath(file);
-                name = name.Substring(name.LastIndexOf('\\') + 1);
-                StreamWriter output = new StreamWriter(outputPathTextBox.Text + "\\" + name.Substring(0, name.Length - 7) + ".txt");
+                StreamWriter output = new StreamWriter(outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".txt");
                 ConnectDB(file, ref output);
                 output.Close();
             }
