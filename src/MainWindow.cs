@@ -101,7 +101,7 @@ namespace MBOXConverterWizard
                 string ffp = "";
                 DateTime curTime = DateTime.Now;
                 // This timestamp keeps repeated runs from proposing the same file name.
-                string fn = curTime.ToString("d2 MMMM yyyy HH.mm.ss");
+                string fn = curTime.ToString("dd MMMM yyyy HH.mm.ss");
 
                 // With exactly one source file, the name is the timestamp followed by that file's
                 // short name. With any other count, including zero, the source folder name is used
@@ -375,7 +375,7 @@ namespace MBOXConverterWizard
                     DateTime curTime = DateTime.Now;
                     // For these formats the hidden path box holds only a timestamp, not a file
                     // path.
-                    outputPathTextBox.Text = curTime.ToString("d2 MMMM yyyy HH.mm.ss");
+                    outputPathTextBox.Text = curTime.ToString("dd MMMM yyyy HH.mm.ss");
 
                     // Only 25 and 27 show eStub controls. Only 27 asks for an eStub server,
                     // because its link points to the uploaded EDB.
@@ -435,7 +435,7 @@ namespace MBOXConverterWizard
                     saveFileDialog.InitialDirectory = outputPathTextBox.Text;
                     hintText = "Check for manual installation. (Aspose Modules for .Net Desktop Applications).";
                     DateTime curTime = DateTime.Now;
-                    string fn2 = curTime.ToString("d2 MMMM yyyy HH.mm.ss");
+                    string fn2 = curTime.ToString("dd MMMM yyyy HH.mm.ss");
 
                     string combineString = string.Empty;
                     if (sourceFolderName != "Saved Search Results")
@@ -488,7 +488,7 @@ namespace MBOXConverterWizard
                         shortcutLabel.Visible = false;
                         shortcutCheckBox.Visible = false;
                         DateTime curTime = DateTime.Now;
-                        string fn3 = curTime.ToString("d2 MMMM yyyy HH.mm.ss");
+                        string fn3 = curTime.ToString("dd MMMM yyyy HH.mm.ss");
                         string ffp = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
                         if (sourceFolderName != "Saved Search Results")
@@ -604,7 +604,7 @@ namespace MBOXConverterWizard
                         }
 
                         DateTime tcurTime = DateTime.Now;
-                        string tfn = tcurTime.ToString("d2 MMMM yyyy HH.mm.ss");
+                        string tfn = tcurTime.ToString("dd MMMM yyyy HH.mm.ss");
 
                         string tffp = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 

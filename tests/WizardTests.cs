@@ -47,6 +47,7 @@ namespace MBOXConverterWizard.Tests
                     Assert.True(w.Get<GroupBox>("serverDetailsGroupBox").Visible);
                     Assert.Equal("Select Mailbox/Archive", w.Get<GroupBox>("targetSelectionGroupBox").Text);
                     Assert.False(w.Get<TextBox>("outputPathTextBox").Visible);
+                    Assert.StartsWith(System.DateTime.Now.ToString("dd MMMM yyyy "), w.Get<TextBox>("outputPathTextBox").Text);
                     Assert.True(w.Get<TextBox>("serverNameTextBox").Visible);
                     Assert.True(w.Get<ComboBox>("splitSizeComboBox").Enabled);
                     Assert.False(w.Get<TabControl>("settingsTabControl").TabPages.Contains(w.Get<TabPage>("exportTabPage")));
