@@ -221,42 +221,66 @@ namespace MBOXConverterWizard
 
         private void ConvertCsvFiles()
         {
-            Directory.CreateDirectory(outputPathTextBox.Text);
-            foreach (string file in Directory.GetFiles(strSourceDirectory, "*.csv"))
-                ConvertMailBoxDataToCSV(file, outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".mbox");
-            ResetControls();
+            try
+            {
+                Directory.CreateDirectory(outputPathTextBox.Text);
+                foreach (string file in Directory.GetFiles(strSourceDirectory, "*.csv"))
+                    ConvertMailBoxDataToCSV(file, outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".mbox");
+                ResetControls();
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.Message);
+                ResetControls();
+            }
         }
 
         private void ConvertDatabases()
         {
-            Directory.CreateDirectory(outputPathTextBox.Text);
-            foreach (string file in Directory.GetFiles(strSourceDirectory, "*.sqlite", SearchOption.AllDirectories))
+            try
             {
-                StreamWriter output = new StreamWriter(outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".txt");
-                ConnectDB(file, ref output);
-                output.Close();
+                Directory.CreateDirectory(outputPathTextBox.Text);
+                foreach (string file in Directory.GetFiles(strSourceDirectory, "*.sqlite", SearchOption.AllDirectories))
+                {
+                    StreamWriter output = new StreamWriter(outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".txt");
+                    ConnectDB(file, ref output);
+                    output.Close();
+                }
+                ResetControls();
             }
-            ResetControls();
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.Message);
+                ResetControls();
+            }
         }
 
         private void ConvertToJson()
         {
-            string tempFile = Path.GetTempFileName();
-            for (int i = 0; i < srcMboxFiles.Count && !exportCancelled; i++)
+            try
             {
-                currentMailboxName = srcMboxFiles[i].Substring(srcMboxFiles[i].LastIndexOf('\\') + 1);
-                // As in the other routines, a mailbox that cannot be read is skipped.
-                try
+                string tempFile = Path.GetTempFileName();
+                for (int i = 0; i < srcMboxFiles.Count && !exportCancelled; i++)
                 {
-                    ReadFolderStructure(i, (int)ConvertBoxTypes.MBOXtoJSON, null, tempFile, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
+                    currentMailboxName = srcMboxFiles[i].Substring(srcMboxFiles[i].LastIndexOf('\\') + 1);
+                    // As in the other routines, a mailbox that cannot be read is skipped.
+                    try
+                    {
+                        ReadFolderStructure(i, (int)ConvertBoxTypes.MBOXtoJSON, null, tempFile, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
+                    }
+                    catch (Exception e)
+                    {
+                        WriteLogLine(currentMailboxName + ": " + e.Message);
+                    }
                 }
-                catch (Exception e)
-                {
-                    WriteLogLine(currentMailboxName + ": " + e.Message);
-                }
+                FMove(tempFile, outputPathTextBox.Text.Trim());
+                ResetControls();
             }
-            FMove(tempFile, outputPathTextBox.Text.Trim());
-            ResetControls();
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.Message);
+                ResetControls();
+            }
         }
 
         /// <summary>

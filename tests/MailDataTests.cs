@@ -43,6 +43,22 @@ namespace MBOXConverterWizard.Tests
         }
 
         [Fact]
+        public void AnEmptyDestinationShowsTheErrorAndLeavesTheWindowUsable()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                string source = Path.Combine(w.Root, "Export");
+                Directory.CreateDirectory(source);
+                File.WriteAllText(Path.Combine(source, "contacts.csv"), "From,Subject\nalice@example.com,Hello\n");
+                w.Scan(source);
+                w.Choose(13, "");
+                w.Convert();
+                Assert.Single(w.Shown);
+                Assert.True(WizardHarness.Ui(() => w.Window.Visible && w.Get<Button>("convertButton").Enabled));
+            }
+        }
+
+        [Fact]
         public void LotusNotesExportIsDetectedAndItsFieldsMapped()
         {
             using (WizardHarness w = new WizardHarness())
