@@ -221,7 +221,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
             }
 
-            // The report is looked for under TargetPSTDirectory, which can differ from the target
+            // The report is looked for under strSourceDirectory, which can differ from the target
             // folder shown to the user.
             string pathToFile = strSourceDirectory + "\\logreport.doc";
             if (System.IO.File.Exists(pathToFile))
@@ -740,7 +740,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                 MainWindow.TopMostMessageBox.Show(message, messageBoxTitle);
             }
 
-            // The report is looked for under TargetPSTDirectory, not the merge target.
+            // The report is looked for under strSourceDirectory, not the merge target.
             string pathToFile = strSourceDirectory + "\\logreport.doc";
             if (System.IO.File.Exists(pathToFile))
             {

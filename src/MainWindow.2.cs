@@ -268,7 +268,7 @@ namespace MBOXConverterWizard
                                         }
 
 
-                                        // The mailbox info kept in cl_tempEM supplies every
+                                        // The mailbox info kept in mailboxInfo supplies every
                                         // well-known folder URI used below.
                                         ExchangeMailboxInfo mbi = Client.GetMailboxInfo(userEmail);
 

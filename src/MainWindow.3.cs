@@ -131,7 +131,7 @@ namespace MBOXConverterWizard
 								string strEmailTmp = string.Empty;
 								string strMboxFileName = srcMboxFiles[i].ToString();
 								// The first segment of the relative path is taken as the account
-								// folder name. It is matched against strMboxFoldersList to find
+								// folder name. It is matched against sourceFoldersList to find
 								// the mailbox address.
 								strMboxFileName = strMboxFileName.Substring(strSourceDirectory.Length + 1);
 
@@ -174,7 +174,7 @@ namespace MBOXConverterWizard
 										}
 										catch (Exception ex) { }
 
-										// tmpMailboxInfo supplies every well-known folder URI used
+										// mailboxInfo supplies every well-known folder URI used
 										// below. It stays set from the last account that resolved.
 										mailboxInfo = Client.GetMailboxInfo(strEmailTmp);
 

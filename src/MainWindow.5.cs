@@ -136,7 +136,7 @@ namespace MBOXConverterWizard
                                         // nor a separator past the source root.
                                         // One-PST-per-account mode is then turned off for every
                                         // later file, and the rest go into one PST named after
-                                        // newfilename.
+                                        // outputPathTextBox.
                                         recoverMergeSkipNoPst = false;
 
                                         personalStorage = PersonalStorage.Create(outputPathTextBox.Text.Trim(), FileFormatVersion.Unicode);

@@ -36,7 +36,7 @@ namespace MBOXConverterWizard
 							
 							// CheckMboxFile returns -1 when the directory cannot be read and 1 for
 							// a profile directory. After -1 the loop still goes on into this file
-							// once cleanup() has run.
+							// once ResetControls() has run.
 							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex].ToString()));
 							if(DFilePre == -1) //directory non readable
 							{
@@ -246,7 +246,7 @@ namespace MBOXConverterWizard
 					{}
 					
 					String resultFolder = outputPathTextBox.Text;
-					// resultFolder is read from the text box before cleanup() runs, so the folder
+					// resultFolder is read from the text box before ResetControls() runs, so the folder
 					// opened below is the one this run wrote to.
 					ResetControls();
 					TopMostMessageBox.Show(messageDone, messageBoxTitle);

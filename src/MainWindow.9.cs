@@ -28,8 +28,8 @@ public partial class MainWindow : Form
 					// "Mail" and "Folder" in the completion text.
 					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
-						// CheckMboxFile decides how the mailbox's own folder is handled: -1 clears
-						// the cache database before continuing, 1 sets copy-folders-only so the
+						// CheckMboxFile decides how the mailbox's own folder is handled: -1 puts
+						// the window back to idle before continuing, 1 sets copy-folders-only so the
 						// mailbox name becomes a destination folder, and any other value keeps it
 						// as a file in its parent.
 						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
@@ -165,7 +165,7 @@ public partial class MainWindow : Form
 			}
 			catch {}
 			string strDestFile = outputPathTextBox.Text;
-			// Clears the cache database once at the end, after every mailbox, even when no
+			// Puts the window back to idle once at the end, after every mailbox, even when no
 			// per-file check requested it.
 			ResetControls();
 			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);

@@ -79,7 +79,6 @@ namespace MBOXConverterWizard
         private void InitializeComponent()
         {
             this.SuspendLayout();
-            this.Text = "MBOX Converter Wizard";
             this.ClientSize = new Size(900, 640);
             this.StartPosition = FormStartPosition.CenterScreen;
 

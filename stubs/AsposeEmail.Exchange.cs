@@ -60,7 +60,6 @@ namespace Aspose.Email.Clients.Exchange
     /// <summary>The URIs of a mailbox's top folder and its well-known folders.</summary>
     public class ExchangeMailboxInfo
     {
-        public string MailboxUri { get; internal set; }
         public string RootUri { get; internal set; }
         public string InboxUri { get; internal set; }
         public string DeletedItemsUri { get; internal set; }
@@ -176,7 +175,6 @@ namespace Aspose.Email.Clients.Exchange.WebService
             string root = OpenMailbox(user);
             return new ExchangeMailboxInfo
             {
-                MailboxUri = root,
                 RootUri = root,
                 InboxUri = Path.Combine(root, "Inbox"),
                 DeletedItemsUri = Path.Combine(root, "Deleted Items"),

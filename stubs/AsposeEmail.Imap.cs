@@ -33,22 +33,7 @@ namespace Aspose.Email.Clients.Imap
         /// <summary>Time-out of one server call, in milliseconds.</summary>
         public int Timeout
         {
-            get { return client.Timeout; }
             set { client.Timeout = value; }
-        }
-
-        /// <summary>True when the server has a folder of that full name.</summary>
-        public bool ExistFolder(string folderName)
-        {
-            try
-            {
-                // A folder this connection deleted stays in MailKit's cache, marked as gone.
-                return client.GetFolder(folderName).Exists;
-            }
-            catch (FolderNotFoundException)
-            {
-                return false;
-            }
         }
 
         /// <summary>

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using MimeKit;
@@ -13,15 +12,9 @@ using MimeKit;
 namespace Aspose.Email
 {
     /// <summary>One mail message: a thin wrapper around a MimeKit <see cref="MimeMessage"/>.</summary>
-    public class MailMessage : IDisposable
+    public class MailMessage
     {
         readonly MimeMessage mime;
-
-        public MailMessage()
-        {
-            mime = new MimeMessage();
-            mime.Body = new TextPart("plain") { Text = string.Empty };
-        }
 
         internal MailMessage(MimeMessage message)
         {
@@ -32,19 +25,6 @@ namespace Aspose.Email
 
         /// <summary>The MimeKit message behind this one.</summary>
         internal MimeMessage Mime { get { return mime; } }
-
-        /// <summary>Reads a MIME (.eml) file.</summary>
-        public static MailMessage Load(string path)
-        {
-            using (var stream = File.OpenRead(LocalPath.Of(path)))
-                return Load(stream);
-        }
-
-        /// <summary>Reads a MIME message from a stream (the stream stays open).</summary>
-        public static MailMessage Load(Stream stream)
-        {
-            return new MailMessage(MimeMessage.Load(stream, false));
-        }
 
         /// <summary>Writes the message as MIME (.eml) to the file, replacing it.</summary>
         public void Save(string path)
@@ -62,7 +42,6 @@ namespace Aspose.Email
         public string Subject
         {
             get { return mime.Subject ?? string.Empty; }
-            set { mime.Subject = value ?? string.Empty; }
         }
 
         /// <summary>Plain text body; when the message has only HTML, that HTML turned into text.</summary>
@@ -78,17 +57,7 @@ namespace Aspose.Email
                     return HtmlText.ToPlainText(html);
                 return string.Empty;
             }
-            set { RebuildBody(value ?? string.Empty, mime.HtmlBody); }
         }
-
-        /// <summary>HTML body, "" when the message has none.</summary>
-        public string HtmlBody
-        {
-            get { return mime.HtmlBody ?? string.Empty; }
-            set { RebuildBody(mime.TextBody, string.IsNullOrEmpty(value) ? null : value); }
-        }
-
-        public bool IsBodyHtml { get { return mime.HtmlBody != null; } }
 
         /// <summary>First sender address, null when the message has none.</summary>
         public MailAddress From
@@ -98,17 +67,10 @@ namespace Aspose.Email
                 var box = mime.From.Mailboxes.FirstOrDefault();
                 return box == null ? null : new MailAddress(box);
             }
-            set
-            {
-                mime.From.Clear();
-                if (value != null)
-                    mime.From.Add(value.ToMailbox());
-            }
         }
 
         public MailAddressCollection To { get { return new MailAddressCollection(mime.To); } }
         public MailAddressCollection CC { get { return new MailAddressCollection(mime.Cc); } }
-        public MailAddressCollection Bcc { get { return new MailAddressCollection(mime.Bcc); } }
 
         /// <summary>Date header in local time; DateTime.MinValue when the message has none.</summary>
         public DateTime Date
@@ -119,30 +81,6 @@ namespace Aspose.Email
                     return DateTime.MinValue;
                 return mime.Date.LocalDateTime;
             }
-            set { mime.Date = new DateTimeOffset(value); }
-        }
-
-        public string MessageId
-        {
-            get { return mime.MessageId ?? string.Empty; }
-        }
-
-        /// <summary>All header fields (name to value, several values for a repeated name).</summary>
-        public NameValueCollection Headers
-        {
-            get
-            {
-                var headers = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
-                foreach (var header in mime.Headers)
-                    headers.Add(header.Field, header.Value);
-                return headers;
-            }
-        }
-
-        /// <summary>The attachments (parts with a file name or disposition attachment).</summary>
-        public AttachmentCollection Attachments
-        {
-            get { return new AttachmentCollection(mime.Attachments.OfType<MimePart>().Select(p => new Attachment(p))); }
         }
 
         /// <summary>The whole message as MIME text.</summary>
@@ -154,43 +92,11 @@ namespace Aspose.Email
                 return System.Text.Encoding.UTF8.GetString(stream.ToArray());
             }
         }
-
-        void RebuildBody(string text, string html)
-        {
-            var builder = new BodyBuilder { TextBody = text, HtmlBody = html };
-            foreach (var attachment in mime.Attachments)
-                builder.Attachments.Add(attachment);
-            mime.Body = builder.ToMessageBody();
-        }
-
-        public void Dispose()
-        {
-            mime.Dispose();
-        }
     }
 
     /// <summary>One mail address with an optional display name.</summary>
     public class MailAddress
     {
-        public MailAddress(string address) : this(address, null) { }
-
-        public MailAddress(string address, string displayName)
-        {
-            if (address == null)
-                throw new ArgumentNullException("address");
-            MailboxAddress parsed;
-            if (string.IsNullOrEmpty(displayName) && MailboxAddress.TryParse(address, out parsed))
-            {
-                Address = parsed.Address;
-                DisplayName = parsed.Name ?? string.Empty;
-            }
-            else
-            {
-                Address = address;
-                DisplayName = displayName ?? string.Empty;
-            }
-        }
-
         internal MailAddress(MailboxAddress box)
         {
             Address = box.Address ?? string.Empty;
@@ -200,18 +106,13 @@ namespace Aspose.Email
         public string Address { get; private set; }
         public string DisplayName { get; private set; }
 
-        internal MailboxAddress ToMailbox()
-        {
-            return new MailboxAddress(DisplayName, Address);
-        }
-
         public override string ToString()
         {
             return DisplayName.Length == 0 ? Address : "\"" + DisplayName + "\" <" + Address + ">";
         }
     }
 
-    /// <summary>A live view of one address header (To, CC, Bcc) of a message.</summary>
+    /// <summary>A live view of one address header (To, CC) of a message.</summary>
     public class MailAddressCollection : IEnumerable<MailAddress>
     {
         readonly InternetAddressList list;
@@ -228,16 +129,6 @@ namespace Aspose.Email
             get { return new MailAddress(list.Mailboxes.ElementAt(index)); }
         }
 
-        public void Add(MailAddress address)
-        {
-            list.Add(address.ToMailbox());
-        }
-
-        public void Add(string address)
-        {
-            Add(new MailAddress(address));
-        }
-
         public IEnumerator<MailAddress> GetEnumerator()
         {
             return list.Mailboxes.Select(b => new MailAddress(b)).ToList().GetEnumerator();
@@ -250,57 +141,6 @@ namespace Aspose.Email
         {
             return string.Join(", ", this.Select(a => a.ToString()));
         }
-    }
-
-    /// <summary>One attachment of a message.</summary>
-    public class Attachment
-    {
-        readonly MimePart part;
-
-        internal Attachment(MimePart part)
-        {
-            this.part = part;
-        }
-
-        public string Name { get { return part.FileName ?? part.ContentType.Name ?? string.Empty; } }
-
-        public string ContentType { get { return part.ContentType.MimeType; } }
-
-        /// <summary>The decoded content, a new stream at position 0 each time.</summary>
-        public Stream ContentStream
-        {
-            get
-            {
-                var stream = new MemoryStream();
-                if (part.Content != null)
-                    part.Content.DecodeTo(stream);
-                stream.Position = 0;
-                return stream;
-            }
-        }
-
-        /// <summary>Writes the decoded content to a file.</summary>
-        public void Save(string path)
-        {
-            using (var file = File.Create(LocalPath.Of(path)))
-            using (var content = ContentStream)
-                content.CopyTo(file);
-        }
-    }
-
-    public class AttachmentCollection : IEnumerable<Attachment>
-    {
-        readonly List<Attachment> items;
-
-        internal AttachmentCollection(IEnumerable<Attachment> items)
-        {
-            this.items = items.ToList();
-        }
-
-        public int Count { get { return items.Count; } }
-        public Attachment this[int index] { get { return items[index]; } }
-        public IEnumerator<Attachment> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>Mail storage layouts whose markers the folder walk in src/MainWindow.12.cs uses.</summary>
@@ -377,7 +217,7 @@ namespace Aspose.Email.Mapi
     /// An Outlook (MAPI) message made from a <see cref="MailMessage"/>. It keeps the MIME
     /// message and reads the MAPI-style properties from it; Save writes an Outlook MSG file.
     /// </summary>
-    public class MapiMessage : IDisposable
+    public class MapiMessage
     {
         readonly MailMessage mail;
 
@@ -400,8 +240,6 @@ namespace Aspose.Email.Mapi
 
         public string Body { get { return mail.Body; } }
 
-        public string BodyHtml { get { return mail.HtmlBody; } }
-
         public string SenderName
         {
             get { var from = mail.From; return from == null ? string.Empty : from.DisplayName; }
@@ -412,18 +250,8 @@ namespace Aspose.Email.Mapi
             get { var from = mail.From; return from == null ? string.Empty : from.Address; }
         }
 
-        /// <summary>The To recipients' display names (the address when there is none), joined with "; ".</summary>
-        public string DisplayTo { get { return DisplayList(mail.To); } }
-
-        public string DisplayCc { get { return DisplayList(mail.CC); } }
-
         /// <summary>The message date (the Date header), local time.</summary>
         public DateTime DeliveryTime { get { return mail.Date; } }
-
-        static string DisplayList(MailAddressCollection addresses)
-        {
-            return string.Join("; ", addresses.Select(a => a.DisplayName.Length > 0 ? a.DisplayName : a.Address));
-        }
 
         /// <summary>Writes an Outlook MSG (compound file) to the path, replacing it (MsgKit).</summary>
         public void Save(string path)
@@ -441,10 +269,6 @@ namespace Aspose.Email.Mapi
                 eml.Position = 0;
                 MsgKit.Converter.ConvertEmlToMsg(eml, stream);
             }
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

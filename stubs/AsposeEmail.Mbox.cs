@@ -16,8 +16,6 @@ namespace Aspose.Email.Storage.Mbox
     public class MboxrdStorageReader : IDisposable
     {
         readonly Stream stream;
-        readonly bool leaveOpen;
-        readonly string path;
         readonly MboxLineReader lines;
         byte[] pendingSeparator;
         bool started;
@@ -26,18 +24,7 @@ namespace Aspose.Email.Storage.Mbox
         /// <summary>Opens the mbox file at path for reading.</summary>
         public MboxrdStorageReader(string path)
         {
-            this.path = LocalPath.Of(path);
-            stream = new FileStream(this.path, FileMode.Open, FileAccess.Read, FileShare.Read, 1 << 16);
-            lines = new MboxLineReader(stream);
-        }
-
-        /// <summary>Reads an mbox from the stream, from its current position.</summary>
-        public MboxrdStorageReader(Stream stream, bool leaveOpen)
-        {
-            if (stream == null)
-                throw new ArgumentNullException("stream");
-            this.stream = stream;
-            this.leaveOpen = leaveOpen;
+            stream = new FileStream(LocalPath.Of(path), FileMode.Open, FileAccess.Read, FileShare.Read, 1 << 16);
             lines = new MboxLineReader(stream);
         }
 
@@ -90,50 +77,12 @@ namespace Aspose.Email.Storage.Mbox
             return new MailMessage(MimeMessage.Load(content));
         }
 
-        /// <summary>How many messages the mbox holds (counts the separator lines; needs a file or a seekable stream).</summary>
-        public int GetTotalItemsCount()
-        {
-            if (path != null)
-            {
-                using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1 << 16))
-                    return CountSeparators(file);
-            }
-            if (!stream.CanSeek)
-                throw new NotSupportedException("The stream cannot seek, so its messages cannot be counted in advance.");
-            long position = stream.Position;
-            try
-            {
-                stream.Position = 0;
-                return CountSeparators(stream);
-            }
-            finally
-            {
-                stream.Position = position;
-            }
-        }
-
-        static int CountSeparators(Stream input)
-        {
-            var reader = new MboxLineReader(input);
-            int count = 0;
-            bool afterBlank = true;
-            byte[] line;
-            while ((line = reader.ReadLine()) != null)
-            {
-                if (afterBlank && MboxFormat.IsSeparator(line))
-                    count++;
-                afterBlank = MboxFormat.IsBlank(line);
-            }
-            return count;
-        }
-
         public void Dispose()
         {
             if (disposed)
                 return;
             disposed = true;
-            if (!leaveOpen)
-                stream.Dispose();
+            stream.Dispose();
         }
     }
 

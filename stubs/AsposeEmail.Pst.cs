@@ -40,7 +40,7 @@ namespace Aspose.Email.Storage.Pst
             file = new FileStream(LocalPath.Of(path), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
             archive = new ZipArchive(file, ZipArchiveMode.Create, false, Encoding.UTF8);
             Store = new MessageStore();
-            root = new FolderInfo(this, null, string.Empty, string.Empty, "IPF.Note");
+            root = new FolderInfo(this, string.Empty, string.Empty, "IPF.Note");
         }
 
         /// <summary>Creates a new, empty store at path (a file already there is replaced).</summary>
@@ -135,10 +135,9 @@ namespace Aspose.Email.Storage.Pst
         readonly Dictionary<string, FolderInfo> subFolders = new Dictionary<string, FolderInfo>(StringComparer.OrdinalIgnoreCase);
         readonly HashSet<string> entryNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        internal FolderInfo(PersonalStorage store, FolderInfo parent, string displayName, string entryPath, string containerClass)
+        internal FolderInfo(PersonalStorage store, string displayName, string entryPath, string containerClass)
         {
             this.store = store;
-            ParentFolder = parent;
             DisplayName = displayName;
             EntryPath = entryPath;
             ContainerClass = containerClass;
@@ -147,8 +146,6 @@ namespace Aspose.Email.Storage.Pst
         public string DisplayName { get; private set; }
 
         public string ContainerClass { get; private set; }
-
-        public FolderInfo ParentFolder { get; private set; }
 
         public int ContentCount { get; private set; }
 
@@ -179,7 +176,7 @@ namespace Aspose.Email.Storage.Pst
                 throw new InvalidOperationException("The folder \"" + DisplayName + "\" already has a subfolder named \"" + name + "\".");
             string baseName = EntryName(name);
             string entryName = UniqueEntryName(baseName.Length == 0 ? "_" : baseName, "");
-            var folder = new FolderInfo(store, this, name, EntryPath + entryName + "/", containerClass ?? "IPF.Note");
+            var folder = new FolderInfo(store, name, EntryPath + entryName + "/", containerClass ?? "IPF.Note");
             // A directory entry, so that an empty folder shows in the container too.
             store.Archive.CreateEntry(folder.EntryPath);
             subFolders.Add(name, folder);

@@ -1,10 +1,10 @@
 // Stand-in for Microsoft.Identity.Client (MSAL): the sign-in service cannot be reached here.
 // Written from the callers only (exportThread in src/MainWindow.8.cs). The application knows one
-// account, the local user (Environment.UserName), and a silent token request for it gives a
-// fresh, opaque access token string; for no account it fails as a real silent request does.
+// account, the local user (Environment.UserName), and each silent token request for it gives a
+// new, opaque access token string (the caller always forces a refresh, so nothing is cached);
+// for no account it fails as a real silent request does.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -14,9 +14,6 @@ namespace Microsoft.Identity.Client
     {
         /// <summary>The account's user name (here: the local user).</summary>
         string Username { get; }
-
-        /// <summary>Where the account signs in (here: "localhost").</summary>
-        string Environment { get; }
     }
 
     public interface IPublicClientApplication
@@ -52,44 +49,34 @@ namespace Microsoft.Identity.Client
     public sealed class AcquireTokenSilentParameterBuilder
     {
         readonly LocalPublicClientApplication application;
-        readonly string[] scopes;
         readonly IAccount account;
-        bool forceRefresh;
 
-        internal AcquireTokenSilentParameterBuilder(LocalPublicClientApplication application, IEnumerable<string> scopes, IAccount account)
+        internal AcquireTokenSilentParameterBuilder(LocalPublicClientApplication application, IAccount account)
         {
             this.application = application;
-            this.scopes = (scopes ?? Enumerable.Empty<string>()).ToArray();
             this.account = account;
         }
 
-        /// <summary>True: do not give a cached token, make a new one.</summary>
+        /// <summary>Nothing is cached here, so every request gives a new token anyway.</summary>
         public AcquireTokenSilentParameterBuilder WithForceRefresh(bool forceRefresh)
         {
-            this.forceRefresh = forceRefresh;
             return this;
         }
 
         public Task<AuthenticationResult> ExecuteAsync()
         {
-            return Task.Run(() => application.AcquireSilent(scopes, account, forceRefresh));
+            return Task.Run(() => application.AcquireSilent(account));
         }
     }
 
     public sealed class AuthenticationResult
     {
-        internal AuthenticationResult(string accessToken, IAccount account, DateTimeOffset expiresOn, IEnumerable<string> scopes)
+        internal AuthenticationResult(string accessToken)
         {
             AccessToken = accessToken;
-            Account = account;
-            ExpiresOn = expiresOn;
-            Scopes = scopes.ToArray();
         }
 
         public string AccessToken { get; private set; }
-        public IAccount Account { get; private set; }
-        public DateTimeOffset ExpiresOn { get; private set; }
-        public IEnumerable<string> Scopes { get; private set; }
     }
 
     sealed class LocalAccount : IAccount
@@ -100,15 +87,12 @@ namespace Microsoft.Identity.Client
         }
 
         public string Username { get; private set; }
-        public string Environment { get { return "localhost"; } }
     }
 
     sealed class LocalPublicClientApplication : IPublicClientApplication
     {
         readonly string clientId;
-        readonly IAccount localAccount = new LocalAccount(System.Environment.UserName);
-        readonly object gate = new object();
-        AuthenticationResult cached;
+        readonly IAccount localAccount = new LocalAccount(Environment.UserName);
 
         internal LocalPublicClientApplication(string clientId)
         {
@@ -122,25 +106,16 @@ namespace Microsoft.Identity.Client
 
         public AcquireTokenSilentParameterBuilder AcquireTokenSilent(IEnumerable<string> scopes, IAccount account)
         {
-            return new AcquireTokenSilentParameterBuilder(this, scopes, account);
+            return new AcquireTokenSilentParameterBuilder(this, account);
         }
 
-        internal AuthenticationResult AcquireSilent(string[] scopes, IAccount account, bool forceRefresh)
+        internal AuthenticationResult AcquireSilent(IAccount account)
         {
             if (account == null || account.Username != localAccount.Username)
                 throw new InvalidOperationException("No signed-in account was given, so no token can be had without user interaction.");
-            lock (gate)
-            {
-                bool sameScopes = cached != null && cached.Scopes.SequenceEqual(scopes);
-                if (forceRefresh || !sameScopes || cached.ExpiresOn <= DateTimeOffset.UtcNow.AddMinutes(5))
-                {
-                    // An opaque token: client, user and a random part, base64 encoded.
-                    string raw = clientId + "|" + account.Username + "|" + Guid.NewGuid().ToString("N");
-                    string token = Convert.ToBase64String(Encoding.UTF8.GetBytes(raw));
-                    cached = new AuthenticationResult(token, account, DateTimeOffset.UtcNow.AddHours(1), scopes);
-                }
-                return cached;
-            }
+            // An opaque token: client, user and a random part, base64 encoded.
+            string raw = clientId + "|" + account.Username + "|" + Guid.NewGuid().ToString("N");
+            return new AuthenticationResult(Convert.ToBase64String(Encoding.UTF8.GetBytes(raw)));
         }
     }
 }

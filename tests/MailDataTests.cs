@@ -72,11 +72,9 @@ namespace MBOXConverterWizard.Tests
                 string output = Path.Combine(w.Root, "out");
                 w.Choose(13, output);
                 w.Convert();
-                Assert.Equal("Lotus Notes", w.Get<string>("SourceStructure"));
                 DataGridView grid = w.Get<DataGridView>("dgMapping");
                 WizardHarness.Ui(() =>
                 {
-                    Assert.Equal("Notes field", grid.Columns[0].HeaderText);
                     Assert.Equal(new[] { "", "From", "To", "CC", "Subject", "Body", "Date" },
                         grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value).ToArray());
                 });

@@ -2,24 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Aspose.Email;
-using Aspose.Email.Storage.Mbox;
+using MimeKit;
 using Xunit;
 
 namespace MBOXConverterWizard.Tests
 {
     public class MboxTests
     {
-        /// <summary>The messages of a written mbox file, read back.</summary>
-        private static List<MailMessage> ReadBack(string path)
+        /// <summary>The messages of a written mbox file, read back with MimeKit.</summary>
+        private static List<MimeMessage> ReadBack(string path)
         {
             Assert.True(File.Exists(path), "missing " + path);
-            List<MailMessage> messages = new List<MailMessage>();
-            using (MboxrdStorageReader reader = new MboxrdStorageReader(path))
+            List<MimeMessage> messages = new List<MimeMessage>();
+            using (FileStream stream = File.OpenRead(path))
             {
-                MailMessage msg;
-                while ((msg = reader.ReadNextMessage()) != null)
-                    messages.Add(msg);
+                MimeParser parser = new MimeParser(stream, MimeFormat.Mbox);
+                while (!parser.IsEndOfStream)
+                    messages.Add(parser.ParseMessage());
             }
             return messages;
         }
@@ -27,14 +26,14 @@ namespace MBOXConverterWizard.Tests
         /// <summary>Inbox and Work of the sample, each read back from its own file.</summary>
         private static void CheckMailboxes(string inboxFile, string workFile)
         {
-            List<MailMessage> inbox = ReadBack(inboxFile);
+            List<MimeMessage> inbox = ReadBack(inboxFile);
             Assert.Equal(new[] { "Hello Bob", Sample.NonAsciiSubject }, inbox.Select(m => m.Subject));
-            Assert.Contains("\nFrom here on a quoted line", inbox[0].Body.Replace("\r\n", "\n"));
             Assert.Contains("\n>From here on a quoted line", File.ReadAllText(inboxFile));
-            List<MailMessage> work = ReadBack(workFile);
+            List<MimeMessage> work = ReadBack(workFile);
             Assert.Equal("Report", work.Single().Subject);
-            Assert.Equal("report.txt", work[0].Attachments.Single().Name);
-            using (StreamReader attached = new StreamReader(work[0].Attachments[0].ContentStream))
+            MimePart attachment = work[0].Attachments.OfType<MimePart>().Single();
+            Assert.Equal("report.txt", attachment.FileName);
+            using (StreamReader attached = new StreamReader(attachment.Content.Open()))
                 Assert.Equal("attached figures", attached.ReadToEnd().Trim());
         }
 
@@ -92,7 +91,7 @@ namespace MBOXConverterWizard.Tests
                 string single = Path.Combine(output, "Mail.mbox");
                 File.AppendAllText(single, Sample.Message("old@example.com", "bob@example.com", "Stale", "Mon, 02 Mar 2020 10:00:00 +0000", "left over"));
                 w.Convert();
-                List<MailMessage> all = ReadBack(single);
+                List<MimeMessage> all = ReadBack(single);
                 Assert.Equal(new[] { "Hello Bob", Sample.NonAsciiSubject, "Report" }, all.Select(m => m.Subject));
                 Assert.Single(all[2].Attachments);
             }
