@@ -226,13 +226,12 @@ namespace MBOXConverterWizard
                 Directory.CreateDirectory(outputPathTextBox.Text);
                 foreach (string file in Directory.GetFiles(strSourceDirectory, "*.csv"))
                     ConvertMailBoxDataToCSV(file, outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".mbox");
-                ResetControls();
             }
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
-                ResetControls();
             }
+            ResetControls();
         }
 
         private void ConvertDatabases()
@@ -246,13 +245,12 @@ namespace MBOXConverterWizard
                     ConnectDB(file, ref output);
                     output.Close();
                 }
-                ResetControls();
             }
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
-                ResetControls();
             }
+            ResetControls();
         }
 
         private void ConvertToJson()
@@ -274,13 +272,12 @@ namespace MBOXConverterWizard
                     }
                 }
                 FMove(tempFile, outputPathTextBox.Text.Trim());
-                ResetControls();
             }
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
-                ResetControls();
             }
+            ResetControls();
         }
 
         /// <summary>
