@@ -17,21 +17,27 @@ namespace MBOXConverterWizard.Tests
             return File.ReadAllText(path).Replace("\r\n", "\n").Split('\n');
         }
 
+        /// <summary>Writes one CSV file into a new source folder, scans it and converts it as mail data (13).</summary>
+        private static void ConvertCsv(WizardHarness w, string fileName, string text, string destination)
+        {
+            string source = Path.Combine(w.Root, "Export");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, fileName), text);
+            w.Scan(source);
+            w.Choose(13, destination);
+            w.Convert();
+        }
+
         [Fact]
         public void CsvMailDataBecomesAMailboxText()
         {
             using (WizardHarness w = new WizardHarness())
             {
-                string source = Path.Combine(w.Root, "Export");
-                Directory.CreateDirectory(source);
-                File.WriteAllText(Path.Combine(source, "contacts.csv"),
+                string output = Path.Combine(w.Root, "out");
+                ConvertCsv(w, "contacts.csv",
                     "From,To,Subject,Date,Body,Notes\n" +
                     "alice@example.com,bob@example.com,Hello Bob,2020-03-02 10:00,\"first line, with comma\",x\n" +
-                    "carol@example.com,bob@example.com,Second,2021-06-15 12:00,second body,y\n");
-                w.Scan(source);
-                string output = Path.Combine(w.Root, "out");
-                w.Choose(13, output);
-                w.Convert();
+                    "carol@example.com,bob@example.com,Second,2021-06-15 12:00,second body,y\n", output);
                 Assert.Equal(new[]
                 {
                     "X-MBOX-Converter-SourceID:", "X-Mozilla-Status: 0000", "From: alice@example.com", "To: bob@example.com",
@@ -47,12 +53,7 @@ namespace MBOXConverterWizard.Tests
         {
             using (WizardHarness w = new WizardHarness())
             {
-                string source = Path.Combine(w.Root, "Export");
-                Directory.CreateDirectory(source);
-                File.WriteAllText(Path.Combine(source, "contacts.csv"), "From,Subject\nalice@example.com,Hello\n");
-                w.Scan(source);
-                w.Choose(13, "");
-                w.Convert();
+                ConvertCsv(w, "contacts.csv", "From,Subject\nalice@example.com,Hello\n", "");
                 Assert.Single(w.Shown);
                 Assert.True(WizardHarness.Ui(() => w.Window.Visible && w.Get<Button>("convertButton").Enabled));
             }
@@ -63,15 +64,10 @@ namespace MBOXConverterWizard.Tests
         {
             using (WizardHarness w = new WizardHarness())
             {
-                string source = Path.Combine(w.Root, "Notes");
-                Directory.CreateDirectory(source);
-                File.WriteAllText(Path.Combine(source, "notes.csv"),
-                    "Enter column name,Principal,SendTo,CopyTo,Subject,Body,PostedDate\n" +
-                    "Memo,ann@notes.example,ben@notes.example,cy@notes.example,Budget,see figures,2019-01-07\n");
-                w.Scan(source);
                 string output = Path.Combine(w.Root, "out");
-                w.Choose(13, output);
-                w.Convert();
+                ConvertCsv(w, "notes.csv",
+                    "Enter column name,Principal,SendTo,CopyTo,Subject,Body,PostedDate\n" +
+                    "Memo,ann@notes.example,ben@notes.example,cy@notes.example,Budget,see figures,2019-01-07\n", output);
                 DataGridView grid = w.Get<DataGridView>("dgMapping");
                 WizardHarness.Ui(() =>
                 {
