@@ -136,10 +136,15 @@ namespace MBOXConverterWizard
                                         // nor a separator past the source root.
                                         // One-PST-per-account mode is then turned off for every
                                         // later file, and the rest go into one PST named after
-                                        // outputPathTextBox.
+                                        // outputPathTextBox with ".pst" added, beside the output
+                                        // folder made at the start. The account PST open so far
+                                        // is closed first.
                                         recoverMergeSkipNoPst = false;
 
-                                        personalStorage = PersonalStorage.Create(outputPathTextBox.Text.Trim(), FileFormatVersion.Unicode);
+                                        if (personalStorage != null)
+                                            personalStorage.Dispose();
+
+                                        personalStorage = PersonalStorage.Create(outputPathTextBox.Text.Trim() + ".pst", FileFormatVersion.Unicode);
 
                                         personalStorage.Store.ChangeDisplayName(saveFileDialog.FileName);
 
@@ -292,7 +297,7 @@ namespace MBOXConverterWizard
                         // the name stays empty, so no subfolders are built for this file.
                         try { srcSubFolderNameStr = srcMboxFiles[bv].ToString().Substring(srcDirLength + 1); } catch {}
 
-                        // The length check keeps the four-character Substring below in range.
+                        // The length checks keep the four-character Substrings below in range.
                         if (srcSubFolderNameStr.Length > 4)
                         {
                             srcSubFolderNameStr = srcSubFolderNameStr.Replace(".mbox", "");
@@ -302,7 +307,7 @@ namespace MBOXConverterWizard
                             // The ".sbd" suffix is removed only when the remaining name ends with
                             // it. A file name ending in ".sbd" shorter than five characters keeps
                             // it.
-                            string pr2 = srcSubFolderNameStr.Substring(srcSubFolderNameStr.Length - 4, 4);
+                            string pr2 = srcSubFolderNameStr.Length > 4 ? srcSubFolderNameStr.Substring(srcSubFolderNameStr.Length - 4, 4) : string.Empty;
                             if (pr2 == ".sbd") srcSubFolderNameStr = srcSubFolderNameStr.Replace(".sbd", "");
                         }
                         
@@ -435,8 +440,9 @@ namespace MBOXConverterWizard
                             null, null, null
                             , srcMboxFiles[bv].ToString());
                     }
-                    catch
+                    catch (Exception err1)
                     {
+                        MessageBox.Show(err1.Message);
                     }
 
                 }
@@ -458,9 +464,10 @@ namespace MBOXConverterWizard
 
                 string pstPath = outputPathTextBox.Text.Trim();
 
-                // In per-account mode the reported path is the output folder name with ".pst"
-                // added. That is not one of the files actually written.
-                if (createFolder.Checked)
+                // In per-account mode the reported path is the output folder that holds the
+                // account PSTs, or the output folder name with ".pst" added when the rest of the
+                // files went into that one PST.
+                if (createFolder.Checked && !recoverMergeSkipNoPst)
                 {
                     pstPath = pstPath.Substring(0, pstPath.Length);
                     pstPath = pstPath + ".pst";

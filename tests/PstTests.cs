@@ -54,6 +54,27 @@ namespace MBOXConverterWizard.Tests
             }
         }
 
+        [Fact]
+        public void AShortMailboxNameIsConvertedAndAMissingMailboxIsReported()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                string source = Sample.Create(w.Root);
+                File.WriteAllText(Path.Combine(source, "Jan.mbox"),
+                    Sample.Message("x@example.com", "bob@example.com", "January", "Mon, 02 Mar 2020 10:00:00 +0000", "hello"));
+                w.Scan(source);
+                File.Delete(Path.Combine(source, "Inbox"));
+                string pst = Path.Combine(w.Root, "Mail.pst");
+                w.Choose(0, pst);
+                w.Convert();
+
+                Dictionary<string, string> store = ReadStore(pst);
+                Assert.Contains("Mail/Jan/January.eml", store.Keys);
+                Assert.Contains("Mail/Inbox.sbd/Work/Report.eml", store.Keys);
+                Assert.Contains(w.Shown, s => s.Contains("Inbox"));
+            }
+        }
+
         private static Dictionary<string, string> ReadStore(string path)
         {
             using (ZipArchive zip = ZipFile.OpenRead(path))
