@@ -18,9 +18,8 @@ public partial class MainWindow : Form
 			int intSourceDirectoryLength = strSourceDirectory.Length;
 			for (int i = 0; i < srcMboxFiles.Count; i++)
 			{
-				// Any exception for one mailbox is discarded so the remaining mailboxes are still
-				// processed. A failed mailbox shows no sign of the failure in the completion
-				// message.
+				// Any exception for one mailbox is shown in a message box, and the remaining
+				// mailboxes are still processed.
 				try
 				{
 					// When this flag is set, the loop converts nothing and only the final
@@ -83,8 +82,8 @@ public partial class MainWindow : Form
 						else subDirectory2 = outputPathTextBox.Text;
 						// Relative path of this mailbox under the source root; the +1 skips the
 						// separator, so every entry in srcMboxFiles must start with
-						// strSourceDirectory or Substring throws and the per-file catch silently
-						// skips it. Example: root "C:\Mail\Local.sbd", file
+						// strSourceDirectory or Substring throws and the per-file catch shows the
+						// error and skips it. Example: root "C:\Mail\Local.sbd", file
 						// "C:\Mail\Local.sbd\Inbox.sbd\Work" gives "Inbox.sbd\Work".
 						String strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
 						// Strips ".sbd" only when the whole relative path ends with it, but
@@ -147,7 +146,9 @@ public partial class MainWindow : Form
 						ReadFolderStructure(i, 16, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 					}
 				}
-				catch {}
+				catch (Exception ex) {
+					MessageBox.Show(ex.Message);
+				}
 			}
 			string strMessage2;
 			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
@@ -285,7 +286,9 @@ public partial class MainWindow : Form
 						ReadFolderStructure(i, 18, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 					}
 				}
-				catch {}
+				catch (Exception ex) {
+					MessageBox.Show(ex.Message);
+				}
 			}
 			string strMessage2;
 			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
@@ -411,7 +414,9 @@ public partial class MainWindow : Form
 						ReadFolderStructure(i, 26, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 					}
 				}
-				catch {}
+				catch (Exception ex) {
+					MessageBox.Show(ex.Message);
+				}
 			}
 			string strMessage2;
 			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";
@@ -535,7 +540,9 @@ public partial class MainWindow : Form
 						ReadFolderStructure(i, 19, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 					}
 				}
-				catch {}
+				catch (Exception ex) {
+					MessageBox.Show(ex.Message);
+				}
 			}
 			string strMessage2;
 			if (exportCancelled) strMessage2 = "Mail Migration Process Completed";

@@ -112,5 +112,39 @@ namespace MBOXConverterWizard.Tests
                 CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
             }
         }
+
+        [Theory]
+        [InlineData(7)]
+        [InlineData(8)]
+        [InlineData(9)]
+        [InlineData(22)]
+        public void AMailboxThatFailsIsReportedAndTheOthersAreConverted(int format)
+        {
+            string apple = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer");
+            bool existed = Directory.Exists(apple);
+            string profile = Path.Combine(apple, "Preferences", "TestMailProfile");
+            if (format == 22)
+                Directory.CreateDirectory(profile);
+            try
+            {
+                using (WizardHarness w = new WizardHarness())
+                {
+                    string source = Sample.Create(w.Root);
+                    w.Scan(source);
+                    File.Delete(Path.Combine(source, "Inbox"));
+                    string output = Path.Combine(w.Root, "out");
+                    w.Choose(format, format == 22 ? null : output);
+                    w.Convert();
+                    string mail = format == 22 ? Path.Combine(profile, "Accounts", "Mail") : Path.Combine(output, "Mail");
+                    Assert.Equal("Report", ReadBack(Path.Combine(mail, "Inbox.sbd", "Work", "Work.mbox")).Single().Subject);
+                    Assert.Contains(w.Shown, s => s.Contains("Inbox"));
+                }
+            }
+            finally
+            {
+                if (format == 22)
+                    Directory.Delete(existed ? profile : apple, true);
+            }
+        }
     }
 }
