@@ -101,7 +101,7 @@ namespace MBOXConverterWizard
                         // separator; the +1 skips that backslash. For source "C:\Mail" and file
                         // "C:\Mail\Inbox\a.mbox", parentdirlen is 7 and mfilename becomes
                         // "Inbox\a.mbox". A file path no longer than parentdirlen + 1 throws, and
-                        // the inner catch silently skips that file.
+                        // the inner catch shows the error and skips that file.
                         string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
@@ -173,16 +173,16 @@ namespace MBOXConverterWizard
                         }
 
                         // The second argument picks the export kind, 2 here; the other exports
-                        // pass 1, 5 and 6. An exception from this call only skips the current file
-                        // because of the surrounding catch.
+                        // pass 1, 5 and 6. An exception from this call is shown in a message box by
+                        // the surrounding catch and skips only the current file.
                         ReadFolderStructure(i, 2, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 
 
 
                     }
-                    catch
+                    catch (System.Exception ex)
                     {
-
+                        System.Windows.Forms.MessageBox.Show(ex.Message);
                     }
                 }
 
@@ -262,7 +262,7 @@ namespace MBOXConverterWizard
             {
                 int parentdirlen = strSourceDirectory.Length;
                 // Each iteration has its own catch, so one failing mailbox never stops the rest;
-                // the completion message cannot tell that any file failed.
+                // the catch shows its error in a message box.
                 for (int i = 0; i < srcMboxFiles.Count; i++)
                 {
                     try
@@ -334,7 +334,7 @@ namespace MBOXConverterWizard
 
                         // Assumes every source file path starts with strSourceDirectory plus one
                         // separator; the +1 skips that backslash. A path that is too short throws
-                        // here and the file is skipped without notice by the inner catch.
+                        // here and the inner catch shows the error and skips the file.
                         string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
@@ -429,9 +429,9 @@ namespace MBOXConverterWizard
 
 
                     }
-                    catch
+                    catch (System.Exception ex)
                     {
-
+                        System.Windows.Forms.MessageBox.Show(ex.Message);
                     }
                 }
 
@@ -489,8 +489,8 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// Works like OFTWizardFinished but exports as kind 5. All per-file failures are ignored
-        /// and the final notice still reports success.
+        /// Works like OFTWizardFinished but exports as kind 5. A per-file failure is shown in a
+        /// message box and the run goes on with the next file.
         /// </summary>
         void PSTtoOutlook()
         {
@@ -568,7 +568,7 @@ namespace MBOXConverterWizard
 
                         // Assumes every source file path starts with strSourceDirectory plus one
                         // separator; the +1 skips that backslash. A path that is too short throws
-                        // here and the file is skipped without notice by the inner catch.
+                        // here and the inner catch shows the error and skips the file.
                         string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
@@ -630,9 +630,9 @@ namespace MBOXConverterWizard
 
 
                     }
-                    catch
+                    catch (System.Exception ex)
                     {
-
+                        System.Windows.Forms.MessageBox.Show(ex.Message);
                     }
                 }
 
@@ -686,8 +686,8 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// Works like OFTWizardFinished but exports as kind 6. All per-file failures are ignored
-        /// and the final notice still reports success.
+        /// Works like OFTWizardFinished but exports as kind 6. A per-file failure is shown in a
+        /// message box and the run goes on with the next file.
         /// </summary>
         void PSTtoMail()
         {
@@ -765,7 +765,7 @@ namespace MBOXConverterWizard
 
                         // Assumes every source file path starts with strSourceDirectory plus one
                         // separator; the +1 skips that backslash. A path that is too short throws
-                        // here and the file is skipped without notice by the inner catch.
+                        // here and the inner catch shows the error and skips the file.
                         string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
@@ -827,9 +827,9 @@ namespace MBOXConverterWizard
 
 
                     }
-                    catch
+                    catch (System.Exception ex)
                     {
-
+                        System.Windows.Forms.MessageBox.Show(ex.Message);
                     }
                 }
 

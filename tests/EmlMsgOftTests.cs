@@ -189,5 +189,21 @@ namespace MBOXConverterWizard.Tests
                 Assert.Contains("Conversion Canceled.", string.Join("\n", w.Shown));
             }
         }
+
+        [Theory]
+        [InlineData(1, ".eml")]
+        [InlineData(2, ".oft")]
+        [InlineData(4, ".msg")]
+        [InlineData(5, ".eml")]
+        public void AMailboxThatFailsIsReportedAndTheOthersAreWritten(int format, string extension)
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                string source = Sample.Create(w.Root);
+                string output = Run(w, format, x => File.Delete(Path.Combine(source, "Inbox")), source);
+                AssertLayout(Path.Combine(output, "Mail"), extension, Items[2]);
+                Assert.Contains(w.Shown, s => s.Contains("Inbox"));
+            }
+        }
     }
 }
