@@ -351,8 +351,9 @@ namespace MBOXConverterWizard
                                         }
                                     }
                                     // Only one writer is open at a time. The previous one is
-                                    // disposed before a new file is started, and an existing file
-                                    // is never reopened.
+                                    // disposed before a new file is started. An existing file is
+                                    // not opened here; the previous writer is then disposed all
+                                    // the same, and ReadFolderStructure opens the file anew.
                                     ccde8b6ed3634efe4d33f2c0f75cf9616 = ParentFilePath;
                                     if (!File.Exists(ccde8b6ed3634efe4d33f2c0f75cf9616))
                                     {
@@ -362,6 +363,11 @@ namespace MBOXConverterWizard
                                             mboxrdWriter = null;
                                         }
                                         mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                                    }
+                                    else if (mboxrdWriter != null)
+                                    {
+                                        mboxrdWriter.Dispose();
+                                        mboxrdWriter = null;
                                     }
                                 }
                                 else
@@ -429,6 +435,11 @@ namespace MBOXConverterWizard
                                             mboxrdWriter = null;
                                         }
                                         mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                                    }
+                                    else if (mboxrdWriter != null)
+                                    {
+                                        mboxrdWriter.Dispose();
+                                        mboxrdWriter = null;
                                     }
                                 }
                                 else

@@ -146,5 +146,20 @@ namespace MBOXConverterWizard.Tests
                     Directory.Delete(existed ? profile : apple, true);
             }
         }
+
+        [Fact]
+        public void ASecondThunderbirdTreeRunKeepsEachMailboxInItsOwnFile()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                w.Scan(Sample.Create(w.Root));
+                string output = Path.Combine(w.Root, "out");
+                w.Choose(12, output);
+                w.Convert();
+                w.Convert();
+                string sbd = Path.Combine(output, "Mail.sbd");
+                CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
+            }
+        }
     }
 }
