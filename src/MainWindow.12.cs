@@ -599,7 +599,8 @@ namespace MBOXConverterWizard
 
         private void DestFolTxtBox_Enter(object sender, System.EventArgs e)
         {
-            Process.Start(new ProcessStartInfo(@"I:\Temp"));
+            if (Directory.Exists(outputPathTextBox.Text))
+                Process.Start("Explorer.exe", outputPathTextBox.Text);
         }
 
         /// <summary>

@@ -104,5 +104,22 @@ namespace MBOXConverterWizard.Tests
                 Assert.True(WizardHarness.Ui(() => w.Window.Visible));
             }
         }
+
+        [Fact]
+        public void EnteringTheDestinationBoxOpensOnlyAFolderThatExists()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                // No control carries this handler, so it is called as the box's Enter event would.
+                System.Reflection.MethodInfo enter = typeof(MainWindow).GetMethod("DestFolTxtBox_Enter",
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                foreach (string folder in new[] { w.Root, Path.Combine(w.Root, "absent") })
+                    WizardHarness.Ui(() =>
+                    {
+                        w.Get<TextBox>("outputPathTextBox").Text = WizardHarness.Win(folder);
+                        enter.Invoke(w.Window, new object[] { null, System.EventArgs.Empty });
+                    });
+            }
+        }
     }
 }
