@@ -107,10 +107,10 @@ namespace MBOXConverterWizard
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
                             // The check looks only at the last four characters and is case
-                            // sensitive, so "A.PST" keeps its extension. Replace then removes
-                            // every ".pst" in the string, so "x.pst\y.pst" becomes "x\y".
+                            // sensitive, so "A.PST" keeps its extension. Only that last ".pst" is
+                            // cut, so "x.pst\y.pst" becomes "x.pst\y".
                             if (last4letters == ".pst")
-                                mfilename = mfilename.Replace(".pst", "");
+                                mfilename = mfilename.Substring(0, mfilename.Length - 4);
                         }
 
                         // Falls back to the file path when the source directory has no backslash,
@@ -220,9 +220,9 @@ namespace MBOXConverterWizard
                 // The notice is shown top-most so it appears above other windows. It blocks, so
                 // the browser launches below wait until it is closed.
                 System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                // A second, shorter notice is shown when this flag is set, whether or not the
-                // export was cancelled.
-                if (c1c9911d2a9cdf774dda39efcd07878eb)
+                // A second, shorter notice is shown when this flag is set and the export was not
+                // cancelled.
+                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);
@@ -339,11 +339,10 @@ namespace MBOXConverterWizard
                         if (mfilename.Length > 4)
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
-                            // The check is case sensitive and looks only at the end, but Replace
-                            // removes every ".pst" anywhere in the relative path, including inside
-                            // folder names.
+                            // The check is case sensitive and looks only at the end, and only
+                            // that last ".pst" is cut; folder names keep theirs.
                             if (last4letters == ".pst")
-                                mfilename = mfilename.Replace(".pst", "");
+                                mfilename = mfilename.Substring(0, mfilename.Length - 4);
                         }
 
                         bool boolMatchesFirstSuffix = false;
@@ -465,7 +464,7 @@ namespace MBOXConverterWizard
                 // The completion notice is shown after ResetControls, and the destination path is
                 // read before the reset.
                 System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb)
+                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);
@@ -574,7 +573,7 @@ namespace MBOXConverterWizard
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
                             if (last4letters == ".pst")
-                                mfilename = mfilename.Replace(".pst", "");
+                                mfilename = mfilename.Substring(0, mfilename.Length - 4);
                         }
 
                         index = strSourceDirectory.ToString().LastIndexOf('\\');
@@ -662,7 +661,7 @@ namespace MBOXConverterWizard
                 string womRequest = outputPathTextBox.Text;
                 ResetControls();
                 TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb)
+                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);
@@ -771,7 +770,7 @@ namespace MBOXConverterWizard
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
                             if (last4letters == ".pst")
-                                mfilename = mfilename.Replace(".pst", "");
+                                mfilename = mfilename.Substring(0, mfilename.Length - 4);
                         }
 
                         index = strSourceDirectory.ToString().LastIndexOf('\\');
@@ -859,7 +858,7 @@ namespace MBOXConverterWizard
                 string womRequest = outputPathTextBox.Text;
                 ResetControls();
                 TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb)
+                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);

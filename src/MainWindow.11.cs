@@ -29,8 +29,8 @@ public partial class MainWindow : System.Windows.Forms.Form
             // same length and order.
             for (int iTemp1 = 0; iTemp1 < srcMboxFiles.Count; iTemp1++)
             {
-                // Any exception for one entry is swallowed here, and the loop moves on to the next
-                // file.
+                // Any exception for one entry is shown in a message box, and the loop moves on to
+                // the next file.
                 try
                 {
                     // Cancellation is only checked between files, so the file being converted
@@ -172,8 +172,9 @@ public partial class MainWindow : System.Windows.Forms.Form
                     ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMULTI, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             } //end for loop
 
@@ -383,8 +384,9 @@ public partial class MainWindow : System.Windows.Forms.Form
                     ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMSG, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             } //end for loop
 
@@ -581,8 +583,9 @@ public partial class MainWindow : System.Windows.Forms.Form
                     ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMBOX, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             } //end for loop
 
@@ -692,8 +695,9 @@ public partial class MainWindow : System.Windows.Forms.Form
                     ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoSINGLEMBOX, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             } //end for loop
 

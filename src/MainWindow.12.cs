@@ -98,7 +98,7 @@ namespace MBOXConverterWizard
                         {
                             string sext = strChildFldr.Substring(strChildFldr.Length - 4, 4);
                             if (sext == Aspose.Email.MailStorageFormat.Mbox.GetDescription())
-                                strChildFldr = strChildFldr.Replace(Aspose.Email.MailStorageFormat.Mbox.GetDescription(), "");
+                                strChildFldr = strChildFldr.Substring(0, strChildFldr.Length - 4);
                         }
                         k = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (k == -1)
@@ -135,12 +135,13 @@ namespace MBOXConverterWizard
                                 DirectoryInfo DirInfo = Directory.CreateDirectory(folderCreatePath);
                             }
                         }
-                        // Any exception for one entry is swallowed by the catch below, so the loop
+                        // Any exception for one entry is shown by the catch below, and the loop
                         // continues with the next entry.
                         ReadFolderStructure(i, 3, null, folderCreatePath, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message);
                     }
                 }
 
@@ -262,6 +263,7 @@ namespace MBOXConverterWizard
                                     // the suffixed folder, only when that folder is first made.
                                     ccde8b6ed3634efe4d33f2c0f75cf9616 = outputPathTextBox.Text + '\\' + mboxTmpFolderName;
                                     FileStream xls = File.Create(ccde8b6ed3634efe4d33f2c0f75cf9616);
+                                    xls.Close();
                                 }
                             }
                             catch
@@ -450,8 +452,9 @@ namespace MBOXConverterWizard
                         // writer field, not a folder path.
                         ReadFolderStructure(i, 12, null, "", srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message);
                     }
                 }
                 try
