@@ -474,8 +474,8 @@ namespace MBOXConverterWizard
 					intMatched++;
 					if (strSubject.Length > 0)
 					{
-						// Characters not allowed in file names are replaced with '_' before
-						// matching, so search text containing them, e.g. "Re:", never matches.
+						// Characters not allowed in file names are replaced with '_' in this copy;
+						// the match below runs on the unaltered subject, so "Re:" still matches.
 						strSubject = strSubject.Replace(':', '_');
 						strSubject = strSubject.Replace('*', '_');
 						strSubject = strSubject.Replace('?', '_');
@@ -493,7 +493,7 @@ namespace MBOXConverterWizard
 					if (strSubject.Length > 0 && sTxt.Length > 0)
 					{
 						// Case-insensitive substring match.
-						if (strSubject.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
+						if (msg.Subject.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
 						{
 							intFound++;
 						}
@@ -528,7 +528,7 @@ namespace MBOXConverterWizard
 					string sTxt = txtBody.Text.ToString();
 					if (strMessageBody.Length > 0 && sTxt.Length > 0)
 					{
-						if (strMessageBody.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
+						if (strBody.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
 						{
 							intFound++;
 						}
@@ -562,7 +562,7 @@ namespace MBOXConverterWizard
 					string sTxt = txtFrom.Text.ToString();
 					if (strFrom.Length > 0 && sTxt.Length > 0)
 					{
-						if (strFrom.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
+						if ((msg.SenderName + " " + msg.SenderEmailAddress).ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
 						{
 							intFound++;
 						}

@@ -189,5 +189,27 @@ namespace MBOXConverterWizard.Tests
                 Assert.Contains("Conversion Canceled.", string.Join("\n", w.Shown));
             }
         }
+
+        [Fact]
+        public void FilterTextWithAColonOrSlashMatches()
+        {
+            Action<WizardHarness>[] filters =
+            {
+                w => { w.Check("chkSubject"); w.Type("txtSubject", "Re: plan"); },
+                w => { w.Check("chkBody"); w.Type("txtBody", "1/2"); },
+            };
+            foreach (Action<WizardHarness> filter in filters)
+            {
+                using (WizardHarness w = new WizardHarness())
+                {
+                    string source = Path.Combine(w.Root, "Mail");
+                    Directory.CreateDirectory(source);
+                    File.WriteAllText(Path.Combine(source, "Inbox"),
+                        Sample.Message("alice@example.com", "bob@example.com", "Re: plan", "Mon, 02 Mar 2020 10:00:00 +0000", "step 1/2") +
+                        Sample.Message("carol@example.com", "bob@example.com", "Other", "Mon, 02 Mar 2020 11:00:00 +0000", "none"));
+                    AssertLayout(Path.Combine(Run(w, 25, filter, source), "Mail"), ".eml", "Inbox/Re_ plan");
+                }
+            }
+        }
     }
 }
