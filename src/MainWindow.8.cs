@@ -288,13 +288,6 @@ namespace MBOXConverterWizard
 							intCurrentMessage++;
 
 							string sMessageData = string.Empty;
-							// A non-empty sDateSent is written as the whole record in place of the
-							// <message> block.
-							if (sDateSent.Length > 0)
-							{
-								sMessageData = sDateSent;
-							}
-							else
 							{
 								sMessageData = "<message>";
 								sMessageData += "\r\n";
@@ -388,10 +381,10 @@ namespace MBOXConverterWizard
 									sMessageData += "\r\n";
 								}
 
-								// The Date line is the time of export, not a value from the store.
-								// The "HH" pattern is a 24-hour clock.
+								// The Date line is the store's date-sent value, or else the time of
+								// export. The "HH" pattern is a 24-hour clock.
 								System.DateTime today = System.DateTime.Now;
-								string currDateTime = today.ToString("yyyy-MM-dd HH:mm:ss");
+								string currDateTime = sDateSent.Length > 0 ? sDateSent : today.ToString("yyyy-MM-dd HH:mm:ss");
 
 								sMessageData += "Date: ";
 								sMessageData += currDateTime;
