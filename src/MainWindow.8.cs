@@ -71,7 +71,8 @@ namespace MBOXConverterWizard
 
 		/// <summary>
 		/// Dumps every table listed in the store as one record per table to FinalStream. Returns
-		/// false only when the database cannot be opened; every later failure still returns true.
+		/// false when the database cannot be opened or the export fails; a table that fails is
+		/// shown in a message box and the next one is read.
 		/// </summary>
 		public bool ConnectDB(string strDBPath, ref StreamWriter FinalStream)
 		{
@@ -398,8 +399,9 @@ namespace MBOXConverterWizard
 							FinalStream.Write(sMessageData);
 						}
 					}
-					catch
+					catch (Exception e)
 					{
+						MessageBox.Show(e.Message);
 					}
 				}
 
@@ -413,8 +415,10 @@ namespace MBOXConverterWizard
 				}
 
 			}
-			catch
+			catch (Exception e)
 			{
+				MessageBox.Show(e.Message);
+				return false;
 			}
 
 			return true;

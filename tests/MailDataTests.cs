@@ -158,5 +158,29 @@ namespace MBOXConverterWizard.Tests
                     Lines(Path.Combine(output, "store.txt")));
             }
         }
+
+        [Fact]
+        public void SqliteTableThatFailsIsShownAndTheNextOneWritten()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                string source = Path.Combine(w.Root, "Db");
+                Directory.CreateDirectory(source);
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(source, "store.sqlite") + ";Version=3;"))
+                {
+                    conn.Open();
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Gone'), ('Inbox');" +
+                        "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT); INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report');";
+                    cmd.ExecuteNonQuery();
+                }
+                w.Scan(source);
+                string output = Path.Combine(w.Root, "out");
+                w.Choose(17, output);
+                w.Convert();
+                Assert.Contains("Gone", Assert.Single(w.Shown));
+                Assert.Contains("Subject: Quarterly report", Lines(Path.Combine(output, "store.txt")));
+            }
+        }
     }
 }
