@@ -327,9 +327,17 @@ namespace MBOXConverterWizard
                     if (checkBoxAutoScan.Checked)
                     {
                         // The search covers the entire subtree at every recursion level. Deep
-                        // trees are therefore enumerated repeatedly, and an access error here ends
-                        // this level through the outer catch.
-                        string[] folderFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                        // trees are therefore enumerated repeatedly, and a folder whose subtree
+                        // cannot be listed is skipped.
+                        string[] folderFiles;
+                        try
+                        {
+                            folderFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                        }
+                        catch
+                        {
+                            continue;
+                        }
                         if (folderFiles.Length > 0)
                         {
                             bool hasMessages = false;
@@ -379,8 +387,17 @@ namespace MBOXConverterWizard
                         continue;
                     }
 
-                    // A folder with no files anywhere below it gets no node at all.
-                    string[] allFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                    // A folder with no files anywhere below it gets no node at all. A folder whose
+                    // subtree cannot be listed is skipped, and its siblings are still scanned.
+                    string[] allFiles;
+                    try
+                    {
+                        allFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                    }
+                    catch
+                    {
+                        continue;
+                    }
                     if (allFiles.Length > 0)
                     {
                         int folderImage = 21;
