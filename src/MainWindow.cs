@@ -539,7 +539,7 @@ namespace MBOXConverterWizard
                         // A stored id is used only if a folder of that name exists. Otherwise, the
                         // first folder whose name ends in "MailProfile" is taken, in enumeration
                         // order.
-                        if (Directory.Exists(storePath + "\\" + pLID) && pLID.Length > 0)
+                        if (!string.IsNullOrEmpty(pLID) && Directory.Exists(storePath + "\\" + pLID))
                         {
                             AirMail = storePath + "\\" + pLID;
                         }

@@ -112,5 +112,30 @@ namespace MBOXConverterWizard.Tests
                 CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
             }
         }
+
+        [Fact]
+        public void AppleMailWithAOneLineProfileListFindsTheMailProfile()
+        {
+            string apple = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer");
+            bool existed = Directory.Exists(apple);
+            string profile = Path.Combine(apple, "Preferences", "TestMailProfile");
+            Directory.CreateDirectory(profile);
+            Directory.CreateDirectory(Path.Combine(apple, "Preferences", "ByHost"));
+            string list = Path.Combine(apple, "Preferences", "ByHost", "com.apple.email.managedconfig.plist");
+            File.WriteAllText(list, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n");
+            try
+            {
+                using (WizardHarness w = new WizardHarness())
+                {
+                    w.Choose(22);
+                    Assert.EndsWith("TestMailProfile\\Accounts", WizardHarness.Ui(() => w.Get<System.Windows.Forms.TextBox>("outputPathTextBox").Text));
+                }
+            }
+            finally
+            {
+                File.Delete(list);
+                Directory.Delete(existed ? profile : apple, true);
+            }
+        }
     }
 }
