@@ -115,9 +115,9 @@ namespace MBOXConverterWizard
                     if (n !=  -1)
                     {
                         shortname = srcMboxFiles[0].ToString().Substring(n + 1);
-                        // Drops the last four characters of the file name, so "Inbox.mbx" becomes
-                        // "Inbox". A name shorter than four characters throws here.
-                        shortname = shortname.Substring(0, shortname.Length - 4);
+                        // Drops the file's extension, so "Inbox.mbox" becomes "Inbox"; a name
+                        // without one stays as it is.
+                        shortname = Path.GetFileNameWithoutExtension(shortname);
                         ffp = fn + " " + shortname;
                         saveFileDialog.FileName = ffp;
                         outputPathTextBox.Text = (outputPathTextBox.Text + "\\") + ffp + ".pst";

@@ -104,5 +104,23 @@ namespace MBOXConverterWizard.Tests
                 Assert.True(WizardHarness.Ui(() => w.Window.Visible));
             }
         }
+
+        [Fact]
+        public void PstNameOfASingleMailboxIsItsNameWithoutExtension()
+        {
+            foreach (string[] names in new[] { new[] { "Inbox.mbox", "Inbox" }, new[] { "Al", "Al" } })
+            {
+                using (WizardHarness w = new WizardHarness())
+                {
+                    string source = Path.Combine(w.Root, "One");
+                    Directory.CreateDirectory(source);
+                    File.WriteAllText(Path.Combine(source, names[0]), Sample.Message("alice@example.com", "bob@example.com", "Hi", "Mon, 02 Mar 2020 10:00:00 +0000", "hi"));
+                    w.Scan(source);
+                    w.Choose(1);
+                    w.Choose(0);
+                    Assert.EndsWith(" " + names[1] + ".pst", WizardHarness.Ui(() => w.Get<TextBox>("outputPathTextBox").Text));
+                }
+            }
+        }
     }
 }
