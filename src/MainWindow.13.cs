@@ -118,7 +118,7 @@ namespace MBOXConverterWizard
                                         // the match, this walks back to the nearest double null,
                                         // which marks the start of the record holding the item
                                         // name.
-                                        int separator = tableInfoText.LastIndexOf("\0\0", position);
+                                        int separator = tableInfoText.LastIndexOf("\0\0", position, StringComparison.Ordinal);
                                         if (separator != -1)
                                         {
                                             // The prefix is the text between that double null and
@@ -133,7 +133,7 @@ namespace MBOXConverterWizard
                                             position = tableInfoText.IndexOf(prefix, 0, StringComparison.OrdinalIgnoreCase);
                                             if (position != -1)
                                             {
-                                                separator = tableInfoText.IndexOf("\0\0", position);
+                                                separator = tableInfoText.IndexOf("\0\0", position, StringComparison.Ordinal);
                                                 if (separator != -1)
                                                 {
                                                     // This keeps everything from the prefix up to the
@@ -704,7 +704,7 @@ namespace MBOXConverterWizard
                                             int position = tableInfoText.IndexOf(searchText, 0, StringComparison.OrdinalIgnoreCase);
                                             if (position != -1)
                                             {
-                                                int separator = tableInfoText.LastIndexOf("\0\0", position);
+                                                int separator = tableInfoText.LastIndexOf("\0\0", position, StringComparison.Ordinal);
                                                 if (separator != -1)
                                                 {
                                                     // Same record parsing as for item names above: the
@@ -716,7 +716,7 @@ namespace MBOXConverterWizard
                                                     position = tableInfoText.IndexOf(prefix, 0, StringComparison.OrdinalIgnoreCase);
                                                     if (position != -1)
                                                     {
-                                                        separator = tableInfoText.IndexOf("\0\0", position);
+                                                        separator = tableInfoText.IndexOf("\0\0", position, StringComparison.Ordinal);
                                                         if (separator != -1)
                                                         {
                                                             storedDisplayName = tableInfoText.Substring(position, separator - position - 2);
