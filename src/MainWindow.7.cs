@@ -68,10 +68,10 @@ namespace MBOXConverterWizard
                         // Try to autodetect the target field
                         try
                         { 
-                            // The type marker is read from data row i-1 at column i-1, so the row
-                            // used shifts with the column; when that row does not exist the inner
-                            // catch leaves the cell empty.
-                            DataRow tRow = MappedData.Rows[(i - 1)];
+                            // The type marker is read from the first data record (row 1) at
+                            // column i-1; when that row does not exist the inner catch leaves the
+                            // cell empty.
+                            DataRow tRow = MappedData.Rows[1];
                             string sTest = tRow[(i - 1)].ToString();
                             
                             for (int ic = 1; ic < 10; ic++)

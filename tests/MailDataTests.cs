@@ -182,5 +182,20 @@ namespace MBOXConverterWizard.Tests
                 Assert.Contains("Subject: Quarterly report", Lines(Path.Combine(output, "store.txt")));
             }
         }
+
+        [Fact]
+        public void TypeMarkerOfTheFirstRecordMapsItsValueColumn()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                string output = Path.Combine(w.Root, "out");
+                ConvertCsv(w, "typed.csv",
+                    "Subject,From,Column1Type,Column1Value\n" +
+                    "Hello,alice@example.com,CD_TO,bob@example.com\n", output);
+                DataGridView grid = w.Get<DataGridView>("dgMapping");
+                Assert.Equal("To", WizardHarness.Ui(() => (string)grid.Rows[3].Cells[1].Value));
+                Assert.Contains("To: bob@example.com", Lines(Path.Combine(output, "typed.mbox")));
+            }
+        }
     }
 }
