@@ -21,6 +21,7 @@ namespace MBOXConverterWizard
             eStubServerTextBox.Visible = false;
             archiveEStubLabel.Visible = false;
             archiveCheckBox.Visible = false;
+            archiveCheckBox.Checked = false;
             outputPathTextBox.Text = "";
             browseButton.Enabled = true;
             // Resetting the caption here lets a format that renames this check box start from the
@@ -58,6 +59,7 @@ namespace MBOXConverterWizard
             importOptionsPanel.Visible = false;
 
             readReceiptCheckBox.Visible = false;
+            readReceiptCheckBox.Checked = false;
 
             serverDetailsGroupBox.Visible = false;
             targetSelectionGroupBox.Visible = false;

@@ -122,5 +122,17 @@ namespace MBOXConverterWizard.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ArchiveHiddenByAnotherFormatIsUnchecked()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                w.Choose(24);
+                w.Check("archiveCheckBox");
+                w.Choose(1);
+                Assert.False(WizardHarness.Ui(() => w.Get<CheckBox>("archiveCheckBox").Checked));
+            }
+        }
     }
 }
