@@ -246,11 +246,9 @@ namespace MBOXConverterWizard
                 }
                 else
                 {
-                    // Unlike the inner check of the first branch, this requires > 0. A marker that
-                    // starts the text at position 0 does not trigger these replacements; it must
-                    // follow at least one character. This overload also compares by the current
-                    // culture rather than ordinally.
-                    if (text.IndexOf(StringTable.Get(32977), 0) > 0)
+                    // Like the inner check of the first branch, a marker at position 0 counts.
+                    // This overload also compares by the current culture rather than ordinally.
+                    if (text.IndexOf(StringTable.Get(32977), 0) >= 0)
                     {
                         // Many results in this branch are the same entries the first branch
                         // produces, so both branches map their sources onto one shared set of

@@ -93,7 +93,7 @@ namespace MBOXConverterWizard
                                     {
                                         dgMapping.Rows[i].Cells[1].Value = "To";
                                     }
-                                    if (string.Equals(sTest, "CC", StringComparison.CurrentCultureIgnoreCase))
+                                    if (string.Equals(sTest, "CD_CC", StringComparison.CurrentCultureIgnoreCase))
                                     {
                                         dgMapping.Rows[i].Cells[1].Value = "CC";
                                     }
@@ -133,7 +133,7 @@ namespace MBOXConverterWizard
             }
             catch
             {
-
+                return false;
             }
 
             try
@@ -285,12 +285,11 @@ namespace MBOXConverterWizard
                 Encoding encoding = Encoding.Default;
 
                 string filePath = OutputCSVFilePath;
-                StreamWriter sw = new StreamWriter(filePath, false, encoding);
-                foreach (string Line in LineData)
-                {
-                    sw.WriteLine(Line);
-                }
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(filePath, false, encoding))
+                    foreach (string Line in LineData)
+                    {
+                        sw.WriteLine(Line);
+                    }
                 LineData.Clear();
             }
             catch
@@ -322,9 +321,8 @@ namespace MBOXConverterWizard
                 {
                     fs = new FileStream(LogFilePath, FileMode.Append);
                 }
-                sw = new StreamWriter(fs);
-                sw.WriteLine(LogLine);
-                sw.Close();
+                using (sw = new StreamWriter(fs))
+                    sw.WriteLine(LogLine);
             }
             catch
             {

@@ -97,6 +97,7 @@ namespace MBOXConverterWizard
 				}
 				catch (Exception e)
 				{
+					conn.Dispose();
 					return false;
 				}
 
@@ -140,6 +141,8 @@ namespace MBOXConverterWizard
 							allTables.Add(sData);
 						}
 					}
+					readerAllTables.Close();
+					cmdAllTables.Dispose();
 
 				}
 				catch (Exception e)
@@ -179,6 +182,8 @@ namespace MBOXConverterWizard
 								allTables.Add(sData);
 							}
 						}
+						readerAllTables.Close();
+						cmdAllTables.Dispose();
 
 					}
 					catch (Exception eq)
@@ -279,6 +284,8 @@ namespace MBOXConverterWizard
 								}
 							}
 						}
+						readerAllTables.Close();
+						cmdAllTables.Dispose();
 
 						// A record is written for every table that gets here, even when no row set
 						// any field.
