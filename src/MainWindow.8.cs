@@ -71,8 +71,7 @@ namespace MBOXConverterWizard
 
 		/// <summary>
 		/// Dumps every table listed in the store as one record per table to FinalStream. Returns
-		/// false when the database cannot be opened or the export fails; a table that fails is
-		/// shown in a message box and the next one is read.
+		/// false only when the database cannot be opened; every later failure still returns true.
 		/// </summary>
 		public bool ConnectDB(string strDBPath, ref StreamWriter FinalStream)
 		{
