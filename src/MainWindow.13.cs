@@ -118,7 +118,7 @@ namespace MBOXConverterWizard
                                         // the match, this walks back to the nearest double null,
                                         // which marks the start of the record holding the item
                                         // name.
-                                        int separator = tableInfoText.LastIndexOf("\0\0", position);
+                                        int separator = tableInfoText.LastIndexOf("\0\0", position, StringComparison.Ordinal);
                                         if (separator != -1)
                                         {
                                             // The prefix is the text between that double null and
@@ -133,7 +133,7 @@ namespace MBOXConverterWizard
                                             position = tableInfoText.IndexOf(prefix, 0, StringComparison.OrdinalIgnoreCase);
                                             if (position != -1)
                                             {
-                                                separator = tableInfoText.IndexOf("\0\0", position);
+                                                separator = tableInfoText.IndexOf("\0\0", position, StringComparison.Ordinal);
                                                 if (separator != -1)
                                                 {
                                                     // This keeps everything from the prefix up to the
@@ -327,9 +327,17 @@ namespace MBOXConverterWizard
                     if (checkBoxAutoScan.Checked)
                     {
                         // The search covers the entire subtree at every recursion level. Deep
-                        // trees are therefore enumerated repeatedly, and an access error here ends
-                        // this level through the outer catch.
-                        string[] folderFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                        // trees are therefore enumerated repeatedly, and a folder whose subtree
+                        // cannot be listed is skipped.
+                        string[] folderFiles;
+                        try
+                        {
+                            folderFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                        }
+                        catch
+                        {
+                            continue;
+                        }
                         if (folderFiles.Length > 0)
                         {
                             bool hasMessages = false;
@@ -379,8 +387,17 @@ namespace MBOXConverterWizard
                         continue;
                     }
 
-                    // A folder with no files anywhere below it gets no node at all.
-                    string[] allFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                    // A folder with no files anywhere below it gets no node at all. A folder whose
+                    // subtree cannot be listed is skipped, and its siblings are still scanned.
+                    string[] allFiles;
+                    try
+                    {
+                        allFiles = Directory.GetFiles(entryPath, "*.*", SearchOption.AllDirectories);
+                    }
+                    catch
+                    {
+                        continue;
+                    }
                     if (allFiles.Length > 0)
                     {
                         int folderImage = 21;
@@ -687,7 +704,7 @@ namespace MBOXConverterWizard
                                             int position = tableInfoText.IndexOf(searchText, 0, StringComparison.OrdinalIgnoreCase);
                                             if (position != -1)
                                             {
-                                                int separator = tableInfoText.LastIndexOf("\0\0", position);
+                                                int separator = tableInfoText.LastIndexOf("\0\0", position, StringComparison.Ordinal);
                                                 if (separator != -1)
                                                 {
                                                     // Same record parsing as for item names above: the
@@ -699,7 +716,7 @@ namespace MBOXConverterWizard
                                                     position = tableInfoText.IndexOf(prefix, 0, StringComparison.OrdinalIgnoreCase);
                                                     if (position != -1)
                                                     {
-                                                        separator = tableInfoText.IndexOf("\0\0", position);
+                                                        separator = tableInfoText.IndexOf("\0\0", position, StringComparison.Ordinal);
                                                         if (separator != -1)
                                                         {
                                                             storedDisplayName = tableInfoText.Substring(position, separator - position - 2);

@@ -68,10 +68,10 @@ namespace MBOXConverterWizard
                         // Try to autodetect the target field
                         try
                         { 
-                            // The type marker is read from data row i-1 at column i-1, so the row
-                            // used shifts with the column; when that row does not exist the inner
-                            // catch leaves the cell empty.
-                            DataRow tRow = MappedData.Rows[(i - 1)];
+                            // The type marker is read from the first data record (row 1) at
+                            // column i-1; when that row does not exist the inner catch leaves the
+                            // cell empty.
+                            DataRow tRow = MappedData.Rows[1];
                             string sTest = tRow[(i - 1)].ToString();
                             
                             for (int ic = 1; ic < 10; ic++)
@@ -93,7 +93,7 @@ namespace MBOXConverterWizard
                                     {
                                         dgMapping.Rows[i].Cells[1].Value = "To";
                                     }
-                                    if (string.Equals(sTest, "CC", StringComparison.CurrentCultureIgnoreCase))
+                                    if (string.Equals(sTest, "CD_CC", StringComparison.CurrentCultureIgnoreCase))
                                     {
                                         dgMapping.Rows[i].Cells[1].Value = "CC";
                                     }
@@ -133,7 +133,7 @@ namespace MBOXConverterWizard
             }
             catch
             {
-
+                return false;
             }
 
             try
@@ -285,12 +285,11 @@ namespace MBOXConverterWizard
                 Encoding encoding = Encoding.Default;
 
                 string filePath = OutputCSVFilePath;
-                StreamWriter sw = new StreamWriter(filePath, false, encoding);
-                foreach (string Line in LineData)
-                {
-                    sw.WriteLine(Line);
-                }
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(filePath, false, encoding))
+                    foreach (string Line in LineData)
+                    {
+                        sw.WriteLine(Line);
+                    }
                 LineData.Clear();
             }
             catch
@@ -322,9 +321,8 @@ namespace MBOXConverterWizard
                 {
                     fs = new FileStream(LogFilePath, FileMode.Append);
                 }
-                sw = new StreamWriter(fs);
-                sw.WriteLine(LogLine);
-                sw.Close();
+                using (sw = new StreamWriter(fs))
+                    sw.WriteLine(LogLine);
             }
             catch
             {

@@ -96,6 +96,7 @@ namespace MBOXConverterWizard
 				}
 				catch (Exception e)
 				{
+					conn.Dispose();
 					return false;
 				}
 
@@ -139,6 +140,8 @@ namespace MBOXConverterWizard
 							allTables.Add(sData);
 						}
 					}
+					readerAllTables.Close();
+					cmdAllTables.Dispose();
 
 				}
 				catch (Exception e)
@@ -178,6 +181,8 @@ namespace MBOXConverterWizard
 								allTables.Add(sData);
 							}
 						}
+						readerAllTables.Close();
+						cmdAllTables.Dispose();
 
 					}
 					catch (Exception eq)
@@ -278,6 +283,8 @@ namespace MBOXConverterWizard
 								}
 							}
 						}
+						readerAllTables.Close();
+						cmdAllTables.Dispose();
 
 						// A record is written for every table that gets here, even when no row set
 						// any field.
@@ -288,13 +295,6 @@ namespace MBOXConverterWizard
 							intCurrentMessage++;
 
 							string sMessageData = string.Empty;
-							// A non-empty sDateSent is written as the whole record in place of the
-							// <message> block.
-							if (sDateSent.Length > 0)
-							{
-								sMessageData = sDateSent;
-							}
-							else
 							{
 								sMessageData = "<message>";
 								sMessageData += "\r\n";
@@ -388,10 +388,10 @@ namespace MBOXConverterWizard
 									sMessageData += "\r\n";
 								}
 
-								// The Date line is the time of export, not a value from the store.
-								// The "HH" pattern is a 24-hour clock.
+								// The Date line is the store's date-sent value, or else the time of
+								// export. The "HH" pattern is a 24-hour clock.
 								System.DateTime today = System.DateTime.Now;
-								string currDateTime = today.ToString("yyyy-MM-dd HH:mm:ss");
+								string currDateTime = sDateSent.Length > 0 ? sDateSent : today.ToString("yyyy-MM-dd HH:mm:ss");
 
 								sMessageData += "Date: ";
 								sMessageData += currDateTime;
@@ -405,8 +405,9 @@ namespace MBOXConverterWizard
 							FinalStream.Write(sMessageData);
 						}
 					}
-					catch
+					catch (Exception e)
 					{
+						MessageBox.Show(e.Message);
 					}
 				}
 
@@ -420,8 +421,10 @@ namespace MBOXConverterWizard
 				}
 
 			}
-			catch
+			catch (Exception e)
 			{
+				MessageBox.Show(e.Message);
+				return false;
 			}
 
 			return true;
@@ -474,8 +477,8 @@ namespace MBOXConverterWizard
 					intMatched++;
 					if (strSubject.Length > 0)
 					{
-						// Characters not allowed in file names are replaced with '_' before
-						// matching, so search text containing them, e.g. "Re:", never matches.
+						// Characters not allowed in file names are replaced with '_' in this copy;
+						// the match below runs on the unaltered subject, so "Re:" still matches.
 						strSubject = strSubject.Replace(':', '_');
 						strSubject = strSubject.Replace('*', '_');
 						strSubject = strSubject.Replace('?', '_');
@@ -493,7 +496,7 @@ namespace MBOXConverterWizard
 					if (strSubject.Length > 0 && sTxt.Length > 0)
 					{
 						// Case-insensitive substring match.
-						if (strSubject.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
+						if (msg.Subject.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
 						{
 							intFound++;
 						}
@@ -528,7 +531,7 @@ namespace MBOXConverterWizard
 					string sTxt = txtBody.Text.ToString();
 					if (strMessageBody.Length > 0 && sTxt.Length > 0)
 					{
-						if (strMessageBody.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
+						if (strBody.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
 						{
 							intFound++;
 						}
@@ -562,7 +565,7 @@ namespace MBOXConverterWizard
 					string sTxt = txtFrom.Text.ToString();
 					if (strFrom.Length > 0 && sTxt.Length > 0)
 					{
-						if (strFrom.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
+						if ((msg.SenderName + " " + msg.SenderEmailAddress).ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
 						{
 							intFound++;
 						}

@@ -21,6 +21,7 @@ namespace MBOXConverterWizard
             eStubServerTextBox.Visible = false;
             archiveEStubLabel.Visible = false;
             archiveCheckBox.Visible = false;
+            archiveCheckBox.Checked = false;
             outputPathTextBox.Text = "";
             browseButton.Enabled = true;
             // Resetting the caption here lets a format that renames this check box start from the
@@ -58,6 +59,7 @@ namespace MBOXConverterWizard
             importOptionsPanel.Visible = false;
 
             readReceiptCheckBox.Visible = false;
+            readReceiptCheckBox.Checked = false;
 
             serverDetailsGroupBox.Visible = false;
             targetSelectionGroupBox.Visible = false;
@@ -115,9 +117,9 @@ namespace MBOXConverterWizard
                     if (n !=  -1)
                     {
                         shortname = srcMboxFiles[0].ToString().Substring(n + 1);
-                        // Drops the last four characters of the file name, so "Inbox.mbx" becomes
-                        // "Inbox". A name shorter than four characters throws here.
-                        shortname = shortname.Substring(0, shortname.Length - 4);
+                        // Drops the file's extension, so "Inbox.mbox" becomes "Inbox"; a name
+                        // without one stays as it is.
+                        shortname = Path.GetFileNameWithoutExtension(shortname);
                         ffp = fn + " " + shortname;
                         saveFileDialog.FileName = ffp;
                         outputPathTextBox.Text = (outputPathTextBox.Text + "\\") + ffp + ".pst";
@@ -539,7 +541,7 @@ namespace MBOXConverterWizard
                         // A stored id is used only if a folder of that name exists. Otherwise, the
                         // first folder whose name ends in "MailProfile" is taken, in enumeration
                         // order.
-                        if (Directory.Exists(storePath + "\\" + pLID) && pLID.Length > 0)
+                        if (!string.IsNullOrEmpty(pLID) && Directory.Exists(storePath + "\\" + pLID))
                         {
                             AirMail = storePath + "\\" + pLID;
                         }
