@@ -24,10 +24,10 @@ namespace MBOXConverterWizard
 	public partial class MainWindow : Form
 	{
 		/// <summary>
-		/// Rebuilds the EWS connection with a freshly refreshed token; any failure is swallowed, so
-		/// Client and mailboxInfo may be left disposed or stale.
+		/// Rebuilds the EWS connection with a freshly refreshed token. On a failure the user is shown
+		/// the error, the window is reset and false is returned, so no export runs on a dead client.
 		/// </summary>
-		private void exportThread()
+		private bool exportThread()
 		{
 			try
 			{
@@ -63,9 +63,13 @@ namespace MBOXConverterWizard
 				// Folder paths used with this client are written with '/' as the separator.
 				Client.UseSlashAsFolderSeparator = true;
 				mailboxInfo = Client.GetMailboxInfo(txtUserName.Text);
+				return true;
 			}
-			catch
+			catch (Exception e)
 			{
+				MessageBox.Show(e.Message);
+				ResetControls();
+				return false;
 			}
 		}
 

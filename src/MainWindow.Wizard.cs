@@ -186,14 +186,14 @@ namespace MBOXConverterWizard
                 case 11: routine = RunMboxtoSingleMboxTask; break;
                 case 12: routine = ConversionProcess_CNO; break;
                 case 13: routine = ConvertCsvFiles; break;
-                case 14: routine = () => { exportThread(); Migrating_New(); }; break;
+                case 14: routine = () => { if (exportThread()) Migrating_New(); }; break;
                 case 15: routine = btnConvert_ClickIMAP; break;
                 case 17: routine = ConvertDatabases; break;
                 case 19: routine = ConvertToJson; break;
                 case 22: routine = RunMailConversion_Apple; break;
                 case 24: routine = RunMboxtoMSGTask; break;
                 case 25: routine = RunMboxtoMultiTask; break;
-                case 26: routine = () => { exportThread(); ExportSbdMboxFoldersToExchange(); }; break;
+                case 26: routine = () => { if (exportThread()) ExportSbdMboxFoldersToExchange(); }; break;
             }
             if (routine == null)
                 return;
