@@ -92,11 +92,12 @@ namespace MBOXConverterWizard
 
                         int checkStatus = CheckMboxFile(srcFoldersList[j].ToString());
 
-                        // -1--> Error, 0 --> Ok, 1 --> Notesfile
+                        // -1--> Error (the archive is skipped), 0 --> Ok, 1 --> Notesfile
 
                         if (checkStatus == -1)
                         {
-                            ResetControls();
+                            j = j + 1;
+                            continue;
                         }
                         else if (checkStatus == 1)
                         {
@@ -150,12 +151,12 @@ namespace MBOXConverterWizard
                                 currentMailboxName = tmp;
                             }
 
-                            // "Z" serves as the internal path delimiter from here on and is later
-                            // turned into the server folder separator.
-                            strTestMbox = strTestMbox.Replace("$$$mbix", "Z");
+                            // The backslash serves as the internal path delimiter from here on and
+                            // is later turned into the server folder separator.
+                            strTestMbox = strTestMbox.Replace("$$$mbix", "\\");
 
-                            // Each backslash segment becomes "segment" + "Z": "Alice\Inbox\Work"
-                            // gives "AliceZInboxZ". The last segment, the file itself, is only
+                            // Each backslash segment is kept with its backslash: "Alice\Inbox\Work"
+                            // gives "Alice\Inbox\". The last segment, the file itself, is only
                             // appended for notes files.
                             while (true)
                             {
@@ -165,7 +166,7 @@ namespace MBOXConverterWizard
                                 {
                                     string temp = strTestMbox.Substring(0, index);
 
-                                    dstgfn = dstgfn + temp + "Z";
+                                    dstgfn = dstgfn + temp + "\\";
 
                                     strTestMbox = strTestMbox.Remove(0, index + 1);
                                 }
@@ -179,7 +180,7 @@ namespace MBOXConverterWizard
                             }
                         }
 
-                        string dstDirPath = outputPathTextBox.Text.ToString() + "Z" + dstgfn;
+                        string dstDirPath = outputPathTextBox.Text.ToString() + "\\" + dstgfn;
 
                         gblDestinationRootFolder = outputPathTextBox.Text.ToString();
 
@@ -370,11 +371,12 @@ namespace MBOXConverterWizard
 
                             if (chkImportSpecialClassFolders.Checked == true)
                             {
-                                // The user folder plus its delimiter is removed, so the path is
-                                // relative to the user's mailbox: "AliceZInboxZ" becomes "InboxZ".
+                                // The leading user folder plus its delimiter is removed, so the path
+                                // is relative to the user's mailbox: "Alice\Inbox\" becomes "Inbox\".
                                 if (previousfolderS.Length > 0)
                                 {
-                                    folderPath = folderPath.Replace(previousfolderS + "Z", "");
+                                    if (folderPath.StartsWith(previousfolderS + "\\"))
+                                        folderPath = folderPath.Substring(previousfolderS.Length + 1);
                                     dstgfn = folderPath;
                                 }
 
@@ -427,7 +429,7 @@ namespace MBOXConverterWizard
                                             // created as a subfolder under the fixed parent. The
                                             // same pattern repeats for each marker below.
                                             folderPath = folderPath.Replace(MigrationStrings.AltParentPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             // An existing folder is reused. It is only created
                                             // when the lookup leaves the out value null, so reruns
@@ -440,7 +442,7 @@ namespace MBOXConverterWizard
                                         else if (folderPath.IndexOf(MigrationStrings.NotesMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.NotesPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.NotesUri, exchangeFolderName, out destinationFolderExch);
 
@@ -450,7 +452,7 @@ namespace MBOXConverterWizard
                                         else if (folderPath.IndexOf(MigrationStrings.TasksMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.TasksPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.TasksUri, exchangeFolderName, out destinationFolderExch);
 
@@ -458,17 +460,17 @@ namespace MBOXConverterWizard
                                                 destinationFolderExch = Client.CreateFolder(mailboxInfo.TasksUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.InboxMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
-                                                 folderPath.IndexOf(inboxName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
+                                                 folderPath.IndexOf(inboxName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             // The localized folder name and its delimiter are
                                             // removed, so the rest becomes a subfolder of the
-                                            // matching well-known folder: "InboxZWork" becomes
+                                            // matching well-known folder: "Inbox\Work" becomes
                                             // "Work" under the Inbox.
-                                            if (folderPath.IndexOf(inboxName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
-                                                folderPath = folderPath.Replace(inboxName + "Z", "");
+                                            if (folderPath.IndexOf(inboxName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
+                                                folderPath = folderPath.Replace(inboxName + "\\", "");
 
                                             folderPath = folderPath.Replace(MigrationStrings.InboxPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.InboxUri, exchangeFolderName, out destinationFolderExch);
 
@@ -476,13 +478,13 @@ namespace MBOXConverterWizard
                                                 destinationFolderExch = Client.CreateFolder(mailboxInfo.InboxUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.DeletedItemsMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
-                                                 folderPath.IndexOf(deletedItemsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
+                                                 folderPath.IndexOf(deletedItemsName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
                                         {
-                                            if (folderPath.IndexOf(deletedItemsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
-                                                folderPath = folderPath.Replace(deletedItemsName + "Z", "");
+                                            if (folderPath.IndexOf(deletedItemsName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
+                                                folderPath = folderPath.Replace(deletedItemsName + "\\", "");
 
                                             folderPath = folderPath.Replace(MigrationStrings.DeletedItemsPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.DeletedItemsUri, exchangeFolderName, out destinationFolderExch);
 
@@ -490,13 +492,13 @@ namespace MBOXConverterWizard
                                                 destinationFolderExch = Client.CreateFolder(mailboxInfo.DeletedItemsUri, exchangeFolderName);
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.DraftsMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
-                                                 folderPath.IndexOf(draftsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
+                                                 folderPath.IndexOf(draftsName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
                                         {
-                                            if (folderPath.IndexOf(draftsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
-                                                folderPath = folderPath.Replace(draftsName + "Z", "");
+                                            if (folderPath.IndexOf(draftsName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
+                                                folderPath = folderPath.Replace(draftsName + "\\", "");
 
                                             folderPath = folderPath.Replace(MigrationStrings.DraftsPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.DraftsUri, exchangeFolderName, out destinationFolderExch);
 
@@ -505,13 +507,13 @@ namespace MBOXConverterWizard
                                         }
                                         else if (folderPath.IndexOf(MigrationStrings.SentItemsMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
                                                  folderPath.IndexOf(MigrationStrings.SentMarker, StringComparison.OrdinalIgnoreCase) != -1 ||
-                                                 folderPath.IndexOf(sentItemsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
+                                                 folderPath.IndexOf(sentItemsName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
                                         {
-                                            if (folderPath.IndexOf(sentItemsName + "Z", StringComparison.OrdinalIgnoreCase) != -1)
-                                                folderPath = folderPath.Replace(sentItemsName + "Z", "");
+                                            if (folderPath.IndexOf(sentItemsName + "\\", StringComparison.OrdinalIgnoreCase) != -1)
+                                                folderPath = folderPath.Replace(sentItemsName + "\\", "");
 
                                             folderPath = folderPath.Replace(MigrationStrings.SentItemsPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.SentItemsUri, exchangeFolderName, out destinationFolderExch);
 
@@ -521,7 +523,7 @@ namespace MBOXConverterWizard
                                         else if (folderPath.IndexOf(MigrationStrings.OutboxMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.OutboxPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.OutboxUri, exchangeFolderName, out destinationFolderExch);
 
@@ -531,7 +533,7 @@ namespace MBOXConverterWizard
                                         else if (folderPath.IndexOf(MigrationStrings.JournalMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             folderPath = folderPath.Replace(MigrationStrings.JournalPrefix, "");
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             Client.FolderExists(mailboxInfo.JournalUri, exchangeFolderName, out destinationFolderExch);
 
@@ -541,9 +543,9 @@ namespace MBOXConverterWizard
                                         else
                                         {
                                             // A path that matches nothing is created under the
-                                            // mailbox root. Errors are swallowed, which leaves the
-                                            // folder info as it was before.
-                                            exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                            // mailbox root. An error is shown and the archive is
+                                            // skipped.
+                                            exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                             try
                                             {
@@ -552,16 +554,26 @@ namespace MBOXConverterWizard
                                                 if (destinationFolderExch == null)
                                                     destinationFolderExch = Client.CreateFolder(mailboxInfo.RootUri, exchangeFolderName);
                                             }
-                                            catch { }
+                                            catch (Exception exc)
+                                            {
+                                                MessageBox.Show(exc.Message);
+                                                j = j + 1;
+                                                continue;
+                                            }
                                         }
                                     }
-                                    catch (Exception) { }
+                                    catch (Exception exc)
+                                    {
+                                        MessageBox.Show(exc.Message);
+                                        j = j + 1;
+                                        continue;
+                                    }
                                 }
                                 else
                                 {
                                     // Without a user match, the path is placed under the mailbox
                                     // root as it stands.
-                                    exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                    exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                     try
                                     {
@@ -570,7 +582,12 @@ namespace MBOXConverterWizard
                                         if (destinationFolderExch == null)
                                             destinationFolderExch = Client.CreateFolder(mailboxInfo.RootUri, exchangeFolderName);
                                     }
-                                    catch { }
+                                    catch (Exception exc)
+                                    {
+                                        MessageBox.Show(exc.Message);
+                                        j = j + 1;
+                                        continue;
+                                    }
                                 }
                             }
                             else
@@ -651,24 +668,34 @@ namespace MBOXConverterWizard
 
                                 if (testFlag == true)
                                 {
-                                    exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                    exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                     // The full name starts with the destination root entered by
                                     // the user, so every imported folder sits under it.
                                     string fullFolderName = gblDestinationRootFolder + MigrationStrings.ExchangeFolderSeparator + exchangeFolderName;
 
                                     // Slash separators are turned off only while the contacts
-                                    // folder is created, so the full name is not split on slashes.
-                                    // They are turned back on straight after.
+                                    // folder is looked up and created, so the full name is not split
+                                    // on slashes. They are turned back on straight after, also when
+                                    // that fails.
                                     Client.UseSlashAsFolderSeparator = false;
-                                    // Contacts folders are always created, with no existence check
-                                    // first.
-                                    destinationFolderExch = Client.CreateFolder(mailboxInfo.ContactsUri, fullFolderName, ExchangeFolderType.Contact);
-                                    Client.UseSlashAsFolderSeparator = true;
+                                    try
+                                    {
+                                        // An existing contacts folder is reused, so a rerun does
+                                        // not fail on it.
+                                        Client.FolderExists(mailboxInfo.ContactsUri, fullFolderName, out destinationFolderExch);
+
+                                        if (destinationFolderExch == null)
+                                            destinationFolderExch = Client.CreateFolder(mailboxInfo.ContactsUri, fullFolderName, ExchangeFolderType.Contact);
+                                    }
+                                    finally
+                                    {
+                                        Client.UseSlashAsFolderSeparator = true;
+                                    }
                                 }
                                 else
                                 {
-                                    exchangeFolderName = folderPath.Replace("Z", MigrationStrings.ExchangeFolderSeparator);
+                                    exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 
                                     string fullFolderName = gblDestinationRootFolder + MigrationStrings.ExchangeFolderSeparator + exchangeFolderName;
 
@@ -690,7 +717,14 @@ namespace MBOXConverterWizard
                                 }
                             }
                         }
-                        catch { }
+                        catch (Exception exc)
+                        {
+                            // The archive is skipped when its destination folder cannot be found
+                            // or created; the user is told and the run goes on.
+                            MessageBox.Show(exc.Message);
+                            j = j + 1;
+                            continue;
+                        }
 
                         // The import receives both the source folder and the archive path, along
                         // with the destination folder resolved above.
