@@ -36,10 +36,11 @@ namespace MBOXConverterWizard
 						string strTmpSourceFile = srcFoldersList[i].ToString();
 						bool blnCheckSourceMBOXFile = false;
 
+						// A source that cannot be read is skipped.
 						int intCheckResult = CheckMboxFile(strTmpSourceFile);
 						if (intCheckResult == -1)
 						{
-							this.ResetControls();
+							continue;
 						}
 						else if (intCheckResult == 1)
 						{
@@ -94,7 +95,7 @@ namespace MBOXConverterWizard
 
 							while (position != -1)
 							{
-								position = strCurrentFolder.IndexOf('\\');
+								position = strCurrentFolder.IndexOf('/');
 
 								if (position != -1)
 								{
@@ -259,8 +260,9 @@ namespace MBOXConverterWizard
 								if (strCurrentAccountName.Length > 0)
 								{
 									// Drop the account segment so the remaining path starts at the
-									// mail folder, e.g. "Acct/Inbox/Work" becomes "Inbox/Work".
-									tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace(strCurrentAccountName + "/", "");
+									// mail folder, e.g. "Acct/Inbox/Work" becomes "/Inbox/Work"; the leading
+									// slash stays for the "/inbox" and "/inbox/" checks below.
+									tmpDestMBoxFilePath = tmpDestMBoxFilePath.Replace(strCurrentAccountName + "/", "/");
 									intermediateFolderStructure = tmpDestMBoxFilePath;
 								}
 
@@ -436,8 +438,8 @@ namespace MBOXConverterWizard
 											else
 											{
 												// Anything not recognised is rebuilt as-is under the
-												// mailbox root. A failure here leaves destFolderInfo
-												// as it was.
+												// mailbox root. A failure here is shown and the file
+												// is skipped.
 												string strTmp = tmpDestMBoxFilePath.Replace("/", "\\");
 												try
 												{
@@ -445,11 +447,19 @@ namespace MBOXConverterWizard
 													if (destFolderInfo == null)
 														destFolderInfo = Client.CreateFolder(mailboxInfo.RootUri, strTmp);
 												}
-												catch { }
+												catch (Exception ex)
+												{
+													MessageBox.Show(ex.Message);
+													continue;
+												}
 											}
 										}
 									}
-									catch { }
+									catch (Exception ex)
+									{
+										MessageBox.Show(ex.Message);
+										continue;
+									}
 									#endregion Create standard destination folder
 								}
 								else
@@ -464,7 +474,11 @@ namespace MBOXConverterWizard
 										if (destFolderInfo == null)
 											destFolderInfo = Client.CreateFolder(mailboxInfo.RootUri, strTmp);
 									}
-									catch { }
+									catch (Exception ex)
+									{
+										MessageBox.Show(ex.Message);
+										continue;
+									}
 								}
 							}
 							else
@@ -477,7 +491,7 @@ namespace MBOXConverterWizard
 
 									while (intSeparator != -1)
 									{
-										intSeparator = strRemaining.IndexOf('\\');
+										intSeparator = strRemaining.IndexOf('/');
 
 										if (intSeparator != -1)
 										{
@@ -535,12 +549,21 @@ namespace MBOXConverterWizard
 									// the output box.
 									string strFolderPath = gblDestinationRootFolder + "\\" + strTmp;
 
-									// The separator setting is switched to backslash only for this
-									// call, so strFolderPath is split on "\\". It is restored
-									// afterwards for the other calls.
+									// The separator setting is switched to backslash only for the
+									// lookup and the creation, so strFolderPath is split on "\\". It is
+									// restored afterwards for the other calls, also on a failure. An
+									// existing folder is reused, so a rerun does not fail on it.
 									Client.UseSlashAsFolderSeparator = false;
-									destFolderInfo = Client.CreateFolder(mailboxInfo.ContactsUri, strFolderPath, ExchangeFolderType.Contact);
-									Client.UseSlashAsFolderSeparator = true;
+									try
+									{
+										Client.FolderExists(mailboxInfo.ContactsUri, strFolderPath, out destFolderInfo);
+										if (destFolderInfo == null)
+											destFolderInfo = Client.CreateFolder(mailboxInfo.ContactsUri, strFolderPath, ExchangeFolderType.Contact);
+									}
+									finally
+									{
+										Client.UseSlashAsFolderSeparator = true;
+									}
 								}
 								else
 								{
@@ -562,7 +585,13 @@ namespace MBOXConverterWizard
 								}
 							}
 						}
-						catch { }
+						catch (Exception ex)
+						{
+							// A file whose destination folder cannot be found or created is
+							// skipped; the user is told and the run goes on.
+							MessageBox.Show(ex.Message);
+							continue;
+						}
 
 						#endregion Added Condition to check Mailboxes/Public folders
 
@@ -570,8 +599,8 @@ namespace MBOXConverterWizard
 						// file being processed.
 						strCurrentSourceFile = srcMboxFiles[i].ToString();
 
-						// destFolderInfo can still be the empty instance created above if every
-						// lookup and creation failed or was skipped.
+						// destFolderInfo can still be the empty instance created above if no
+						// branch looked a folder up.
 						ReadFolderStructure(i, 24, null, "", srcFoldersList[i].ToString(), "", null, null, destFolderInfo, srcMboxFiles[i].ToString());
 					}
 					catch (Exception d1)
