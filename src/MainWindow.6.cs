@@ -177,12 +177,13 @@ namespace MBOXConverterWizard
 							ReadFolderStructure(strMboxFileIndex,22, null, tmproot, srcFoldersList[strMboxFileIndex].ToString(), "", null, null, null, srcMboxFiles[strMboxFileIndex].ToString());
 							
 						}
-						catch
+						catch (Exception exc)
 						{
+							MessageBox.Show(exc.Message);
 						}
 						
-				                        //after last file
-					        if(strMboxFileIndex == srcMboxFiles.Count-1)
+				                        //after last file (or the one during which the user stopped)
+					        if(strMboxFileIndex == srcMboxFiles.Count-1 || exportCancelled == true)
 					        {
 							try{
 								SetProgressState(-3);
@@ -336,6 +337,7 @@ namespace MBOXConverterWizard
 								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);						
 							}
 							
+							_imap.Disconnect();
 							ResetControls();
 							return;
 						}
@@ -405,6 +407,7 @@ namespace MBOXConverterWizard
 								dlgLoginFailed=MessageBox.Show("GMX accounts need to adjust settings in webinterface on \nSettings > POP3/IMAP access > allow IMAP access	 !" , messageBoxTitle , message_buttonLoginFailed, MessageBoxIcon.Warning);								
 							}
 															
+							_imap.Disconnect();
 							ResetControls();
 							return;						
 						}
@@ -469,9 +472,9 @@ namespace MBOXConverterWizard
 							bool rootfoldercreation = false;
 							
 							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex].ToString()));
-							if(DFilePre == -1) //directory non readable
+							if(DFilePre == -1) //directory non readable: skipped
 							{
-								ResetControls();
+								continue;
 							}
 							else if(DFilePre == 1)	//profile directory
 							{
@@ -540,8 +543,8 @@ namespace MBOXConverterWizard
 							}
 							
 							//remove trailing separator
-							if(imapFolderPath.Substring(imapFolderPath.Length - 1) == StringTable.Get(25195))
-								imapFolderPath = imapFolderPath.Remove(imapFolderPath.Length - 1);
+							if(imapFolderPath.EndsWith(StringTable.Get(25195)))
+								imapFolderPath = imapFolderPath.Remove(imapFolderPath.Length - StringTable.Get(25195).Length);
 							
 							String targetFolder = String.Empty;
 							// Without rewrite, messages go under the chosen root folder. With
