@@ -79,5 +79,117 @@ namespace MBOXConverterWizard.Tests
                 Assert.Contains("Subject: For bob", File.ReadAllText(Directory.GetFiles(Path.Combine(server, "bob", "Inbox"))[0]));
             }
         }
+
+        /// <summary>A source of mailboxes at the given relative paths, one message each; returns the source folder.</summary>
+        private static string Source(WizardHarness w, params string[] mailboxes)
+        {
+            string source = Path.Combine(w.Root, "Mail");
+            foreach (string mailbox in mailboxes)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(source, mailbox)));
+                File.WriteAllText(Path.Combine(source, mailbox), Sample.Message("x@example.com", "y@example.com", "In " + mailbox, "Mon, 02 Mar 2020 10:00:00 +0000", "hi"));
+            }
+            return source;
+        }
+
+        private static string RootName(WizardHarness w)
+        {
+            return WizardHarness.Ui(() => w.Get<System.Windows.Forms.TextBox>("outputPathTextBox").Text);
+        }
+
+        [Fact]
+        public void ASignInThatFailsIsShownAndNothingIsExported()
+        {
+            foreach (int format in new[] { 14, 26 })
+                using (WizardHarness w = Start(format))
+                {
+                    w.Type("serverNameTextBox", "https://exchange.example/EWS");
+                    w.Convert();
+                    Assert.Contains(w.Shown, s => s.Contains("No Exchange server can be reached at https://exchange.example/EWS"));
+                    Assert.DoesNotContain(w.Shown, s => s.Contains("Log file is located at") || s.Contains("successfully exported"));
+                }
+        }
+
+        [Fact]
+        public void AFolderThatCannotBeCreatedIsShownForEachArchiveAndTheRunGoesOn()
+        {
+            // Without "Create under root folder" the parent is a fixed folder that the stand-in server lacks.
+            using (WizardHarness w = Start(14))
+            {
+                w.Convert();
+                Assert.Equal(2, w.Shown.Count(s => s.Contains("was not found")));
+                Assert.Contains(w.Shown, s => s.Contains("Log file is located at"));
+            }
+        }
+
+        [Fact]
+        public void AnArchiveGoneSinceTheScanIsSkipped()
+        {
+            foreach (int format in new[] { 14, 26 })
+                using (WizardHarness w = Start(format))
+                {
+                    w.Check("chkMigrateToRootFolder");
+                    File.Delete(Path.Combine(w.Root, "Mail", "Inbox"));
+                    w.Convert();
+                    Assert.EndsWith("Work: 1", Folders(Path.Combine(w.Root, "server")).Single());
+                    Assert.Contains(w.Shown, s => s.Contains("Log file is located at") || s.Contains("successfully exported"));
+                }
+        }
+
+        [Fact]
+        public void TranslatedFolderNamesKeepEveryLetterAndEachLevel()
+        {
+            foreach (int format in new[] { 14, 26 })
+                using (WizardHarness w = new WizardHarness())
+                {
+                    string server = Path.Combine(w.Root, "server");
+                    w.Scan(Source(w, "Trash/Zoo"));
+                    w.Choose(format);
+                    w.Type("serverNameTextBox", server);
+                    w.Type("txtUserName", "Tester");
+                    w.Check("chkMigrateToRootFolder");
+                    w.Check("chkTranslateFolderNames");
+                    string root = RootName(w);
+                    w.Convert();
+                    string sep = "%3Cexchange folder separator%3E";
+                    Assert.Equal(format == 14 ? "tester/" + root + sep + "Deleted Items" + sep + "Zoo: 1" : "tester/Contacts/" + root + "/Deleted Items/Zoo: 1", Folders(server).Single());
+                }
+        }
+
+        [Fact]
+        public void ARerunReusesTheContactsFolders()
+        {
+            foreach (int format in new[] { 14, 26 })
+                using (WizardHarness w = new WizardHarness())
+                {
+                    string server = Path.Combine(w.Root, "server");
+                    w.Scan(format == 14 ? Source(w, "Friends$$$mbix") : Sample.Create(w.Root));
+                    w.Choose(format);
+                    w.Type("serverNameTextBox", server);
+                    w.Type("txtUserName", "Tester");
+                    w.Convert();
+                    string[] first = Folders(server);
+                    w.Convert();
+                    // Each folder holds its messages twice.
+                    Assert.Equal(first.Select(f => f.Substring(0, f.LastIndexOf(' ') + 1) + 2 * int.Parse(f.Substring(f.LastIndexOf(' ') + 1))), Folders(server));
+                    Assert.All(first, f => Assert.StartsWith("tester/Contacts/", f));
+                }
+        }
+
+        [Fact]
+        public void AccountModePutsATopLevelInboxIntoTheInbox()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                string server = Path.Combine(w.Root, "server");
+                w.Scan(Source(w, "alice/Inbox"));
+                w.Choose(26);
+                w.Type("serverNameTextBox", server);
+                w.Check("chk_UserExists");
+                w.Check("chkImportSpecialClassFolders");
+                w.Convert();
+                Assert.Equal(new[] { "alice/Inbox: 1" }, Folders(server));
+            }
+        }
     }
 }

@@ -86,5 +86,24 @@ namespace MBOXConverterWizard.Tests
                 Assert.DoesNotContain(w.Shown, s => s.Contains("Finish uploading"));
             }
         }
+
+        [Fact]
+        public void AMailboxAtTheSourceTopThatIsNoLongerAMailboxDoesNotStopTheUpload()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                w.Scan(Sample.Create(w.Root));
+                // Rewritten after the scan: the top-level file no longer reads as a mailbox.
+                System.IO.File.WriteAllText(System.IO.Path.Combine(w.Root, "Mail", "Inbox"), "emptied\n");
+                w.Choose(15);
+                w.Type("serverNameTextBox", "127.0.0.1");
+                w.Type("txtUserName", "wizard");
+                w.Type("txtPasswd", "secret");
+                string root = WizardHarness.Ui(() => w.Get<TextBox>("outputPathTextBox").Text);
+                w.Convert();
+                Assert.Contains(w.Shown, s => s.Contains("Finish uploading \nIMAP folder: " + root));
+                Assert.Equal(new[] { "Report" }, ServerFolders(root)[root + "[25195]Inbox.sbd[25195]Work"]);
+            }
+        }
     }
 }
