@@ -191,5 +191,18 @@ namespace MBOXConverterWizard.Tests
                 Assert.Equal(new[] { "alice/Inbox: 1" }, Folders(server));
             }
         }
+
+        [Fact]
+        public void ANestedMailboxThatNoLongerReadsAsOneKeepsItsFolderLevels()
+        {
+            using (WizardHarness w = Start(26))
+            {
+                // Rewritten after the scan: Inbox.sbd/Work no longer reads as a mailbox.
+                File.WriteAllText(Path.Combine(w.Root, "Mail", "Inbox.sbd", "Work"), "emptied\n");
+                string root = RootName(w);
+                w.Convert();
+                Assert.True(Directory.Exists(Path.Combine(w.Root, "server", "tester", "Contacts", root, "Inbox.sbd")));
+            }
+        }
     }
 }
