@@ -14,11 +14,11 @@ namespace MBOXConverterWizard.Tests
                 .Select(g => g.Key + ": " + g.Count()).OrderBy(s => s, System.StringComparer.Ordinal).ToArray();
         }
 
-        /// <summary>The sample source scanned, the format chosen, the server folder Root/server, user "Tester".</summary>
-        private static WizardHarness Start(int format)
+        /// <summary>The sample source (or these mailboxes) scanned, the format chosen, the server folder Root/server, user "Tester".</summary>
+        private static WizardHarness Start(int format, params string[] mailboxes)
         {
             WizardHarness w = new WizardHarness();
-            w.Scan(Sample.Create(w.Root));
+            w.Scan(mailboxes.Length == 0 ? Sample.Create(w.Root) : Source(w, mailboxes));
             w.Choose(format);
             w.Type("serverNameTextBox", Path.Combine(w.Root, "server"));
             w.Type("txtUserName", "Tester");
@@ -140,13 +140,9 @@ namespace MBOXConverterWizard.Tests
         public void TranslatedFolderNamesKeepEveryLetterAndEachLevel()
         {
             foreach (int format in new[] { 14, 26 })
-                using (WizardHarness w = new WizardHarness())
+                using (WizardHarness w = Start(format, "Trash/Zoo"))
                 {
                     string server = Path.Combine(w.Root, "server");
-                    w.Scan(Source(w, "Trash/Zoo"));
-                    w.Choose(format);
-                    w.Type("serverNameTextBox", server);
-                    w.Type("txtUserName", "Tester");
                     w.Check("chkMigrateToRootFolder");
                     w.Check("chkTranslateFolderNames");
                     string root = RootName(w);
@@ -160,13 +156,9 @@ namespace MBOXConverterWizard.Tests
         public void ARerunReusesTheContactsFolders()
         {
             foreach (int format in new[] { 14, 26 })
-                using (WizardHarness w = new WizardHarness())
+                using (WizardHarness w = format == 14 ? Start(14, "Friends$$$mbix") : Start(26))
                 {
                     string server = Path.Combine(w.Root, "server");
-                    w.Scan(format == 14 ? Source(w, "Friends$$$mbix") : Sample.Create(w.Root));
-                    w.Choose(format);
-                    w.Type("serverNameTextBox", server);
-                    w.Type("txtUserName", "Tester");
                     w.Convert();
                     string[] first = Folders(server);
                     w.Convert();
@@ -179,12 +171,9 @@ namespace MBOXConverterWizard.Tests
         [Fact]
         public void AccountModePutsATopLevelInboxIntoTheInbox()
         {
-            using (WizardHarness w = new WizardHarness())
+            using (WizardHarness w = Start(26, "alice/Inbox"))
             {
                 string server = Path.Combine(w.Root, "server");
-                w.Scan(Source(w, "alice/Inbox"));
-                w.Choose(26);
-                w.Type("serverNameTextBox", server);
                 w.Check("chk_UserExists");
                 w.Check("chkImportSpecialClassFolders");
                 w.Convert();

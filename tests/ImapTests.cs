@@ -16,9 +16,11 @@ namespace MBOXConverterWizard.Tests
     {
         private const string LoginFailed = "ICS Providers do NOT allow IMAP access";
 
-        private static string Upload(WizardHarness w, string password, bool chilkat = false)
+        private static string Upload(WizardHarness w, string password, bool chilkat = false, System.Action afterScan = null)
         {
             w.Scan(Sample.Create(w.Root));
+            if (afterScan != null)
+                afterScan();
             w.Choose(15);
             w.Type("serverNameTextBox", "127.0.0.1");
             w.Type("txtUserName", "wizard");
@@ -92,15 +94,8 @@ namespace MBOXConverterWizard.Tests
         {
             using (WizardHarness w = new WizardHarness())
             {
-                w.Scan(Sample.Create(w.Root));
                 // Rewritten after the scan: the top-level file no longer reads as a mailbox.
-                System.IO.File.WriteAllText(System.IO.Path.Combine(w.Root, "Mail", "Inbox"), "emptied\n");
-                w.Choose(15);
-                w.Type("serverNameTextBox", "127.0.0.1");
-                w.Type("txtUserName", "wizard");
-                w.Type("txtPasswd", "secret");
-                string root = WizardHarness.Ui(() => w.Get<TextBox>("outputPathTextBox").Text);
-                w.Convert();
+                string root = Upload(w, "secret", afterScan: () => System.IO.File.WriteAllText(System.IO.Path.Combine(w.Root, "Mail", "Inbox"), "emptied\n"));
                 Assert.Contains(w.Shown, s => s.Contains("Finish uploading \nIMAP folder: " + root));
                 Assert.Equal(new[] { "Report" }, ServerFolders(root)[root + "[25195]Inbox.sbd[25195]Work"]);
             }
