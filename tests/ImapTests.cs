@@ -16,9 +16,11 @@ namespace MBOXConverterWizard.Tests
     {
         private const string LoginFailed = "ICS Providers do NOT allow IMAP access";
 
-        private static string Upload(WizardHarness w, string password, bool chilkat = false)
+        private static string Upload(WizardHarness w, string password, bool chilkat = false, System.Action afterScan = null)
         {
             w.Scan(Sample.Create(w.Root));
+            if (afterScan != null)
+                afterScan();
             w.Choose(15);
             w.Type("serverNameTextBox", "127.0.0.1");
             w.Type("txtUserName", "wizard");
@@ -84,6 +86,18 @@ namespace MBOXConverterWizard.Tests
                 Upload(w, "secret", true);
                 Assert.Contains(w.Shown, s => s.Contains(LoginFailed));
                 Assert.DoesNotContain(w.Shown, s => s.Contains("Finish uploading"));
+            }
+        }
+
+        [Fact]
+        public void AMailboxAtTheSourceTopThatIsNoLongerAMailboxDoesNotStopTheUpload()
+        {
+            using (WizardHarness w = new WizardHarness())
+            {
+                // Rewritten after the scan: the top-level file no longer reads as a mailbox.
+                string root = Upload(w, "secret", afterScan: () => System.IO.File.WriteAllText(System.IO.Path.Combine(w.Root, "Mail", "Inbox"), "emptied\n"));
+                Assert.Contains(w.Shown, s => s.Contains("Finish uploading \nIMAP folder: " + root));
+                Assert.Equal(new[] { "Report" }, ServerFolders(root)[root + "[25195]Inbox.sbd[25195]Work"]);
             }
         }
     }
