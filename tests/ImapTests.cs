@@ -15,6 +15,7 @@ namespace MBOXConverterWizard.Tests
     public class ImapTests
     {
         private const string LoginFailed = "ICS Providers do NOT allow IMAP access";
+        private static readonly HashSet<string> usedRoots = new HashSet<string>();
 
         private static string Upload(WizardHarness w, string password, bool chilkat = false, System.Action afterScan = null)
         {
@@ -22,11 +23,20 @@ namespace MBOXConverterWizard.Tests
             if (afterScan != null)
                 afterScan();
             w.Choose(15);
+            string root = WizardHarness.Ui(() => w.Get<TextBox>("outputPathTextBox").Text);
+            // The root folder is named by the second the format was chosen in: an upload in the
+            // same second as an earlier test's would share its folders, so it chooses again.
+            while (!usedRoots.Add(root))
+            {
+                System.Threading.Thread.Sleep(1000);
+                w.Choose(0);
+                w.Choose(15);
+                root = WizardHarness.Ui(() => w.Get<TextBox>("outputPathTextBox").Text);
+            }
             w.Type("serverNameTextBox", "127.0.0.1");
             w.Type("txtUserName", "wizard");
             w.Type("txtPasswd", password);
             w.Check("c4a7d3fc3821ee69896b010f1fb58ce48", chilkat);
-            string root = WizardHarness.Ui(() => w.Get<TextBox>("outputPathTextBox").Text);
             w.Convert();
             return root;
         }
