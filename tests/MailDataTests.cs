@@ -135,32 +135,7 @@ namespace MBOXConverterWizard.Tests
         }
 
         [Fact]
-        public void SqliteDateSentBecomesTheDateLineOfTheRecord()
-        {
-            using (WizardHarness w = new WizardHarness())
-            {
-                string source = Path.Combine(w.Root, "Db");
-                Directory.CreateDirectory(source);
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(source, "store.sqlite") + ";Version=3;"))
-                {
-                    conn.Open();
-                    SQLiteCommand cmd = conn.CreateCommand();
-                    cmd.CommandText = "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Inbox');" +
-                        "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT);" +
-                        "INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report'), (2, 'KMailMessage', '2021-06-15 12:00:00');";
-                    cmd.ExecuteNonQuery();
-                }
-                w.Scan(source);
-                string output = Path.Combine(w.Root, "out");
-                w.Choose(17, output);
-                w.Convert();
-                Assert.Equal(new[] { "<message>", "<type>Converted Email</type>", "Subject: Quarterly report", "Date: 2021-06-15 12:00:00", "</message>", "" },
-                    Lines(Path.Combine(output, "store.txt")));
-            }
-        }
-
-        [Fact]
-        public void SqliteTableThatFailsIsShownAndTheNextOneWritten()
+        public void SqliteDateSentBecomesTheDateLineAndATableThatFailsIsShown()
         {
             using (WizardHarness w = new WizardHarness())
             {
@@ -171,7 +146,8 @@ namespace MBOXConverterWizard.Tests
                     conn.Open();
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Gone'), ('Inbox');" +
-                        "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT); INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report');";
+                        "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT);" +
+                        "INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report'), (2, 'KMailMessage', '2021-06-15 12:00:00');";
                     cmd.ExecuteNonQuery();
                 }
                 w.Scan(source);
@@ -179,7 +155,8 @@ namespace MBOXConverterWizard.Tests
                 w.Choose(17, output);
                 w.Convert();
                 Assert.Contains("Gone", Assert.Single(w.Shown));
-                Assert.Contains("Subject: Quarterly report", Lines(Path.Combine(output, "store.txt")));
+                Assert.Equal(new[] { "<message>", "<type>Converted Email</type>", "Subject: Quarterly report", "Date: 2021-06-15 12:00:00", "</message>", "" },
+                    Lines(Path.Combine(output, "store.txt")));
             }
         }
 
