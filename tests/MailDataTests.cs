@@ -80,28 +80,37 @@ namespace MBOXConverterWizard.Tests
             }
         }
 
+        /// <summary>
+        /// A mail database made by sql in a subfolder of the source, converted as format 17;
+        /// returns the lines of its text file.
+        /// </summary>
+        private static string[] ConvertStore(WizardHarness w, string sql)
+        {
+            string source = Path.Combine(w.Root, "Db");
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(source, "sub", "store.sqlite") + ";Version=3;"))
+            {
+                conn.Open();
+                SQLiteCommand cmd = conn.CreateCommand();
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+            w.Scan(source);
+            string output = Path.Combine(w.Root, "out");
+            w.Choose(17, output);
+            w.Convert();
+            return Lines(Path.Combine(output, "store.txt"));
+        }
+
         [Fact]
         public void SqliteMailDatabaseBecomesARecordWithA24HourDate()
         {
             using (WizardHarness w = new WizardHarness())
             {
-                string source = Path.Combine(w.Root, "Db");
-                Directory.CreateDirectory(Path.Combine(source, "sub"));
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(source, "sub", "store.sqlite") + ";Version=3;"))
-                {
-                    conn.Open();
-                    SQLiteCommand cmd = conn.CreateCommand();
-                    cmd.CommandText = "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Inbox');" +
-                        "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT);" +
-                        "INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report'), (2, 'PineMessage', 'alice@example.com');";
-                    cmd.ExecuteNonQuery();
-                }
-                w.Scan(source);
-                string output = Path.Combine(w.Root, "out");
-                w.Choose(17, output);
-                w.Convert();
+                string[] lines = ConvertStore(w, "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Inbox');" +
+                    "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT);" +
+                    "INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report'), (2, 'PineMessage', 'alice@example.com');");
                 DateTime after = DateTime.Now;
-                string[] lines = Lines(Path.Combine(output, "store.txt"));
                 Assert.Equal(new[] { "<message>", "<type>Converted Email</type>", "From: alice@example.com;", "Subject: Quarterly report" }, lines.Take(4).ToArray());
                 Assert.StartsWith("Date: ", lines[4]);
                 DateTime written = DateTime.ParseExact(lines[4].Substring(6), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -139,24 +148,11 @@ namespace MBOXConverterWizard.Tests
         {
             using (WizardHarness w = new WizardHarness())
             {
-                string source = Path.Combine(w.Root, "Db");
-                Directory.CreateDirectory(source);
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(source, "store.sqlite") + ";Version=3;"))
-                {
-                    conn.Open();
-                    SQLiteCommand cmd = conn.CreateCommand();
-                    cmd.CommandText = "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Gone'), ('Inbox');" +
-                        "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT);" +
-                        "INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report'), (2, 'KMailMessage', '2021-06-15 12:00:00');";
-                    cmd.ExecuteNonQuery();
-                }
-                w.Scan(source);
-                string output = Path.Combine(w.Root, "out");
-                w.Choose(17, output);
-                w.Convert();
+                string[] lines = ConvertStore(w, "CREATE TABLE Buckets (name TEXT); INSERT INTO Buckets VALUES ('Gone'), ('Inbox');" +
+                    "CREATE TABLE Inbox (id INTEGER, kind TEXT, value TEXT);" +
+                    "INSERT INTO Inbox VALUES (1, 'LithiumIMAPMessage', 'Quarterly report'), (2, 'KMailMessage', '2021-06-15 12:00:00');");
                 Assert.Contains("Gone", Assert.Single(w.Shown));
-                Assert.Equal(new[] { "<message>", "<type>Converted Email</type>", "Subject: Quarterly report", "Date: 2021-06-15 12:00:00", "</message>", "" },
-                    Lines(Path.Combine(output, "store.txt")));
+                Assert.Equal(new[] { "<message>", "<type>Converted Email</type>", "Subject: Quarterly report", "Date: 2021-06-15 12:00:00", "</message>", "" }, lines);
             }
         }
 

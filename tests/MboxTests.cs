@@ -98,7 +98,7 @@ namespace MBOXConverterWizard.Tests
         }
 
         [Fact]
-        public void ThunderbirdTreeHasAFileAndAnSbdFolderPerLevel()
+        public void ThunderbirdTreeHasAFileAndAnSbdFolderPerLevelOnEveryRun()
         {
             using (WizardHarness w = new WizardHarness())
             {
@@ -109,6 +109,9 @@ namespace MBOXConverterWizard.Tests
                 Assert.True(File.Exists(Path.Combine(output, "Mail")));
                 string sbd = Path.Combine(output, "Mail.sbd");
                 Assert.True(Directory.Exists(Path.Combine(sbd, "Inbox.sbd", "Work.sbd")));
+                CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
+                // A second run into the same destination keeps each mailbox in its own file.
+                w.Convert();
                 CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
             }
         }
@@ -144,21 +147,6 @@ namespace MBOXConverterWizard.Tests
             {
                 if (format == 22)
                     Directory.Delete(existed ? profile : apple, true);
-            }
-        }
-
-        [Fact]
-        public void ASecondThunderbirdTreeRunKeepsEachMailboxInItsOwnFile()
-        {
-            using (WizardHarness w = new WizardHarness())
-            {
-                w.Scan(Sample.Create(w.Root));
-                string output = Path.Combine(w.Root, "out");
-                w.Choose(12, output);
-                w.Convert();
-                w.Convert();
-                string sbd = Path.Combine(output, "Mail.sbd");
-                CheckMailboxes(Path.Combine(sbd, "Inbox"), Path.Combine(sbd, "Inbox.sbd", "Work"));
             }
         }
 
