@@ -1,10 +1,11 @@
 // Stand-in for Aspose.Email (paid licence, not to be had): the Exchange Web Services client of
 // Aspose.Email.Clients.Exchange(.WebService) and its credential type Aspose.Email.Clients
-// .OAuthNetworkCredential, as src/MainWindow.2.cs, .3.cs, .8.cs and the conversion engine (kinds
-// 11 and 24) call them. Written from the callers only. No Exchange server can be reached here,
-// so this is a plain stand-in of the server: the server address (mailbox URI) names a local
-// folder; each mailbox is a folder tree in it, named by its user, with the well-known folders
-// Inbox, Deleted Items, Drafts, Sent Items, Outbox, Journal, Notes, Tasks and Contacts;
+// .OAuthNetworkCredential, as src/MainWindow.ExchangeMailbox.cs,
+// MainWindow.ExchangePublicFolders.cs, MainWindow.SignInDatabaseAndFilter.cs and the conversion
+// engine (kinds 11 and 24) call them. Written from the callers only. No Exchange server can be
+// reached here, so this is a plain stand-in of the server: the server address (mailbox URI) names
+// a local folder; each mailbox is a folder tree in it, named by its user, with the well-known
+// folders Inbox, Deleted Items, Drafts, Sent Items, Outbox, Journal, Notes, Tasks and Contacts;
 // "TopIpmSubtree" is the mailbox's top folder; each message is an .eml file (MIME, via
 // MimeKit). Folder URIs are the local folder paths.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for Aspose.Email (paid licence, not to be had): Aspose.Email.Clients.Imap.ImapClient,
-// the IMAP client that src/MainWindow.6.cs and the conversion engine (kind 21) use. Written from
-// the callers only. Hands on to MailKit: the constructor connects and logs in (port 993 with
+// the IMAP client that src/MainWindow.MigrationFoldersAndImap.cs and the conversion engine (kind 21)
+// use. Written from the callers only. Hands on to MailKit: the constructor connects and logs in (port 993 with
 // TLS from the start, any other port plain, with no STARTTLS), every call goes to the server.
 using System;
 using MailKit;

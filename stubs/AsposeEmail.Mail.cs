@@ -143,7 +143,7 @@ namespace Aspose.Email
         }
     }
 
-    /// <summary>Mail storage layouts whose markers the folder walk in src/MainWindow.12.cs uses.</summary>
+    /// <summary>Mail storage layouts whose markers the folder walk in src/MainWindow.ReportTreeAndHandlers.cs uses.</summary>
     public enum MailStorageFormat
     {
         /// <summary>Mozilla mbox tree: the subfolders of mailbox "X" sit in directory "X.sbd".</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Aspose.Email (paid licence, not to be had): Aspose.Email.Storage.Pst, the Outlook
-// PST store that src/MainWindow.5.cs and the conversion engine write into. Written from the
+// PST store that src/MainWindow.Pst.cs and the conversion engine write into. Written from the
 // callers only. No package writes real PST files, so this is a plain stand-in: the "PST" at the
 // given path is a ZIP container (System.IO.Compression) with one ZIP folder per PST folder and
 // one .eml entry (MIME, via MimeKit) per message, plus a "store.txt" entry that records the

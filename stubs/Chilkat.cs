@@ -1,8 +1,8 @@
 // Stand-in for Chilkat (Chilkat Software's IMAP and Gzip components; they need a licence key,
 // which this project does not have and will not get). Written from the callers only
-// (src/MainWindow.6.cs, .12.cs and the engine's kind 21). The licence is always refused:
-// Imap.UnlockComponent returns false whatever key it is given, and every other call fails too
-// (returns false). No key is ever accepted.
+// (src/MainWindow.MigrationFoldersAndImap.cs, MainWindow.ReportTreeAndHandlers.cs and the
+// engine's kind 21). The licence is always refused: Imap.UnlockComponent returns false whatever
+// key it is given, and every other call fails too (returns false). No key is ever accepted.
 namespace Chilkat
 {
     /// <summary>IMAP client component: refuses its licence, so it never connects.</summary>
