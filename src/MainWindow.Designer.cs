@@ -26,8 +26,8 @@ namespace MBOXConverterWizard
         private CheckBox archiveCheckBox;
         private Label archiveEStubLabel;
         private GroupBox serverDetailsGroupBox;
-        private CheckBox c4a7d3fc3821ee69896b010f1fb58ce48;
-        private CheckBox cc6da2a3b20b2e174f63219da7ed7749d;
+        private CheckBox chkUseChilkatImap;
+        private CheckBox chkRewriteTargetFolder;
         private GroupBox targetSelectionGroupBox;
         private CheckBox chk_UserExists;
         private Panel importOptionsPanel;
@@ -120,8 +120,8 @@ namespace MBOXConverterWizard
             Place(serverDetailsGroupBox, new Label(), "Password:", 8, 48, 70, 20);
             txtPasswd = Place(serverDetailsGroupBox, new TextBox(), "", 80, 46, 190, 22);
             txtPasswd.UseSystemPasswordChar = true;
-            c4a7d3fc3821ee69896b010f1fb58ce48 = Place(serverDetailsGroupBox, new CheckBox(), "Use Chilkat IMAP", 8, 72, 260, 20);
-            cc6da2a3b20b2e174f63219da7ed7749d = Place(serverDetailsGroupBox, new CheckBox(), "Rewrite target folder", 8, 94, 260, 20);
+            chkUseChilkatImap = Place(serverDetailsGroupBox, new CheckBox(), "Use Chilkat IMAP", 8, 72, 260, 20);
+            chkRewriteTargetFolder = Place(serverDetailsGroupBox, new CheckBox(), "Rewrite target folder", 8, 94, 260, 20);
 
             targetSelectionGroupBox = Place(this, new GroupBox(), "Select an Organization", 610, 220, 280, 50);
             chk_UserExists = Place(targetSelectionGroupBox, new CheckBox(), "First folder names a user", 8, 20, 260, 22);

@@ -222,7 +222,7 @@ namespace MBOXConverterWizard
                 System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, messageBoxTitle);
                 // A second, shorter notice is shown when this flag is set and the export was not
                 // cancelled.
-                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
+                if (showFollowUpNotice && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);
@@ -464,7 +464,7 @@ namespace MBOXConverterWizard
                 // The completion notice is shown after ResetControls, and the destination path is
                 // read before the reset.
                 System.Windows.Forms.DialogResult result = TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
+                if (showFollowUpNotice && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);
@@ -661,7 +661,7 @@ namespace MBOXConverterWizard
                 string womRequest = outputPathTextBox.Text;
                 ResetControls();
                 TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
+                if (showFollowUpNotice && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);
@@ -858,7 +858,7 @@ namespace MBOXConverterWizard
                 string womRequest = outputPathTextBox.Text;
                 ResetControls();
                 TopMostMessageBox.Show(strCompleted, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb && !exportCancelled)
+                if (showFollowUpNotice && !exportCancelled)
                 {
                     strCompleted = "Successfully completed.";
                     TopMostMessageBox.Show(strCompleted, messageBoxTitle);

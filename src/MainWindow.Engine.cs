@@ -22,8 +22,8 @@ namespace MBOXConverterWizard
         private void ReadFolderStructure(int fileIndex, int kind, FolderInfo pstFolder, string destination, string sourceFolder, string unused, ImapClient imapClient, Chilkat.Imap chilkatImap, ExchangeFolderInfo exchangeFolder, string mboxFile)
         {
             string readPath = mboxFile;
-            if (IsZipFile(mboxFile) && cde5dc76ad4cbf95c304e7353242eccca && File.Exists(m_wcountent + "\\Test.mb.tmp"))
-                readPath = m_wcountent + "\\Test.mb.tmp";
+            if (IsZipFile(mboxFile) && mailboxIsGzip && File.Exists(workingFolder + "\\Test.mb.tmp"))
+                readPath = workingFolder + "\\Test.mb.tmp";
             string mailboxName = mboxFile.Substring(mboxFile.LastIndexOf('\\') + 1);
             if (mailboxName.LastIndexOf('.') > 0)
                 mailboxName = mailboxName.Substring(0, mailboxName.LastIndexOf('.'));
@@ -40,7 +40,7 @@ namespace MBOXConverterWizard
                 mboxrdWriter = new MboxrdStorageWriter(destination + "\\" + sourceFolderName + ".mbox", false);
             }
             else if (kind == 12 && mboxrdWriter == null)
-                mboxrdWriter = new MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                mboxrdWriter = new MboxrdStorageWriter(mboxWriterPath, false);
             else if (kind == 21 && imapClient != null)
             {
                 try

@@ -172,7 +172,7 @@ public partial class MainWindow : Form
 			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
 			// This flag is set elsewhere when folder names were changed during migration. The
 			// second box then tells the user that the name mapping is in the error log.
-			if (c1c9911d2a9cdf774dda39efcd07878eb)
+			if (showFollowUpNotice)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
 				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
@@ -306,7 +306,7 @@ public partial class MainWindow : Form
 			string strDestFile = outputPathTextBox.Text;
 			ResetControls();
 			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
-			if (c1c9911d2a9cdf774dda39efcd07878eb)
+			if (showFollowUpNotice)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
 				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
@@ -434,7 +434,7 @@ public partial class MainWindow : Form
 			string strDestFile = outputPathTextBox.Text;
 			ResetControls();
 			DialogResult result = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
-			if (c1c9911d2a9cdf774dda39efcd07878eb)
+			if (showFollowUpNotice)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
 				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);
@@ -560,7 +560,7 @@ public partial class MainWindow : Form
 			string strDestFile = outputPathTextBox.Text;
 			ResetControls();
 			TopMostMessageBox.Show(strMessage2, messageBoxTitle);
-			if (c1c9911d2a9cdf774dda39efcd07878eb)
+			if (showFollowUpNotice)
 			{
 				strMessage2 = "Some Folders are renamed during Migration.\n\nThe Folder Name Mapping has been written to ErrorLog File.";
 				DialogResult resultLog = TopMostMessageBox.Show(strMessage2, messageBoxTitle);

@@ -252,7 +252,7 @@ namespace MBOXConverterWizard
 					ResetControls();
 					TopMostMessageBox.Show(messageDone, messageBoxTitle);
 					
-					if(c1c9911d2a9cdf774dda39efcd07878eb == true)
+					if(showFollowUpNotice == true)
 					{
 						messageDone = "Repeat process with another directory!";
 						DialogResult dlgRepeat = TopMostMessageBox.Show(messageDone, messageBoxTitle);						
@@ -287,7 +287,7 @@ namespace MBOXConverterWizard
 				try
 				{				
 					//connect
-					if(c4a7d3fc3821ee69896b010f1fb58ce48.Checked == true)
+					if(chkUseChilkatImap.Checked == true)
 					{
 						try
 						{
@@ -304,7 +304,7 @@ namespace MBOXConverterWizard
 						// The Chilkat path always uses SSL on the configured port, whatever that
 						// port is.
 						_imap.Ssl = true;
-						_imap.Port = c0f679b90590a705ab07c9681b062e5dc;
+						_imap.Port = imapPort;
 						
 						//Login
 						bool _connected = _imap.Connect(serverNameTextBox.Text);
@@ -357,7 +357,7 @@ namespace MBOXConverterWizard
 								if(_success == true)
 								{
 									WriteLogLine ("Folder with rootlocation created: "+FolderNameNew);
-					                                c29f2cf104196735f1efae925315465a7 = true;								                                				            					        
+					                                imapFolderCreatedUnderInbox = true;								                                				            					        
 								}
 							}
 							
@@ -369,7 +369,7 @@ namespace MBOXConverterWizard
 								// result is ignored.
 								if(_success == true)
 								{
-									if(cc6da2a3b20b2e174f63219da7ed7749d.Checked == true)
+									if(chkRewriteTargetFolder.Checked == true)
 									{
 										bool dFileExists2= _imap.DeleteMailbox(outputPathTextBox.Text.ToString());
 									}
@@ -416,7 +416,7 @@ namespace MBOXConverterWizard
 					{
 						try
 						{
-							_imap_aspose = new Aspose.Email.Clients.Imap.ImapClient(serverNameTextBox.Text, c0f679b90590a705ab07c9681b062e5dc, txtUserName.Text, txtPasswd.Text);
+							_imap_aspose = new Aspose.Email.Clients.Imap.ImapClient(serverNameTextBox.Text, imapPort, txtUserName.Text, txtPasswd.Text);
 							// The timeout is long so that uploads of large messages do not fail
 							// partway.
 							_imap_aspose.Timeout=400000;
@@ -449,7 +449,7 @@ namespace MBOXConverterWizard
 						//delete folder if rewrite is checked
 						try
 						{
-							if(cc6da2a3b20b2e174f63219da7ed7749d.Checked == true)
+							if(chkRewriteTargetFolder.Checked == true)
 							{
 								_imap_aspose.DeleteFolder(outputPathTextBox.Text.ToString());
 							}
@@ -550,12 +550,12 @@ namespace MBOXConverterWizard
 							// Without rewrite, messages go under the chosen root folder. With
 							// rewrite, they go to the relative path straight from the account
 							// root.
-							if(cc6da2a3b20b2e174f63219da7ed7749d.Checked == false)
+							if(chkRewriteTargetFolder.Checked == false)
 								targetFolder = outputPathTextBox.Text.ToString() + StringTable.Get(25195) + imapFolderPath;
 							else
 								targetFolder = imapFolderPath;
 							
-							if(c4a7d3fc3821ee69896b010f1fb58ce48.Checked == true)
+							if(chkUseChilkatImap.Checked == true)
 							{
 								// _success is true here for the Chilkat path, because every
 								// failure above has already returned.
@@ -607,7 +607,7 @@ namespace MBOXConverterWizard
 					
 					//END UPLOADING TO TARGET
 					
-					if(c4a7d3fc3821ee69896b010f1fb58ce48.Checked == true)
+					if(chkUseChilkatImap.Checked == true)
 					{
 						try {
 							// Each client is closed only after every file has been processed.
@@ -636,7 +636,7 @@ namespace MBOXConverterWizard
 					ResetControls();
 					TopMostMessageBox.Show(messageDone, messageBoxTitle);
 					
-					if(c1c9911d2a9cdf774dda39efcd07878eb == true)
+					if(showFollowUpNotice == true)
 					{
 						messageDone = "Repeat process with another directory!";
 						DialogResult dlgRepeat = TopMostMessageBox.Show(messageDone, messageBoxTitle);						

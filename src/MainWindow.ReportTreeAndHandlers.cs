@@ -9,7 +9,7 @@ namespace MBOXConverterWizard
 {
     public partial class MainWindow : System.Windows.Forms.Form
     {
-        private string m_wcountent;
+        private string workingFolder;
 
         private void ConversionProcess_CND()
         {
@@ -180,7 +180,7 @@ namespace MBOXConverterWizard
                 // The progress log is finished before the modal box appears, so the log is
                 // complete while the user reads it.
                 DialogResult result1 = MainWindow.TopMostMessageBox.Show(sMsg, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb)
+                if (showFollowUpNotice)
                 {
                     string msg = "Estimated lost email count";
                     DialogResult result2 = MainWindow.TopMostMessageBox.Show(msg, messageBoxTitle);
@@ -261,8 +261,8 @@ namespace MBOXConverterWizard
                                     DirectoryInfo DirInfo = Directory.CreateDirectory(mboxParentFolderName);
                                     // An empty file named after the source root is created next to
                                     // the suffixed folder, only when that folder is first made.
-                                    ccde8b6ed3634efe4d33f2c0f75cf9616 = outputPathTextBox.Text + '\\' + mboxTmpFolderName;
-                                    FileStream xls = File.Create(ccde8b6ed3634efe4d33f2c0f75cf9616);
+                                    mboxWriterPath = outputPathTextBox.Text + '\\' + mboxTmpFolderName;
+                                    FileStream xls = File.Create(mboxWriterPath);
                                     xls.Close();
                                 }
                             }
@@ -356,15 +356,15 @@ namespace MBOXConverterWizard
                                     // disposed before a new file is started. An existing file is
                                     // not opened here; the previous writer is then disposed all
                                     // the same, and ReadFolderStructure opens the file anew.
-                                    ccde8b6ed3634efe4d33f2c0f75cf9616 = ParentFilePath;
-                                    if (!File.Exists(ccde8b6ed3634efe4d33f2c0f75cf9616))
+                                    mboxWriterPath = ParentFilePath;
+                                    if (!File.Exists(mboxWriterPath))
                                     {
                                         if (mboxrdWriter != null)
                                         {
                                             mboxrdWriter.Dispose();
                                             mboxrdWriter = null;
                                         }
-                                        mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                                        mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(mboxWriterPath, false);
                                     }
                                     else if (mboxrdWriter != null)
                                     {
@@ -428,15 +428,15 @@ namespace MBOXConverterWizard
                                             }
                                         }
                                     }
-                                    ccde8b6ed3634efe4d33f2c0f75cf9616 = ParentFilePath;
-                                    if (!File.Exists(ccde8b6ed3634efe4d33f2c0f75cf9616))
+                                    mboxWriterPath = ParentFilePath;
+                                    if (!File.Exists(mboxWriterPath))
                                     {
                                         if (mboxrdWriter != null)
                                         {
                                             mboxrdWriter.Dispose();
                                             mboxrdWriter = null;
                                         }
-                                        mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(ccde8b6ed3634efe4d33f2c0f75cf9616, false);
+                                        mboxrdWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(mboxWriterPath, false);
                                     }
                                     else if (mboxrdWriter != null)
                                     {
@@ -484,7 +484,7 @@ namespace MBOXConverterWizard
                 string openDirec = outputPathTextBox.Text;
                 ResetControls();
                 DialogResult result1 = MainWindow.TopMostMessageBox.Show(sMsg, messageBoxTitle);
-                if (c1c9911d2a9cdf774dda39efcd07878eb)
+                if (showFollowUpNotice)
                 {
                     string msg = "Estimated lost email count";
                     DialogResult result2 = MainWindow.TopMostMessageBox.Show(msg, messageBoxTitle);
@@ -527,16 +527,16 @@ namespace MBOXConverterWizard
                 MessageBoxButtons msgButtons;
                 // While the worker exists, closing is refused. The worker is paused during the
                 // warning and resumed afterwards.
-                if (cf3dd0e268c88fba6ba12a28b26cef9b6 != null)
+                if (workerThread != null)
                 {
-                    if (cf3dd0e268c88fba6ba12a28b26cef9b6 != null)
-                        cf3dd0e268c88fba6ba12a28b26cef9b6.Suspend();
+                    if (workerThread != null)
+                        workerThread.Suspend();
                     strMessAge = "Conversion in progress!" + Environment.NewLine + "Please wait till conversion is not completed!" + Environment.NewLine + "It may take few minutes! ";
                     msgButtons = MessageBoxButtons.OK;
                     DialogResult result;
                     result = MessageBox.Show(strMessAge, messageBoxTitle, msgButtons, MessageBoxIcon.Warning);
-                    if (cf3dd0e268c88fba6ba12a28b26cef9b6 != null)
-                        cf3dd0e268c88fba6ba12a28b26cef9b6.Resume();
+                    if (workerThread != null)
+                        workerThread.Resume();
                     e.Cancel = true;
                     return;
                 }
@@ -550,7 +550,7 @@ namespace MBOXConverterWizard
                     {
                         // The temporary work folder is removed recursively. Failures are ignored
                         // so that exit still proceeds.
-                        System.IO.Directory.Delete(m_wcountent, true);
+                        System.IO.Directory.Delete(workingFolder, true);
                     }
                     catch
                     {
@@ -591,7 +591,7 @@ namespace MBOXConverterWizard
             {
                 // This blocks the UI thread until the external process exits. The executable is
                 // looked up relative to the current working directory.
-                Process binderProcess = Process.Start("LotusNotes6Binder.exe", c82fbe197bf36cb55cabaf790117f80b2);
+                Process binderProcess = Process.Start("LotusNotes6Binder.exe", binderArguments);
                 binderProcess.WaitForExit();
                 bool isInstalled = CheckLotusNotesInstalled();
                 bool isBound = CheckLotusNotesBinding();
@@ -622,7 +622,7 @@ namespace MBOXConverterWizard
             }
             else
             {
-                if (c49d83b10ee25d9fcaafb432652b4b744)
+                if (useTopLevelNodeImage)
                 {
                     if (treeNodes.Level == 0)
                     {
@@ -653,8 +653,8 @@ namespace MBOXConverterWizard
             string strPath1 = strPath;
             try
             {
-                cde5dc76ad4cbf95c304e7353242eccca = false;
-                if (c93fd194b4031e1bea3b3daad86fdd4c7)
+                mailboxIsGzip = false;
+                if (detectGzipMailboxes)
                 {
                     byte[] buffer = null;
                     FileStream fs = new FileStream(strPath, FileMode.Open, FileAccess.Read);
@@ -668,19 +668,19 @@ namespace MBOXConverterWizard
 
                         // These are the gzip magic bytes plus the deflate method byte.
                         if ((buffer[0] == (byte)0x1f) && (buffer[1] == (byte)0x8b) && (buffer[2] == (byte)0x08))
-                            cde5dc76ad4cbf95c304e7353242eccca = true;
+                            mailboxIsGzip = true;
                     }
                     fs.Close();
                     //-------------
-                    if (cde5dc76ad4cbf95c304e7353242eccca)
+                    if (mailboxIsGzip)
                     {
-                        string destUncompressedMboxFile = m_wcountent;
+                        string destUncompressedMboxFile = workingFolder;
                         // Every call reuses one temp name in the work folder and deletes the
                         // previous file first, so only the latest decompressed file remains.
                         destUncompressedMboxFile = destUncompressedMboxFile + "\\Test.mb.tmp";
                         if (File.Exists(destUncompressedMboxFile))
                             File.Delete(destUncompressedMboxFile);
-                        bool success = cdd867f03496db834e6ddec2c43825bb5.UncompressFile(strPath, destUncompressedMboxFile);
+                        bool success = gzip.UncompressFile(strPath, destUncompressedMboxFile);
                         if (success)
                         {
                             // If decompression fails, the compressed original is checked as is.

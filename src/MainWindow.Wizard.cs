@@ -79,23 +79,23 @@ namespace MBOXConverterWizard
         private string strResultStorePath = string.Empty;
         private TreeNode addedTreeNode;
         private MboxrdStorageWriter mboxrdWriter;
-        private int c0f679b90590a705ab07c9681b062e5dc = 143;
-        private bool c1c9911d2a9cdf774dda39efcd07878eb;
-        private bool c29f2cf104196735f1efae925315465a7;
-        private bool c49d83b10ee25d9fcaafb432652b4b744;
-        private string c82fbe197bf36cb55cabaf790117f80b2 = string.Empty;
-        private bool c93fd194b4031e1bea3b3daad86fdd4c7;
-        private bool cde5dc76ad4cbf95c304e7353242eccca;
-        private string ccde8b6ed3634efe4d33f2c0f75cf9616 = string.Empty;
-        private Chilkat.Gzip cdd867f03496db834e6ddec2c43825bb5 = new Chilkat.Gzip();
-        private Thread cf3dd0e268c88fba6ba12a28b26cef9b6;
+        private int imapPort = 143;
+        private bool showFollowUpNotice;
+        private bool imapFolderCreatedUnderInbox;
+        private bool useTopLevelNodeImage;
+        private string binderArguments = string.Empty;
+        private bool detectGzipMailboxes;
+        private bool mailboxIsGzip;
+        private string mboxWriterPath = string.Empty;
+        private Chilkat.Gzip gzip = new Chilkat.Gzip();
+        private Thread workerThread;
 
         public MainWindow()
         {
             InitializeComponent();
             this.Text = messageBoxTitle;
-            m_wcountent = Path.Combine(Path.GetTempPath(), "MBOXConverterWizard");
-            Directory.CreateDirectory(m_wcountent);
+            workingFolder = Path.Combine(Path.GetTempPath(), "MBOXConverterWizard");
+            Directory.CreateDirectory(workingFolder);
             formatComboBox.SelectedIndex = 0;
         }
 
@@ -167,7 +167,7 @@ namespace MBOXConverterWizard
 
         private void ConvertButton_Click(object sender, EventArgs e)
         {
-            if (cf3dd0e268c88fba6ba12a28b26cef9b6 != null)
+            if (workerThread != null)
                 return;
             ThreadStart routine = null;
             switch (FormatChoice)
@@ -214,9 +214,9 @@ namespace MBOXConverterWizard
             mboxrdWriter = null;
             srcMessagesCount = 0;
             convertButton.Enabled = false;
-            cf3dd0e268c88fba6ba12a28b26cef9b6 = new Thread(routine);
-            cf3dd0e268c88fba6ba12a28b26cef9b6.IsBackground = true;
-            cf3dd0e268c88fba6ba12a28b26cef9b6.Start();
+            workerThread = new Thread(routine);
+            workerThread.IsBackground = true;
+            workerThread.Start();
         }
 
         private void ConvertCsvFiles()
@@ -309,7 +309,7 @@ namespace MBOXConverterWizard
             }
             convertButton.Enabled = true;
             SetProgressState(-2);
-            cf3dd0e268c88fba6ba12a28b26cef9b6 = null;
+            workerThread = null;
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace MBOXConverterWizard.Tests
                 System.Threading.Thread worker = WizardHarness.Ui(() =>
                 {
                     w.Get<Button>("convertButton").PerformClick();
-                    return w.Get<System.Threading.Thread>("cf3dd0e268c88fba6ba12a28b26cef9b6");
+                    return w.Get<System.Threading.Thread>("workerThread");
                 });
                 WizardHarness.WaitFor(() => Directory.Exists(output) && Written(output, ".eml").Length > 0, 60);
                 WizardHarness.Ui(() => w.Get<Button>("actionButton").PerformClick());

@@ -36,7 +36,7 @@ namespace MBOXConverterWizard.Tests
             w.Type("serverNameTextBox", "127.0.0.1");
             w.Type("txtUserName", "wizard");
             w.Type("txtPasswd", password);
-            w.Check("c4a7d3fc3821ee69896b010f1fb58ce48", chilkat);
+            w.Check("chkUseChilkatImap", chilkat);
             w.Convert();
             return root;
         }

@@ -102,7 +102,7 @@ namespace MBOXConverterWizard.Tests
         /// </summary>
         public void Convert(int seconds = 120)
         {
-            Thread worker = Ui(() => { Get<Button>("convertButton").PerformClick(); return Get<Thread>("cf3dd0e268c88fba6ba12a28b26cef9b6"); });
+            Thread worker = Ui(() => { Get<Button>("convertButton").PerformClick(); return Get<Thread>("workerThread"); });
             Assert(worker != null, "Convert started no worker");
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!worker.Join(50))

@@ -86,7 +86,7 @@ namespace MBOXConverterWizard.Tests
                 Thread worker = WizardHarness.Ui(() =>
                 {
                     w.Get<Button>("convertButton").PerformClick();
-                    return w.Get<Thread>("cf3dd0e268c88fba6ba12a28b26cef9b6");
+                    return w.Get<Thread>("workerThread");
                 });
                 Assert.NotNull(worker);
                 WizardHarness.Ui(() => w.Window.BeginInvoke(new MethodInvoker(w.Window.Close)));
