@@ -13,7 +13,7 @@ namespace MBOXConverterWizard
         /// Runs two passes over the source: the first fills the mapping grid from column names, the
         /// second re-reads the data and builds the mailbox text; false means nothing was written.
         /// </summary>
-        private bool ConvertMailBoxDataToCSV(string SourceFilePath, string OutputCSVFilePath)
+        private bool ConvertMailDataCsvToMbox(string SourceFilePath, string OutputCSVFilePath)
         {
             try
             {
@@ -341,13 +341,13 @@ namespace MBOXConverterWizard
                 // only touched on the thread that owns them.
                 if (!lbStatus.InvokeRequired)
                 {
-                    // Conversion type 4 reports status in label1 instead of lbStatus.
+                    // Conversion type 4 reports status in secondStatusLabel instead of lbStatus.
                     if (CurrentConversionType != 4)
                     {
                         lbStatus.Text = NewLogString;
                     } else
                     {
-                        label1.Text = NewLogString;
+                        secondStatusLabel.Text = NewLogString;
                     }
                 }
                 else

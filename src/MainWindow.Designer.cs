@@ -63,7 +63,7 @@ namespace MBOXConverterWizard
         private DataGridView dgMapping;
         private ProgressBar progressBar;
         private Label lbStatus;
-        private Label label1;
+        private Label secondStatusLabel;
         private Button convertButton;
         private Button actionButton;
         private SaveFileDialog saveFileDialog;
@@ -179,14 +179,14 @@ namespace MBOXConverterWizard
             // Status and actions.
             progressBar = Place(this, new ProgressBar(), "", 10, 560, 880, 20);
             lbStatus = Place(this, new Label(), "", 10, 585, 600, 20);
-            label1 = Place(this, new Label(), "", 10, 607, 600, 20);
+            secondStatusLabel = Place(this, new Label(), "", 10, 607, 600, 20);
             convertButton = Place(this, new Button(), "Convert", 700, 600, 90, 28);
             actionButton = Place(this, new Button(), "Cancel", 800, 600, 90, 28);
             saveFileDialog = new SaveFileDialog();
 
             scanButton.Click += ScanButton_Click;
             convertButton.Click += ConvertButton_Click;
-            formatComboBox.SelectedIndexChanged += CancelButton_Click;
+            formatComboBox.SelectedIndexChanged += FormatComboBox_SelectedIndexChanged;
             actionButton.Click += (sender, e) => exportCancelled = true;
             browseButton.Click += SelectDesinationButton_Click;
             progressBar.Click += ProgressBar_Click;

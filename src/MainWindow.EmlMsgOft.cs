@@ -14,7 +14,7 @@ namespace MBOXConverterWizard
         /// exports it as kind 2, then reports the result. srcMboxFiles and srcFoldersList must be
         /// indexed in parallel, with at least as many folders as files.
         /// </summary>
-        void OFTWizardFinished()
+        void ConvertToOft()
         {
             try
             {
@@ -253,7 +253,7 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// Works like OFTWizardFinished but exports as kind 1 and treats the two file suffixes
+        /// Works like ConvertToOft but exports as kind 1 and treats the two file suffixes
         /// specially, placing each such mailbox in a directory named after its containing folder.
         /// </summary>
         void ExportToFolders()
@@ -488,10 +488,10 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// Works like OFTWizardFinished but exports as kind 5. A per-file failure is shown in a
+        /// Works like ConvertToOft but exports as kind 5. A per-file failure is shown in a
         /// message box and the run goes on with the next file.
         /// </summary>
-        void PSTtoOutlook()
+        void ConvertToOutlookMsg()
         {
             try
             {
@@ -623,7 +623,7 @@ namespace MBOXConverterWizard
                         }
 
                         // Kind 5 is passed here; apart from this number the directory handling
-                        // matches OFTWizardFinished.
+                        // matches ConvertToOft.
                         this.ReadFolderStructure(i, 5, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 
 
@@ -685,10 +685,10 @@ namespace MBOXConverterWizard
         }
 
         /// <summary>
-        /// Works like OFTWizardFinished but exports as kind 6. A per-file failure is shown in a
+        /// Works like ConvertToOft but exports as kind 6. A per-file failure is shown in a
         /// message box and the run goes on with the next file.
         /// </summary>
-        void PSTtoMail()
+        void ConvertToMailEml()
         {
             try
             {
@@ -820,7 +820,7 @@ namespace MBOXConverterWizard
                         }
 
                         // Kind 6 is passed here; apart from this number the directory handling
-                        // matches OFTWizardFinished.
+                        // matches ConvertToOft.
                         this.ReadFolderStructure(i, 6, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
 
 

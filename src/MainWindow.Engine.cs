@@ -22,7 +22,7 @@ namespace MBOXConverterWizard
         private void ReadFolderStructure(int fileIndex, int kind, FolderInfo pstFolder, string destination, string sourceFolder, string unused, ImapClient imapClient, Chilkat.Imap chilkatImap, ExchangeFolderInfo exchangeFolder, string mboxFile)
         {
             string readPath = mboxFile;
-            if (IsZipFile(mboxFile) && mailboxIsGzip && File.Exists(workingFolder + "\\Test.mb.tmp"))
+            if (IsMailboxFile(mboxFile) && mailboxIsGzip && File.Exists(workingFolder + "\\Test.mb.tmp"))
                 readPath = workingFolder + "\\Test.mb.tmp";
             string mailboxName = mboxFile.Substring(mboxFile.LastIndexOf('\\') + 1);
             if (mailboxName.LastIndexOf('.') > 0)
@@ -84,7 +84,7 @@ namespace MBOXConverterWizard
                             case 3:
                                 string emlPath = UniqueItemPath(destination, msg.Subject, ".eml");
                                 msg.Save(emlPath);
-                                string row = HTMLHeader(mapi, msg, emlPath);
+                                string row = ConversionReportRow(mapi, msg, emlPath);
                                 NormalizeSpecialCharacters(ref row);
                                 File.AppendAllText(strSourceDirectory + "\\ConversionReport.csv", row + Environment.NewLine);
                                 break;

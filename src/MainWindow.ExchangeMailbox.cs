@@ -69,7 +69,7 @@ namespace MBOXConverterWizard
             public const string MboxFolderSuffix = "<mbox folder suffix>";
         }
 
-        void Migrating_New()
+        void ImportToExchangeMailbox()
         {
             try
             {

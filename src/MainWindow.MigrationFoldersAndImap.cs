@@ -276,7 +276,7 @@ namespace MBOXConverterWizard
 			/// otherwise. Any failure to connect or log in shows a hint chosen by the provider code
 			/// and ends the run.
 			/// </summary>
-			private void btnConvert_ClickIMAP()
+			private void UploadToImap()
 			{
 				Chilkat.Imap _imap = null;
 				Aspose.Email.Clients.Imap.ImapClient _imap_aspose = null;

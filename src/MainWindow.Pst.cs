@@ -12,7 +12,7 @@ namespace MBOXConverterWizard
     public partial class MainWindow : Form
     {
 
-        private void CommitModel()
+        private void ConvertToPst()
         {
             try
             {
@@ -560,7 +560,7 @@ namespace MBOXConverterWizard
         /// sender, To, CC and msgstring, each followed by a comma. A field that throws is written
         /// as "" so the row keeps its column count.
         /// </summary>
-        private string HTMLHeader(MapiMessage msg, MailMessage mm, string msgstring)
+        private string ConversionReportRow(MapiMessage msg, MailMessage mm, string msgstring)
         {
             string htmlheader = string.Empty;
 

@@ -11,7 +11,7 @@ namespace MBOXConverterWizard
     {
         private string workingFolder;
 
-        private void ConversionProcess_CND()
+        private void ConvertToEmlWithReport()
         {
             try
             {
@@ -206,7 +206,7 @@ namespace MBOXConverterWizard
         }
 
         //-------------------------------------------------------------
-        private void ConversionProcess_CNO()
+        private void ConvertToThunderbirdMboxTree()
         {
             try
             {
@@ -611,7 +611,7 @@ namespace MBOXConverterWizard
         /// treeNodes, and when the flag is set, direct children of the root use image 23 for both
         /// states.
         /// </summary>
-        public void Add1(System.Windows.Forms.TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void AddTreeNode(System.Windows.Forms.TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
             lbStatus.Text = strSource + " will be seen upon conversion commencement.";
             if (treeView1.Nodes.Count == 0)
@@ -644,7 +644,7 @@ namespace MBOXConverterWizard
         /// Returns true for empty files, or when the first 5000 bytes contain "MIME" or "From:".
         /// Gzip input is decompressed to a temp file first and that file is checked instead.
         /// </summary>
-        private bool IsZipFile(string strPath)
+        private bool IsMailboxFile(string strPath)
         {
             long fileLength = new FileInfo(strPath).Length;
             // A zero-length file counts as a match, without being opened.

@@ -27,7 +27,7 @@ namespace MBOXConverterWizard
 		/// Rebuilds the EWS connection with a freshly refreshed token. On a failure the user is shown
 		/// the error, the window is reset and false is returned, so no export runs on a dead client.
 		/// </summary>
-		private bool exportThread()
+		private bool ConnectExchangeClient()
 		{
 			try
 			{
@@ -77,7 +77,7 @@ namespace MBOXConverterWizard
 		/// Dumps every table listed in the store as one record per table to FinalStream. Returns
 		/// false only when the database cannot be opened; every later failure still returns true.
 		/// </summary>
-		public bool ConnectDB(string strDBPath, ref StreamWriter FinalStream)
+		public bool ExportDatabaseTables(string strDBPath, ref StreamWriter FinalStream)
 		{
 			SwitchLogString("Exporting Database: ", true);
 

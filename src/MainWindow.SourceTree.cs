@@ -53,7 +53,7 @@ namespace MBOXConverterWizard
                                 // node is therefore read from addedTreeNode only after that run.
                                 // The method itself runs off the UI thread, which is why every
                                 // node is added through Invoke.
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, messageName, 22, 22 });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, messageName, 22, 22 });
                                 TreeNode messageNode = addedTreeNode;
                                 messageNode.Tag = entryPath;
                             }
@@ -81,7 +81,7 @@ namespace MBOXConverterWizard
                             // the same folder reuse it through the key lookup.
                             if (parentNode.Nodes.ContainsKey(groupName) == false)
                             {
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, groupName, 3, 3 });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, groupName, 3, 3 });
                                 groupNode = addedTreeNode;
                                 // The group node carries the folder path, while each item node
                                 // below it carries its own file path.
@@ -176,7 +176,7 @@ namespace MBOXConverterWizard
                                 itemName = itemName.Replace("\0", "");
                             }
 
-                            treeView1.Invoke(new Add(Add1), new object[] { groupNode, itemName, 3, 3 });
+                            treeView1.Invoke(new Add(AddTreeNode), new object[] { groupNode, itemName, 3, 3 });
                             TreeNode itemNode = addedTreeNode;
                             itemNode.Tag = entryPath;
                             continue;
@@ -194,7 +194,7 @@ namespace MBOXConverterWizard
                                 {
                                     plainFileName = entryPath.ToString().Substring(plainSlash + 1);
                                 }
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, plainFileName, 22, 22 });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, plainFileName, 22, 22 });
                                 TreeNode plainNode = addedTreeNode;
                                 plainNode.Tag = entryPath;
                                 continue;
@@ -205,7 +205,7 @@ namespace MBOXConverterWizard
                             bool isMailbox;
                             try
                             {
-                                isMailbox = IsZipFile(entryPath);
+                                isMailbox = IsMailboxFile(entryPath);
                             }
                             catch
                             {
@@ -277,7 +277,7 @@ namespace MBOXConverterWizard
                                     storeImage = 18;
                                 }
 
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, storeName, storeImage, storeImage });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, storeName, storeImage, storeImage });
                                 TreeNode storeNode = addedTreeNode;
                                 storeNode.Tag = entryPath;
                             }
@@ -357,7 +357,7 @@ namespace MBOXConverterWizard
 
                             if (hasMessages == true)
                             {
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, folderName, 21, 21 });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, folderName, 21, 21 });
                                 TreeNode messageFolderNode = addedTreeNode;
                                 messageFolderNode.Tag = entryPath;
 
@@ -381,7 +381,7 @@ namespace MBOXConverterWizard
                     // The recycle bin is shown as a leaf only; its contents are never scanned.
                     if (entryPath.ToLower().EndsWith("\\$recycle.bin") == true)
                     {
-                        treeView1.Invoke(new Add(Add1), new object[] { parentNode, folderName, 21, 21 });
+                        treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, folderName, 21, 21 });
                         TreeNode recycleNode = addedTreeNode;
                         recycleNode.Tag = entryPath;
                         continue;
@@ -428,7 +428,7 @@ namespace MBOXConverterWizard
                             bool isScannedMailbox;
                             try
                             {
-                                isScannedMailbox = IsZipFile(scanPath);
+                                isScannedMailbox = IsMailboxFile(scanPath);
                             }
                             catch
                             {
@@ -483,7 +483,7 @@ namespace MBOXConverterWizard
                                                 bool isCountedMailbox = false;
                                                 try
                                                 {
-                                                    isCountedMailbox = IsZipFile(countedPath);
+                                                    isCountedMailbox = IsMailboxFile(countedPath);
                                                 }
                                                 catch
                                                 { }
@@ -643,7 +643,7 @@ namespace MBOXConverterWizard
 
                             if (folderName == "Lotus Notes Attachments" || folderName == "Notes Lotus Attachments" || folderName == "Attachments")
                             {
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, folderName, 21, 21 });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, folderName, 21, 21 });
                                 TreeNode attachmentNode = addedTreeNode;
                                 attachmentNode.Tag = entryPath;
                                 continue;
@@ -786,9 +786,9 @@ namespace MBOXConverterWizard
                                 if (parentNode.Nodes.ContainsKey(folderName) == false)
                                 {
                                     if (storedDisplayName.Length > 0)
-                                        treeView1.Invoke(new Add(Add1), new object[] { parentNode, storedDisplayName, folderImage, folderImage });
+                                        treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, storedDisplayName, folderImage, folderImage });
                                     else
-                                        treeView1.Invoke(new Add(Add1), new object[] { parentNode, folderName, folderImage, folderImage });
+                                        treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, folderName, folderImage, folderImage });
                                     folderNode = addedTreeNode;
                                     folderNode.Tag = entryPath;
                                 }
@@ -810,7 +810,7 @@ namespace MBOXConverterWizard
 
                             if (parentNode.Nodes.ContainsKey(folderName) == false)
                             {
-                                treeView1.Invoke(new Add(Add1), new object[] { parentNode, folderName, plainFolderImage, plainFolderImage });
+                                treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, folderName, plainFolderImage, plainFolderImage });
                                 plainFolderNode = addedTreeNode;
                                 plainFolderNode.Tag = entryPath;
                             }

@@ -135,7 +135,7 @@ namespace MBOXConverterWizard
             scanButton.Enabled = false;
             Thread scan = new Thread(() =>
             {
-                treeView1.Invoke(new Add(Add1), new object[] { null, sourceFolderName, 21, 21 });
+                treeView1.Invoke(new Add(AddTreeNode), new object[] { null, sourceFolderName, 21, 21 });
                 addedTreeNode.Tag = strSourceDirectory;
                 FillTreeView1(strSourceDirectory, addedTreeNode);
                 BeginInvoke(new MethodInvoker(() =>
@@ -144,7 +144,7 @@ namespace MBOXConverterWizard
                     treeView1.ExpandAll();
                     lbStatus.Text = srcMboxFiles.Count + " mailboxes found.";
                     scanButton.Enabled = true;
-                    CancelButton_Click(formatComboBox, EventArgs.Empty);
+                    FormatComboBox_SelectedIndexChanged(formatComboBox, EventArgs.Empty);
                 }));
             });
             scan.IsBackground = true;
@@ -172,28 +172,28 @@ namespace MBOXConverterWizard
             ThreadStart routine = null;
             switch (FormatChoice)
             {
-                case 0: routine = CommitModel; break;
+                case 0: routine = ConvertToPst; break;
                 case 1: routine = ExportToFolders; break;
-                case 2: routine = OFTWizardFinished; break;
-                case 3: routine = ConversionProcess_CND; break;
-                case 4: routine = PSTtoOutlook; break;
-                case 5: routine = PSTtoMail; break;
+                case 2: routine = ConvertToOft; break;
+                case 3: routine = ConvertToEmlWithReport; break;
+                case 4: routine = ConvertToOutlookMsg; break;
+                case 5: routine = ConvertToMailEml; break;
                 case 6: routine = ConvertMboxToFolderStructure; break;
                 case 7: routine = RunMailConversion_Thunderbird; break;
                 case 8: routine = RunMailConversion_SeaMonkey; break;
                 case 9: routine = RunMailConversion_MboxClient; break;
                 case 10: routine = RunMboxtoMboxTask; break;
                 case 11: routine = RunMboxtoSingleMboxTask; break;
-                case 12: routine = ConversionProcess_CNO; break;
+                case 12: routine = ConvertToThunderbirdMboxTree; break;
                 case 13: routine = ConvertCsvFiles; break;
-                case 14: routine = () => { if (exportThread()) Migrating_New(); }; break;
-                case 15: routine = btnConvert_ClickIMAP; break;
+                case 14: routine = () => { if (ConnectExchangeClient()) ImportToExchangeMailbox(); }; break;
+                case 15: routine = UploadToImap; break;
                 case 17: routine = ConvertDatabases; break;
                 case 19: routine = ConvertToJson; break;
                 case 22: routine = RunMailConversion_Apple; break;
                 case 24: routine = RunMboxtoMSGTask; break;
                 case 25: routine = RunMboxtoMultiTask; break;
-                case 26: routine = () => { if (exportThread()) ExportSbdMboxFoldersToExchange(); }; break;
+                case 26: routine = () => { if (ConnectExchangeClient()) ExportSbdMboxFoldersToExchange(); }; break;
             }
             if (routine == null)
                 return;
@@ -225,7 +225,7 @@ namespace MBOXConverterWizard
             {
                 Directory.CreateDirectory(outputPathTextBox.Text);
                 foreach (string file in Directory.GetFiles(strSourceDirectory, "*.csv"))
-                    ConvertMailBoxDataToCSV(file, outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".mbox");
+                    ConvertMailDataCsvToMbox(file, outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".mbox");
             }
             catch (Exception exc)
             {
@@ -242,7 +242,7 @@ namespace MBOXConverterWizard
                 foreach (string file in Directory.GetFiles(strSourceDirectory, "*.sqlite", SearchOption.AllDirectories))
                 {
                     StreamWriter output = new StreamWriter(outputPathTextBox.Text + "\\" + Path.GetFileNameWithoutExtension(file) + ".txt");
-                    ConnectDB(file, ref output);
+                    ExportDatabaseTables(file, ref output);
                     output.Close();
                 }
             }
@@ -289,7 +289,7 @@ namespace MBOXConverterWizard
             {
                 if (!File.Exists(path))
                     return Directory.Exists(path) ? 0 : -1;
-                return IsZipFile(path) ? 1 : 0;
+                return IsMailboxFile(path) ? 1 : 0;
             }
             catch
             {
@@ -367,7 +367,7 @@ namespace MBOXConverterWizard
 
         /// <summary>
         /// Replaces the characters that a folder or file name cannot hold. The backslash stays:
-        /// CommitModel passes a folder path through here and splits it at the backslashes after.
+        /// ConvertToPst passes a folder path through here and splits it at the backslashes after.
         /// </summary>
         private void checkNameOfItem(ref string name)
         {

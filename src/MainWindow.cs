@@ -12,7 +12,7 @@ namespace MBOXConverterWizard
         /// shown again. Because of this order, no option from the previous format stays visible or
         /// checked. Any new control that a format shows must also be reset in this first block.
         /// </summary>
-        private void CancelButton_Click(object sender, EventArgs e)
+        private void FormatComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             actionButton.Text = "Cancel";
             eStubCheckBox.Visible = false;

@@ -1,8 +1,9 @@
 // Stand-in for Microsoft.Identity.Client (MSAL): the sign-in service cannot be reached here.
-// Written from the callers only (exportThread in src/MainWindow.SignInDatabaseAndFilter.cs). The
-// application knows one account, the local user (Environment.UserName), and each silent token
-// request for it gives a new, opaque access token string (the caller always forces a refresh, so
-// nothing is cached); for no account it fails as a real silent request does.
+// Written from the callers only (ConnectExchangeClient in
+// src/MainWindow.SignInDatabaseAndFilter.cs). The application knows one account, the local user
+// (Environment.UserName), and each silent token request for it gives a new, opaque access token
+// string (the caller always forces a refresh, so nothing is cached); for no account it fails as a
+// real silent request does.
 using System;
 using System.Collections.Generic;
 using System.Text;
