@@ -33,7 +33,7 @@ namespace MBOXConverterWizard
                         bool boolIsImportantFolder = false;
                         // A result of -1 resets the controls but does not skip the file; the
                         // export for it still runs with the flag left false.
-                        int foldertype = CheckMboxFile(srcFoldersList[i].ToString());
+                        int foldertype = CheckMboxFile(srcFoldersList[i]);
                         if (foldertype == -1)
                         {
                             ResetControls();
@@ -46,16 +46,16 @@ namespace MBOXConverterWizard
                         //Exe name
 
                         string exeName = string.Empty;
-                        int index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                        int index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
-                            exeName = srcMboxFiles[i].ToString().Substring(index + 1);
+                            exeName = srcMboxFiles[i].Substring(index + 1);
                             // Stores the full file name with its extension; exeName only loses the
                             // extension locally and is not used later in this method.
                             currentMailboxName = exeName;
-                            index = exeName.ToString().LastIndexOf('.');
+                            index = exeName.LastIndexOf('.');
                             if (index != -1)
-                                exeName = exeName.ToString().Substring(0, index);
+                                exeName = exeName.Substring(0, index);
 
                         }
 
@@ -102,7 +102,7 @@ namespace MBOXConverterWizard
                         // "C:\Mail\Inbox\a.mbox", parentdirlen is 7 and mfilename becomes
                         // "Inbox\a.mbox". A file path no longer than parentdirlen + 1 throws, and
                         // the inner catch shows the error and skips that file.
-                        string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
+                        string mfilename = srcMboxFiles[i].Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
@@ -118,7 +118,7 @@ namespace MBOXConverterWizard
                         // neither has a backslash, the output path stays at the destination level.
                         index = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (index == -1)
-                            index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                            index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
                             //first string is always a directory add it
@@ -175,7 +175,7 @@ namespace MBOXConverterWizard
                         // The second argument picks the export kind, 2 here; the other exports
                         // pass 1, 5 and 6. An exception from this call is shown in a message box by
                         // the surrounding catch and skips only the current file.
-                        ReadFolderStructure(i, 2, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+                        ReadFolderStructure(i, 2, null, folderpath1, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 
 
 
@@ -272,7 +272,7 @@ namespace MBOXConverterWizard
 
 
                         bool boolIsImportantFolder = false;
-                        int foldertype = CheckMboxFile(srcFoldersList[i].ToString());
+                        int foldertype = CheckMboxFile(srcFoldersList[i]);
                         if (foldertype == -1)
                         {
                             ResetControls();
@@ -285,14 +285,14 @@ namespace MBOXConverterWizard
                         //Exe name
 
                         string exeName = string.Empty;
-                        int index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                        int index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
-                            exeName = srcMboxFiles[i].ToString().Substring(index + 1);
+                            exeName = srcMboxFiles[i].Substring(index + 1);
                             currentMailboxName = exeName;
-                            index = exeName.ToString().LastIndexOf('.');
+                            index = exeName.LastIndexOf('.');
                             if (index != -1)
-                                exeName = exeName.ToString().Substring(0, index);
+                                exeName = exeName.Substring(0, index);
 
                         }
 
@@ -335,7 +335,7 @@ namespace MBOXConverterWizard
                         // Assumes every source file path starts with strSourceDirectory plus one
                         // separator; the +1 skips that backslash. A path that is too short throws
                         // here and the inner catch shows the error and skips the file.
-                        string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
+                        string mfilename = srcMboxFiles[i].Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
@@ -352,14 +352,14 @@ namespace MBOXConverterWizard
                         // and appended below, whatever CheckMboxFile returned, so these mailboxes
                         // export into their parent folder's directory. With no backslash in the
                         // path nothing is cut.
-                        if (srcMboxFiles[i].ToString().ToLower().EndsWith("unreadable_suffix_1"))
+                        if (srcMboxFiles[i].ToLower().EndsWith("unreadable_suffix_1"))
                         {
                             boolMatchesFirstSuffix = true;
                             int lastindex = mfilename.LastIndexOf('\\');
                             if (lastindex != -1)
                                 mfilename = mfilename.Substring(0, lastindex);
                         }
-                        else if (srcMboxFiles[i].ToString().ToLower().EndsWith("unreadable_suffix_2"))
+                        else if (srcMboxFiles[i].ToLower().EndsWith("unreadable_suffix_2"))
                         {
                             boolMatchesSecondSuffix = true;
                             int lastindex = mfilename.LastIndexOf('\\');
@@ -369,7 +369,7 @@ namespace MBOXConverterWizard
 
                         index = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (index == -1)
-                            index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                            index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
                             //first string is always a directory add it
@@ -423,7 +423,7 @@ namespace MBOXConverterWizard
 
                         // Kind 1 is passed here. The path given is the directory built above,
                         // which for suffix files already includes the parent folder name.
-                        ReadFolderStructure(i, 1, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+                        ReadFolderStructure(i, 1, null, folderpath1, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 
 
 
@@ -506,7 +506,7 @@ namespace MBOXConverterWizard
 
 
                         bool boolIsImportantFolder = false;
-                        int foldertype = CheckMboxFile(srcFoldersList[i].ToString());
+                        int foldertype = CheckMboxFile(srcFoldersList[i]);
                         if (foldertype == -1)
                         {
                             ResetControls();
@@ -519,14 +519,14 @@ namespace MBOXConverterWizard
                         //Exe name
 
                         string exeName = string.Empty;
-                        int index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                        int index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
-                            exeName = srcMboxFiles[i].ToString().Substring(index + 1);
+                            exeName = srcMboxFiles[i].Substring(index + 1);
                             currentMailboxName = exeName;
-                            index = exeName.ToString().LastIndexOf('.');
+                            index = exeName.LastIndexOf('.');
                             if (index != -1)
-                                exeName = exeName.ToString().Substring(0, index);
+                                exeName = exeName.Substring(0, index);
 
                         }
 
@@ -568,7 +568,7 @@ namespace MBOXConverterWizard
                         // Assumes every source file path starts with strSourceDirectory plus one
                         // separator; the +1 skips that backslash. A path that is too short throws
                         // here and the inner catch shows the error and skips the file.
-                        string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
+                        string mfilename = srcMboxFiles[i].Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
@@ -578,7 +578,7 @@ namespace MBOXConverterWizard
 
                         index = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (index == -1)
-                            index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                            index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
                             //first string is always a directory add it
@@ -624,7 +624,7 @@ namespace MBOXConverterWizard
 
                         // Kind 5 is passed here; apart from this number the directory handling
                         // matches ConvertToOft.
-                        this.ReadFolderStructure(i, 5, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+                        this.ReadFolderStructure(i, 5, null, folderpath1, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 
 
 
@@ -703,7 +703,7 @@ namespace MBOXConverterWizard
 
 
                         bool boolIsImportantFolder = false;
-                        int foldertype = CheckMboxFile(srcFoldersList[i].ToString());
+                        int foldertype = CheckMboxFile(srcFoldersList[i]);
                         if (foldertype == -1)
                         {
                             ResetControls();
@@ -716,14 +716,14 @@ namespace MBOXConverterWizard
                         //Exe name
 
                         string exeName = string.Empty;
-                        int index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                        int index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
-                            exeName = srcMboxFiles[i].ToString().Substring(index + 1);
+                            exeName = srcMboxFiles[i].Substring(index + 1);
                             currentMailboxName = exeName;
-                            index = exeName.ToString().LastIndexOf('.');
+                            index = exeName.LastIndexOf('.');
                             if (index != -1)
-                                exeName = exeName.ToString().Substring(0, index);
+                                exeName = exeName.Substring(0, index);
 
                         }
 
@@ -765,7 +765,7 @@ namespace MBOXConverterWizard
                         // Assumes every source file path starts with strSourceDirectory plus one
                         // separator; the +1 skips that backslash. A path that is too short throws
                         // here and the inner catch shows the error and skips the file.
-                        string mfilename = srcMboxFiles[i].ToString().Substring(parentdirlen + 1);
+                        string mfilename = srcMboxFiles[i].Substring(parentdirlen + 1);
                         if (mfilename.Length > 4)
                         {
                             string last4letters = mfilename.Substring(mfilename.Length - 4, 4);
@@ -775,7 +775,7 @@ namespace MBOXConverterWizard
 
                         index = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (index == -1)
-                            index = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                            index = srcMboxFiles[i].LastIndexOf('\\');
                         if (index != -1)
                         {
                             //first string is always a directory add it
@@ -821,7 +821,7 @@ namespace MBOXConverterWizard
 
                         // Kind 6 is passed here; apart from this number the directory handling
                         // matches ConvertToOft.
-                        this.ReadFolderStructure(i, 6, null, folderpath1, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+                        this.ReadFolderStructure(i, 6, null, folderpath1, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 
 
 

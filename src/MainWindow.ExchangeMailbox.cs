@@ -90,7 +90,7 @@ namespace MBOXConverterWizard
 
                         bool boolNotesFile = false;
 
-                        int checkStatus = CheckMboxFile(srcFoldersList[j].ToString());
+                        int checkStatus = CheckMboxFile(srcFoldersList[j]);
 
                         // -1--> Error (the archive is skipped), 0 --> Ok, 1 --> Notesfile
 
@@ -108,7 +108,7 @@ namespace MBOXConverterWizard
 
                         // Relative path of the archive under the source root, for example
                         // "Alice\Inbox\Work.mbx" for a file one folder below a user folder.
-                        string strTestMbox = srcMboxFiles[j].ToString().Substring(lKey + 1);
+                        string strTestMbox = srcMboxFiles[j].Substring(lKey + 1);
 
                         // The extension is only looked at when the name is longer than four
                         // characters, so a bare ".mbx" stays as it is.
@@ -127,15 +127,15 @@ namespace MBOXConverterWizard
                         int sindex = strSourceDirectory.ToString().LastIndexOf('\\');
 
                         if (sindex == -1)
-                            sindex = srcMboxFiles[j].ToString().LastIndexOf('\\');
+                            sindex = srcMboxFiles[j].LastIndexOf('\\');
 
                         if (sindex != -1)
                         {
-                            int index = srcMboxFiles[j].ToString().LastIndexOf('\\');
+                            int index = srcMboxFiles[j].LastIndexOf('\\');
 
                             if (index != -1)
                             {
-                                string name = srcMboxFiles[j].ToString().Substring(index + 1);
+                                string name = srcMboxFiles[j].Substring(index + 1);
                                 string tmp = name;
 
                                 // Only the last 40 characters of a long file name are kept for
@@ -180,9 +180,9 @@ namespace MBOXConverterWizard
                             }
                         }
 
-                        string dstDirPath = outputPathTextBox.Text.ToString() + "\\" + dstgfn;
+                        string dstDirPath = outputPathTextBox.Text + "\\" + dstgfn;
 
-                        gblDestinationRootFolder = outputPathTextBox.Text.ToString();
+                        gblDestinationRootFolder = outputPathTextBox.Text;
 
                         ExchangeFolderInfo destinationFolderExch = new ExchangeFolderInfo();
 
@@ -198,7 +198,7 @@ namespace MBOXConverterWizard
 
                                 string userEmail = string.Empty;
 
-                                string StringSource = srcMboxFiles[j].ToString();
+                                string StringSource = srcMboxFiles[j];
 
                                 StringSource = StringSource.Substring(strSourceDirectory.Length + 1);
 
@@ -324,7 +324,7 @@ namespace MBOXConverterWizard
                             // is left out of the mailbox folder path.
                             if (boolFirstFolderIsUser == true && flag == true)
                             {
-                                string StringSource = srcMboxFiles[j].ToString();
+                                string StringSource = srcMboxFiles[j];
 
                                 StringSource = StringSource.Substring(strSourceDirectory.Length + 1);
 
@@ -348,7 +348,7 @@ namespace MBOXConverterWizard
                         // placed under the Contacts folder.
                         bool testFlag = false;
 
-                        if (srcFoldersList[j].ToString().ToLower().EndsWith("$$$mbix"))
+                        if (srcFoldersList[j].ToLower().EndsWith("$$$mbix"))
                         {
                             testFlag = true;
                         }
@@ -728,9 +728,9 @@ namespace MBOXConverterWizard
 
                         // The import receives both the source folder and the archive path, along
                         // with the destination folder resolved above.
-                        string sourcefolderToUpper = srcFoldersList[j].ToString();
+                        string sourcefolderToUpper = srcFoldersList[j];
 
-                        strCurrentSourceFile = srcMboxFiles[j].ToString();
+                        strCurrentSourceFile = srcMboxFiles[j];
 
                         ReadFolderStructure(
                                             j,
@@ -742,7 +742,7 @@ namespace MBOXConverterWizard
                                             null,
                                             null,
                                             destinationFolderExch,
-                                            srcMboxFiles[j].ToString()
+                                            srcMboxFiles[j]
                                            );
 
                         #endregion

@@ -33,7 +33,7 @@ namespace MBOXConverterWizard
 
 						// Check if MBOX file found in some location that does not have support for creation 
 						// of intermediate folders added in target MBOX file stucture
-						string strTmpSourceFile = srcFoldersList[i].ToString();
+						string strTmpSourceFile = srcFoldersList[i];
 						bool blnCheckSourceMBOXFile = false;
 
 						// A source that cannot be read is skipped.
@@ -53,7 +53,7 @@ namespace MBOXConverterWizard
 						// Strip the source directory and its separator so only the path relative
 						// to the source remains. For example, source "C:\Mail" (7 chars) and file
 						// "C:\Mail\Acct.sbd\Inbox" give "Acct.sbd\Inbox".
-						string strCurrentFolder = srcMboxFiles[i].ToString().Substring(intSourceFolderLenght + 1);
+						string strCurrentFolder = srcMboxFiles[i].Substring(intSourceFolderLenght + 1);
 
 						// Only a name longer than the suffix itself is trimmed, so a bare ".sbd"
 						// is left alone. When it ends in ".sbd", Replace removes every ".sbd" in
@@ -69,13 +69,13 @@ namespace MBOXConverterWizard
 						// Extract source folder location
 						int position = strSourceDirectory.ToString().LastIndexOf("\\");
 						if (position == -1)
-							position = srcMboxFiles[i].ToString().LastIndexOf("\\");
+							position = srcMboxFiles[i].LastIndexOf("\\");
 						if (position != -1)
 						{
-							int fileNamePosition = srcMboxFiles[i].ToString().LastIndexOf("\\");
+							int fileNamePosition = srcMboxFiles[i].LastIndexOf("\\");
 							if (fileNamePosition != -1)
 							{
-								string strPstOuputFile = srcMboxFiles[i].ToString().Substring(fileNamePosition + 1);
+								string strPstOuputFile = srcMboxFiles[i].Substring(fileNamePosition + 1);
 								
 								string strTempPstFile = strPstOuputFile;
 
@@ -113,7 +113,7 @@ namespace MBOXConverterWizard
 							}
 						}
 
-						gblDestinationRootFolder = outputPathTextBox.Text.ToString();
+						gblDestinationRootFolder = outputPathTextBox.Text;
 
 						ExchangeFolderInfo destFolderInfo = new ExchangeFolderInfo();
 						bool blnCreateFolder = false;
@@ -130,7 +130,7 @@ namespace MBOXConverterWizard
 								#region Read Mbox SBD Folders List
 
 								string strEmailTmp = string.Empty;
-								string strMboxFileName = srcMboxFiles[i].ToString();
+								string strMboxFileName = srcMboxFiles[i];
 								// The first segment of the relative path is taken as the account
 								// folder name. It is matched against sourceFoldersList to find
 								// the mailbox address.
@@ -227,7 +227,7 @@ namespace MBOXConverterWizard
 							if (boolFirstFolderIsUser == true && blnProceed == true)
 							{
 								// current mbox file name
-								string strCurrentAccountName1 = srcMboxFiles[i].ToString();
+								string strCurrentAccountName1 = srcMboxFiles[i];
 								strCurrentAccountName1 = strCurrentAccountName1.Substring(strSourceDirectory.Length + 1);
 
 								int intFindFolderSeparater = strCurrentAccountName1.IndexOf('\\');
@@ -248,7 +248,7 @@ namespace MBOXConverterWizard
 						}
 
 						bool blnCheckDestFolder = false;
-						if (srcFoldersList[i].ToString().ToLower().EndsWith(""))
+						if (srcFoldersList[i].ToLower().EndsWith(""))
 							blnCheckDestFolder = true;
 
 						// Destination folder where entire structure created as per Mbox file present on system
@@ -597,11 +597,11 @@ namespace MBOXConverterWizard
 
 						// Recorded before reading, so progress and error reporting can name the
 						// file being processed.
-						strCurrentSourceFile = srcMboxFiles[i].ToString();
+						strCurrentSourceFile = srcMboxFiles[i];
 
 						// destFolderInfo can still be the empty instance created above if no
 						// branch looked a folder up.
-						ReadFolderStructure(i, 24, null, "", srcFoldersList[i].ToString(), "", null, null, destFolderInfo, srcMboxFiles[i].ToString());
+						ReadFolderStructure(i, 24, null, "", srcFoldersList[i], "", null, null, destFolderInfo, srcMboxFiles[i]);
 					}
 					catch (Exception d1)
 					{

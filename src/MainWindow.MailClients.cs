@@ -31,7 +31,7 @@ public partial class MainWindow : Form
 						// the window back to idle before continuing, 1 sets copy-folders-only so the
 						// mailbox name becomes a destination folder, and any other value keeps it
 						// as a file in its parent.
-						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
+						int checkResult = CheckMboxFile(srcFoldersList[i]);
 						if (checkResult == -1)
 						{
 							ResetControls();
@@ -47,12 +47,12 @@ public partial class MainWindow : Form
 						// other members, before the extension is stripped from the local copy. A
 						// name without a backslash leaves both the field and the local variable
 						// unchanged.
-						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+						int chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						if (chCharacters != -1) {
-							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
+							subDirectory = srcMboxFiles[i].Substring(chCharacters + 1);
 							currentMailboxName = subDirectory;
-							chCharacters = subDirectory.ToString().LastIndexOf('.');
-							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
+							chCharacters = subDirectory.LastIndexOf('.');
+							if (chCharacters != -1) subDirectory = subDirectory.Substring(0, chCharacters);
 						}
 						string subDirectory2 = string.Empty;
 						string firstDir = string.Empty;
@@ -85,7 +85,7 @@ public partial class MainWindow : Form
 						// strSourceDirectory or Substring throws and the per-file catch shows the
 						// error and skips it. Example: root "C:\Mail\Local.sbd", file
 						// "C:\Mail\Local.sbd\Inbox.sbd\Work" gives "Inbox.sbd\Work".
-						String strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
+						String strFolders = srcMboxFiles[i].Substring(intSourceDirectoryLength + 1);
 						// Strips ".sbd" only when the whole relative path ends with it, but
 						// Replace then removes every ".sbd" occurrence, so "Inbox.sbd\Work.sbd"
 						// becomes "Inbox\Work". A path ending in a plain name keeps its inner
@@ -99,7 +99,7 @@ public partial class MainWindow : Form
 						// mailbox goes straight into the destination root.
 						chCharacters = strSourceDirectory.ToString().LastIndexOf('\\');
 						if (chCharacters == -1) {
-							chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+							chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						}
 						if (chCharacters != -1) {
 							// chCharacters is only a loop seed here; each pass re-reads it as the
@@ -143,7 +143,7 @@ public partial class MainWindow : Form
 						// ReadFolderStructure: 16 here, 18 for Apple Mail, 26 for SeaMonkey and 19
 						// for the generic mbox client. Index i ties srcFoldersList to
 						// srcMboxFiles, so the two lists must line up entry for entry.
-						ReadFolderStructure(i, 16, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+						ReadFolderStructure(i, 16, null, subDirectory2, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 					}
 				}
 				catch (Exception ex) {
@@ -206,7 +206,7 @@ public partial class MainWindow : Form
 				{
 					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
-						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
+						int checkResult = CheckMboxFile(srcFoldersList[i]);
 						if (checkResult == -1)
 						{
 							ResetControls();
@@ -218,12 +218,12 @@ public partial class MainWindow : Form
 							}
 						}
 						string subDirectory = string.Empty;
-						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+						int chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						if (chCharacters != -1) {
-							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
+							subDirectory = srcMboxFiles[i].Substring(chCharacters + 1);
 							currentMailboxName = subDirectory;
-							chCharacters = subDirectory.ToString().LastIndexOf('.');
-							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
+							chCharacters = subDirectory.LastIndexOf('.');
+							if (chCharacters != -1) subDirectory = subDirectory.Substring(0, chCharacters);
 						}
 						string subDirectory2 = string.Empty;
 						string firstDir = string.Empty;
@@ -243,14 +243,14 @@ public partial class MainWindow : Form
 							catch {}
 						}
 						else subDirectory2 = outputPathTextBox.Text;
-						string strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
+						string strFolders = srcMboxFiles[i].Substring(intSourceDirectoryLength + 1);
 						if (strFolders.Length > 4) {
 							string lastFourchars = strFolders.Substring(strFolders.Length - 4, 4);
 							if (lastFourchars == ".sbd") strFolders = strFolders.Replace(".sbd", "");
 						}
 						chCharacters = strSourceDirectory.ToString().LastIndexOf('\\');
 						if (chCharacters == -1) {
-							chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+							chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						}
 						if (chCharacters != -1) {
 							while (chCharacters != -1) {
@@ -283,7 +283,7 @@ public partial class MainWindow : Form
 						}
 						// 18 selects Apple Mail handling. The destination folder is built exactly
 						// as in the Thunderbird routine.
-						ReadFolderStructure(i, 18, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+						ReadFolderStructure(i, 18, null, subDirectory2, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 					}
 				}
 				catch (Exception ex) {
@@ -337,7 +337,7 @@ public partial class MainWindow : Form
 				{
 					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
-						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
+						int checkResult = CheckMboxFile(srcFoldersList[i]);
 						if (checkResult == -1)
 						{
 							ResetControls();
@@ -349,12 +349,12 @@ public partial class MainWindow : Form
 							}
 						}
 						string subDirectory = string.Empty;
-						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+						int chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						if (chCharacters != -1) {
-							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
+							subDirectory = srcMboxFiles[i].Substring(chCharacters + 1);
 							currentMailboxName = subDirectory;
-							chCharacters = subDirectory.ToString().LastIndexOf('.');
-							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
+							chCharacters = subDirectory.LastIndexOf('.');
+							if (chCharacters != -1) subDirectory = subDirectory.Substring(0, chCharacters);
 						}
 						string subDirectory2 = string.Empty;
 						string firstDir = string.Empty;
@@ -374,14 +374,14 @@ public partial class MainWindow : Form
 							catch {}
 						}
 						else subDirectory2 = outputPathTextBox.Text;
-						string strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
+						string strFolders = srcMboxFiles[i].Substring(intSourceDirectoryLength + 1);
 						if (strFolders.Length > 4) {
 							string lastFourchars = strFolders.Substring(strFolders.Length - 4, 4);
 							if (lastFourchars == ".sbd") strFolders = strFolders.Replace(".sbd", "");
 						}
 						chCharacters = strSourceDirectory.ToString().LastIndexOf('\\');
 						if (chCharacters == -1) {
-							chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+							chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						}
 						if (chCharacters != -1) {
 							while (chCharacters != -1) {
@@ -411,7 +411,7 @@ public partial class MainWindow : Form
 							}
 						}
 
-						ReadFolderStructure(i, 26, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+						ReadFolderStructure(i, 26, null, subDirectory2, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 					}
 				}
 				catch (Exception ex) {
@@ -466,7 +466,7 @@ public partial class MainWindow : Form
 				{
 					if (!exportCancelled) {
 						bool bCopyFoldersOnly = false;
-						int checkResult = CheckMboxFile(srcFoldersList[i].ToString());
+						int checkResult = CheckMboxFile(srcFoldersList[i]);
 						if (checkResult == -1)
 						{
 							ResetControls();
@@ -478,12 +478,12 @@ public partial class MainWindow : Form
 							}
 						}
 						string subDirectory = string.Empty;
-						int chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+						int chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						if (chCharacters != -1) {
-							subDirectory = srcMboxFiles[i].ToString().Substring(chCharacters + 1);
+							subDirectory = srcMboxFiles[i].Substring(chCharacters + 1);
 							currentMailboxName = subDirectory;
-							chCharacters = subDirectory.ToString().LastIndexOf('.');
-							if (chCharacters != -1) subDirectory = subDirectory.ToString().Substring(0, chCharacters);
+							chCharacters = subDirectory.LastIndexOf('.');
+							if (chCharacters != -1) subDirectory = subDirectory.Substring(0, chCharacters);
 						}
 						string subDirectory2 = string.Empty;
 						string firstDir = string.Empty;
@@ -503,14 +503,14 @@ public partial class MainWindow : Form
 							catch {}
 						}
 						else subDirectory2 = outputPathTextBox.Text;
-						string strFolders = srcMboxFiles[i].ToString().Substring(intSourceDirectoryLength + 1);
+						string strFolders = srcMboxFiles[i].Substring(intSourceDirectoryLength + 1);
 						if (strFolders.Length > 4) {
 							string lastFourchars = strFolders.Substring(strFolders.Length - 4, 4);
 							if (lastFourchars == ".sbd") strFolders = strFolders.Replace(".sbd", "");
 						}
 						chCharacters = strSourceDirectory.ToString().LastIndexOf('\\');
 						if (chCharacters == -1) {
-							chCharacters = srcMboxFiles[i].ToString().LastIndexOf('\\');
+							chCharacters = srcMboxFiles[i].LastIndexOf('\\');
 						}
 						if (chCharacters != -1) {
 							while (chCharacters != -1) {
@@ -537,7 +537,7 @@ public partial class MainWindow : Form
 								}
 							}
 						}
-						ReadFolderStructure(i, 19, null, subDirectory2, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+						ReadFolderStructure(i, 19, null, subDirectory2, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
 					}
 				}
 				catch (Exception ex) {

@@ -42,7 +42,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     // Only a result of 1 marks the entry as a sub file. A sub file gets its own
                     // name added as the last output folder in the loop below.
-                    int retVal = CheckMboxFile(srcFoldersList[iTemp1].ToString());
+                    int retVal = CheckMboxFile(srcFoldersList[iTemp1]);
                     if (retVal == -1)
                         ResetControls();
                     else if (retVal == 1)
@@ -50,19 +50,19 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     string dstFolderName = string.Empty;
 
-                    Int32 index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                    Int32 index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
 
-                        dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
+                        dstFolderName = srcMboxFiles[iTemp1].Substring(index + 1);
                         // This holds the file name with its extension, for example "Old.mbx". It
                         // is set before ReadFolderStructure runs for this entry, and after the
                         // loop it keeps the last entry's value.
                         currentMailboxName = dstFolderName;
-                        index = dstFolderName.ToString().LastIndexOf('.');
+                        index = dstFolderName.LastIndexOf('.');
                         if (index != -1)
-                            dstFolderName = dstFolderName.ToString().Substring(0, index);
+                            dstFolderName = dstFolderName.Substring(0, index);
 
                     }
 
@@ -104,7 +104,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     else strTempDir = outputPathTextBox.Text;
                     // With the example above, this becomes "Work\Old.mbx" and then "Work\Old" once
                     // ".mbx" is stripped.
-                    string strSubDir = srcMboxFiles[iTemp1].ToString().Substring(dIndex + 1);
+                    string strSubDir = srcMboxFiles[iTemp1].Substring(dIndex + 1);
 
                     if (strSubDir.Length > 4)
                     {
@@ -118,7 +118,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     // If the source path has no backslash, the file path's own separator decides
                     // whether the folder layout is rebuilt.
                     if (index == -1)
-                        index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                        index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
@@ -169,7 +169,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     }
                     // strTempDir is the destination folder for this file's messages. The mode
                     // value picks the conversion that ReadFolderStructure performs.
-                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMULTI, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
+                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMULTI, null, strTempDir, srcFoldersList[iTemp1], "", null, null, null, srcMboxFiles[iTemp1]);
 
                 }
                 catch (Exception ex)
@@ -269,7 +269,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     bool IsSubFile = false;
 
                     // Only a result of 1 adds the file's own name as a last output folder.
-                    int retVal = CheckMboxFile(srcFoldersList[iTemp1].ToString());
+                    int retVal = CheckMboxFile(srcFoldersList[iTemp1]);
                     if (retVal == -1)
                         ResetControls();
                     else if (retVal == 1)
@@ -277,17 +277,17 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     string dstFolderName = string.Empty;
 
-                    Int32 index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                    Int32 index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
 
-                        dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
+                        dstFolderName = srcMboxFiles[iTemp1].Substring(index + 1);
                         // This must be set before ReadFolderStructure for the same entry.
                         currentMailboxName = dstFolderName;
-                        index = dstFolderName.ToString().LastIndexOf('.');
+                        index = dstFolderName.LastIndexOf('.');
                         if (index != -1)
-                            dstFolderName = dstFolderName.ToString().Substring(0, index);
+                            dstFolderName = dstFolderName.Substring(0, index);
 
                     }
 
@@ -323,7 +323,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     }
                     else strTempDir = outputPathTextBox.Text;
-                    string strSubDir = srcMboxFiles[iTemp1].ToString().Substring(dIndex + 1);
+                    string strSubDir = srcMboxFiles[iTemp1].Substring(dIndex + 1);
 
                     if (strSubDir.Length > 4)
                     {
@@ -337,7 +337,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     index = strSourceDirectory.ToString().LastIndexOf('\\');
 
                     if (index == -1)
-                        index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                        index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
@@ -381,7 +381,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                             }
                         }
                     }
-                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMSG, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
+                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMSG, null, strTempDir, srcFoldersList[iTemp1], "", null, null, null, srcMboxFiles[iTemp1]);
 
                 }
                 catch (Exception ex)
@@ -470,7 +470,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     bool IsSubFile = false;
 
                     // A result of 1 makes the file's name the last output folder.
-                    int retVal = CheckMboxFile(srcFoldersList[iTemp1].ToString());
+                    int retVal = CheckMboxFile(srcFoldersList[iTemp1]);
                     if (retVal == -1)
                         ResetControls();
                     else if (retVal == 1)
@@ -478,18 +478,18 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     string dstFolderName = string.Empty;
 
-                    Int32 index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                    Int32 index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
 
-                        dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
+                        dstFolderName = srcMboxFiles[iTemp1].Substring(index + 1);
                         // The field holds the current file name with its extension during
                         // ReadFolderStructure.
                         currentMailboxName = dstFolderName;
-                        index = dstFolderName.ToString().LastIndexOf('.');
+                        index = dstFolderName.LastIndexOf('.');
                         if (index != -1)
-                            dstFolderName = dstFolderName.ToString().Substring(0, index);
+                            dstFolderName = dstFolderName.Substring(0, index);
 
                     }
 
@@ -525,7 +525,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     }
                     else strTempDir = outputPathTextBox.Text;
-                    string strSubDir = srcMboxFiles[iTemp1].ToString().Substring(dIndex + 1);
+                    string strSubDir = srcMboxFiles[iTemp1].Substring(dIndex + 1);
 
                     if (strSubDir.Length > 4)
                     {
@@ -537,7 +537,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                     index = strSourceDirectory.ToString().LastIndexOf('\\');
 
                     if (index == -1)
-                        index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                        index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
@@ -580,7 +580,7 @@ public partial class MainWindow : System.Windows.Forms.Form
                             }
                         }
                     }
-                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMBOX, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
+                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoMBOX, null, strTempDir, srcFoldersList[iTemp1], "", null, null, null, srcMboxFiles[iTemp1]);
 
                 }
                 catch (Exception ex)
@@ -667,7 +667,7 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     // The result only sets IsSubFile, which this mode never reads. The call still
                     // runs ResetControls on -1.
-                    int retVal = CheckMboxFile(srcFoldersList[iTemp1].ToString());
+                    int retVal = CheckMboxFile(srcFoldersList[iTemp1]);
                     if (retVal == -1)
                         ResetControls();
                     else if (retVal == 1)
@@ -675,24 +675,24 @@ public partial class MainWindow : System.Windows.Forms.Form
 
                     string dstFolderName = string.Empty;
 
-                    Int32 index = srcMboxFiles[iTemp1].ToString().LastIndexOf('\\');
+                    Int32 index = srcMboxFiles[iTemp1].LastIndexOf('\\');
 
                     if (index != -1)
                     {
 
-                        dstFolderName = srcMboxFiles[iTemp1].ToString().Substring(index + 1);
+                        dstFolderName = srcMboxFiles[iTemp1].Substring(index + 1);
                         // Set before ReadFolderStructure for the same entry.
                         currentMailboxName = dstFolderName;
-                        index = dstFolderName.ToString().LastIndexOf('.');
+                        index = dstFolderName.LastIndexOf('.');
                         if (index != -1)
-                            dstFolderName = dstFolderName.ToString().Substring(0, index);
+                            dstFolderName = dstFolderName.Substring(0, index);
 
                     }
 
                     // All entries share this folder. The merged output goes through the single
                     // mboxrdWriter field rather than a per-file path.
                     string strTempDir = outputPathTextBox.Text;
-                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoSINGLEMBOX, null, strTempDir, srcFoldersList[iTemp1].ToString(), "", null, null, null, srcMboxFiles[iTemp1].ToString());
+                    ReadFolderStructure(iTemp1, (int)ConvertBoxTypes.MBOXtoSINGLEMBOX, null, strTempDir, srcFoldersList[iTemp1], "", null, null, null, srcMboxFiles[iTemp1]);
 
                 }
                 catch (Exception ex)

@@ -37,7 +37,7 @@ namespace MBOXConverterWizard
 							// CheckMboxFile returns -1 when the directory cannot be read and 1 for
 							// a profile directory. After -1 the loop still goes on into this file
 							// once ResetControls() has run.
-							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex].ToString()));
+							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex]));
 							if(DFilePre == -1) //directory non readable
 							{
 								ResetControls();
@@ -50,10 +50,10 @@ namespace MBOXConverterWizard
 							
 							//get file name
 							String itemSubject = String.Empty;
-							int myindex = srcMboxFiles[strMboxFileIndex].ToString().LastIndexOf('\\');
+							int myindex = srcMboxFiles[strMboxFileIndex].LastIndexOf('\\');
 							if(myindex != -1)	//found
 							{
-								itemSubject = srcMboxFiles[strMboxFileIndex].ToString().Substring(myindex+1);
+								itemSubject = srcMboxFiles[strMboxFileIndex].Substring(myindex+1);
 								currentMailboxName = itemSubject;
 							}
 		
@@ -107,7 +107,7 @@ namespace MBOXConverterWizard
 							
 							//correct folders
 							//remove strSourceDirectoryLength+1 from name
-							String myfoldername=srcMboxFiles[strMboxFileIndex].ToString().Substring(strSourceDirectoryLength+1);
+							String myfoldername=srcMboxFiles[strMboxFileIndex].Substring(strSourceDirectoryLength+1);
 							
 							//remove .sbd
 							if(myfoldername.Length > 4)
@@ -122,7 +122,7 @@ namespace MBOXConverterWizard
 															
 							int myindex2 = strSourceDirectory.ToString().LastIndexOf('\\');
 							if(myindex2 == -1)
-								myindex2 = srcMboxFiles[strMboxFileIndex].ToString().LastIndexOf('\\');
+								myindex2 = srcMboxFiles[strMboxFileIndex].LastIndexOf('\\');
 							if(myindex2 != -1)	//found
 							{
 								// Walks the relative path one segment per pass and appends each
@@ -174,7 +174,7 @@ namespace MBOXConverterWizard
 							}
 							
 							//read mbox and insert into folder structure
-							ReadFolderStructure(strMboxFileIndex,22, null, tmproot, srcFoldersList[strMboxFileIndex].ToString(), "", null, null, null, srcMboxFiles[strMboxFileIndex].ToString());
+							ReadFolderStructure(strMboxFileIndex,22, null, tmproot, srcFoldersList[strMboxFileIndex], "", null, null, null, srcMboxFiles[strMboxFileIndex]);
 							
 						}
 						catch (Exception exc)
@@ -205,15 +205,15 @@ namespace MBOXConverterWizard
 								string tmplocalDateTime = myDate.ToString("yyyy-MM-dd-HHmmss");
 								
 								string logfilename = "Thunderbird_-_Migration\\MigrationLogs\\migration_log_"+tmplocalDateTime+".txt";
-								string movelogfile = outputPathTextBox.Text.ToString()+"\\"+logfilename;
-								SaveMigrationLog(outputPathTextBox.Text.ToString(), movelogfile);
+								string movelogfile = outputPathTextBox.Text+"\\"+logfilename;
+								SaveMigrationLog(outputPathTextBox.Text, movelogfile);
 								
 							}catch
 							{}
 							
 							try
 							{							
-								string tmpfoldercleanup = outputPathTextBox.Text.ToString() + "\\" +@"WW9IlWR10vbrJazIUll0Xi3E69a2QGNn";
+								string tmpfoldercleanup = outputPathTextBox.Text + "\\" +@"WW9IlWR10vbrJazIUll0Xi3E69a2QGNn";
 								SetProgressState(-2);
 								// Deletes the fixed-name working folder under the target together
 								// with everything inside it. If the folder is missing, the
@@ -345,14 +345,14 @@ namespace MBOXConverterWizard
 						//create missing folders
 						try
 						{
-							String FolderNameNew = outputPathTextBox.Text.ToString();
+							String FolderNameNew = outputPathTextBox.Text;
 							// Some servers only allow new folders below INBOX, so when the plain
 							// name is refused it is tried again with the "INBOX." prefix.
 							_success = _imap.CreateMailbox(FolderNameNew);
 							
 							if (!_success)
 							{
-								FolderNameNew="INBOX."+outputPathTextBox.Text.ToString();
+								FolderNameNew="INBOX."+outputPathTextBox.Text;
 								_success = _imap.CreateMailbox(FolderNameNew);
 								if(_success == true)
 								{
@@ -371,7 +371,7 @@ namespace MBOXConverterWizard
 								{
 									if(chkRewriteTargetFolder.Checked == true)
 									{
-										bool dFileExists2= _imap.DeleteMailbox(outputPathTextBox.Text.ToString());
+										bool dFileExists2= _imap.DeleteMailbox(outputPathTextBox.Text);
 									}
 								}
 							}
@@ -451,7 +451,7 @@ namespace MBOXConverterWizard
 						{
 							if(chkRewriteTargetFolder.Checked == true)
 							{
-								_imap_aspose.DeleteFolder(outputPathTextBox.Text.ToString());
+								_imap_aspose.DeleteFolder(outputPathTextBox.Text);
 							}
 						}
 						catch
@@ -471,7 +471,7 @@ namespace MBOXConverterWizard
 							
 							bool rootfoldercreation = false;
 							
-							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex].ToString()));
+							int DFilePre = (CheckMboxFile(srcFoldersList[strMboxFileIndex]));
 							if(DFilePre == -1) //directory non readable: skipped
 							{
 								continue;
@@ -484,7 +484,7 @@ namespace MBOXConverterWizard
 							String imapFolderPath = String.Empty;
 							
 							//remove strSourceDirectoryLength+1 from name
-							String myfoldername=srcMboxFiles[strMboxFileIndex].ToString().Substring(strSourceDirectoryLength+1);
+							String myfoldername=srcMboxFiles[strMboxFileIndex].Substring(strSourceDirectoryLength+1);
 							
 							//remove .sbd
 							if(myfoldername.Length > 4)
@@ -499,14 +499,14 @@ namespace MBOXConverterWizard
 							
 							int myindex2 = strSourceDirectory.ToString().LastIndexOf('\\');
 							if(myindex2 == -1)
-								myindex2 = srcMboxFiles[strMboxFileIndex].ToString().LastIndexOf('\\');
+								myindex2 = srcMboxFiles[strMboxFileIndex].LastIndexOf('\\');
 							if(myindex2 != -1)	//found
 							{
 								//shortened file name for display
-								int myindex = srcMboxFiles[strMboxFileIndex].ToString().LastIndexOf('\\');
+								int myindex = srcMboxFiles[strMboxFileIndex].LastIndexOf('\\');
 								if(myindex != -1)
 								{
-									String shortFileName = srcMboxFiles[strMboxFileIndex].ToString().Substring(myindex+1);
+									String shortFileName = srcMboxFiles[strMboxFileIndex].Substring(myindex+1);
 									if(shortFileName.Length > 40)
 									{
 										// Keeps the last 40 characters of the name and puts the
@@ -551,7 +551,7 @@ namespace MBOXConverterWizard
 							// rewrite, they go to the relative path straight from the account
 							// root.
 							if(chkRewriteTargetFolder.Checked == false)
-								targetFolder = outputPathTextBox.Text.ToString() + StringTable.Get(25195) + imapFolderPath;
+								targetFolder = outputPathTextBox.Text + StringTable.Get(25195) + imapFolderPath;
 							else
 								targetFolder = imapFolderPath;
 							
@@ -561,8 +561,8 @@ namespace MBOXConverterWizard
 								// failure above has already returned.
 								if(_success == true)
 								{
-									strCurrentSourceFile = srcMboxFiles[strMboxFileIndex].ToString();
-									ReadFolderStructure(strMboxFileIndex, 21, null, targetFolder, srcFoldersList[strMboxFileIndex].ToString(), "", null, _imap, null, srcMboxFiles[strMboxFileIndex].ToString());
+									strCurrentSourceFile = srcMboxFiles[strMboxFileIndex];
+									ReadFolderStructure(strMboxFileIndex, 21, null, targetFolder, srcFoldersList[strMboxFileIndex], "", null, _imap, null, srcMboxFiles[strMboxFileIndex]);
 								}
 								else
 								{
@@ -591,8 +591,8 @@ namespace MBOXConverterWizard
 							}
 							else
 							{
-								strCurrentSourceFile = srcMboxFiles[strMboxFileIndex].ToString();
-								ReadFolderStructure(strMboxFileIndex, 21, null, targetFolder, srcFoldersList[strMboxFileIndex].ToString(), "", _imap_aspose, null, null, srcMboxFiles[strMboxFileIndex].ToString());
+								strCurrentSourceFile = srcMboxFiles[strMboxFileIndex];
+								ReadFolderStructure(strMboxFileIndex, 21, null, targetFolder, srcFoldersList[strMboxFileIndex], "", _imap_aspose, null, null, srcMboxFiles[strMboxFileIndex]);
 							}
 						}
 						catch (Exception exc)

@@ -74,9 +74,9 @@ namespace MBOXConverterWizard
                                 // is the account name. A second backslash means the file lies
                                 // below an account folder, so folders are rebuilt from there and
                                 // start at the PST root.
-                                sourceFileName = srcMboxFiles[bv].ToString().IndexOf("\\", strSourceDirectory.Length, StringComparison.CurrentCultureIgnoreCase);
+                                sourceFileName = srcMboxFiles[bv].IndexOf("\\", strSourceDirectory.Length, StringComparison.CurrentCultureIgnoreCase);
                                 
-                                int sourceFileName0 = srcMboxFiles[bv].ToString().IndexOf("\\", sourceFileName + 1, StringComparison.CurrentCultureIgnoreCase);
+                                int sourceFileName0 = srcMboxFiles[bv].IndexOf("\\", sourceFileName + 1, StringComparison.CurrentCultureIgnoreCase);
                                 
                                 if (sourceFileName0 != -1)
                                 {
@@ -90,33 +90,33 @@ namespace MBOXConverterWizard
                             }
                             else
                             {
-                                sourceFileName = srcMboxFiles[bv].ToString().IndexOf("\\Mulberry\\MAILBOX", 0, StringComparison.CurrentCultureIgnoreCase);
+                                sourceFileName = srcMboxFiles[bv].IndexOf("\\Mulberry\\MAILBOX", 0, StringComparison.CurrentCultureIgnoreCase);
 
                                 if (sourceFileName != -1)
                                 {
                                     // The match starts with a backslash, so this search returns
                                     // the match position itself. The name taken at the next step
                                     // begins one character past it.
-                                    sourceFileName = srcMboxFiles[bv].ToString().IndexOf("\\", sourceFileName, StringComparison.CurrentCultureIgnoreCase);
+                                    sourceFileName = srcMboxFiles[bv].IndexOf("\\", sourceFileName, StringComparison.CurrentCultureIgnoreCase);
                                 }
 
                                 if (sourceFileName == -1)
                                 {
-                                    sourceFileName = srcMboxFiles[bv].ToString().IndexOf("\\Thunderbird\\Data\\Mail", 0, StringComparison.CurrentCultureIgnoreCase);
+                                    sourceFileName = srcMboxFiles[bv].IndexOf("\\Thunderbird\\Data\\Mail", 0, StringComparison.CurrentCultureIgnoreCase);
 
                                     if (sourceFileName == -1)
-                                        sourceFileName = srcMboxFiles[bv].ToString().IndexOf("\\", strSourceDirectory.Length, StringComparison.CurrentCultureIgnoreCase);
+                                        sourceFileName = srcMboxFiles[bv].IndexOf("\\", strSourceDirectory.Length, StringComparison.CurrentCultureIgnoreCase);
                                     else
                                     {
                                         // This search returns the match start as well, since
                                         // "\Thunderbird" begins with a backslash. The second
                                         // backslash after it marks where the per-account path is
                                         // cut.
-                                        sourceFileName = srcMboxFiles[bv].ToString().IndexOf("\\", sourceFileName, StringComparison.CurrentCultureIgnoreCase);
+                                        sourceFileName = srcMboxFiles[bv].IndexOf("\\", sourceFileName, StringComparison.CurrentCultureIgnoreCase);
 
                                         if (sourceFileName != -1)
                                         {
-                                            int sourceFileName0 = srcMboxFiles[bv].ToString().IndexOf("\\", sourceFileName + 1, StringComparison.CurrentCultureIgnoreCase);
+                                            int sourceFileName0 = srcMboxFiles[bv].IndexOf("\\", sourceFileName + 1, StringComparison.CurrentCultureIgnoreCase);
 
                                             if (sourceFileName0 != -1)
                                             {
@@ -160,15 +160,15 @@ namespace MBOXConverterWizard
 
                                 if (!usedMailboxFlag)
                                 {
-                                    int sourceFileName1 = srcMboxFiles[bv].ToString().IndexOf('\\', sourceFileName);
+                                    int sourceFileName1 = srcMboxFiles[bv].IndexOf('\\', sourceFileName);
 
                                     if (sourceFileName1 != -1)
                                     {
-                                        currentMBoxDBName = srcMboxFiles[bv].ToString().Substring(sourceFileName, sourceFileName1 - sourceFileName);
+                                        currentMBoxDBName = srcMboxFiles[bv].Substring(sourceFileName, sourceFileName1 - sourceFileName);
                                     }
                                     else
                                     {
-                                        currentMBoxDBName = srcMboxFiles[bv].ToString().Substring(sourceFileName, srcMboxFiles[bv].ToString().Length - sourceFileName);
+                                        currentMBoxDBName = srcMboxFiles[bv].Substring(sourceFileName, srcMboxFiles[bv].Length - sourceFileName);
                                     }
                                 }
                                 else
@@ -179,18 +179,18 @@ namespace MBOXConverterWizard
                                     // and the account name is taken from the segment after that.
                                     sourceFileName += 8;
 
-                                    sourceFileName = srcMboxFiles[bv].ToString().IndexOf(Path.DirectorySeparatorChar, sourceFileName);
+                                    sourceFileName = srcMboxFiles[bv].IndexOf(Path.DirectorySeparatorChar, sourceFileName);
 
                                     if (sourceFileName != -1)
                                     {
                                         sourceFileName = sourceFileName + 1;
 
-                                        int sourceFileName1 = srcMboxFiles[bv].ToString().IndexOf(Path.DirectorySeparatorChar, sourceFileName);
+                                        int sourceFileName1 = srcMboxFiles[bv].IndexOf(Path.DirectorySeparatorChar, sourceFileName);
 
                                         if (sourceFileName1 != -1)
                                         {
                                             isMailItemArrived = true;
-                                            currentMBoxDBName = srcMboxFiles[bv].ToString().Substring(sourceFileName, sourceFileName1 - sourceFileName);
+                                            currentMBoxDBName = srcMboxFiles[bv].Substring(sourceFileName, sourceFileName1 - sourceFileName);
                                             // This sets srcDirLength to sourceFileName1, the
                                             // separator after the account segment, so the
                                             // Substring(srcDirLength + 1) further down starts at
@@ -200,7 +200,7 @@ namespace MBOXConverterWizard
                                         }
                                         else
                                         {
-                                            currentMBoxDBName = srcMboxFiles[bv].ToString().Substring(sourceFileName, srcMboxFiles[bv].ToString().Length - sourceFileName);
+                                            currentMBoxDBName = srcMboxFiles[bv].Substring(sourceFileName, srcMboxFiles[bv].Length - sourceFileName);
                                         }
                                     }
                                 }
@@ -242,7 +242,7 @@ namespace MBOXConverterWizard
 
                         // A result of -1 resets the controls but the file is still processed. A
                         // result of 1 allows a plain leaf folder to be created further down.
-                        int mboxType = CheckMboxFile(srcFoldersList[bv].ToString());
+                        int mboxType = CheckMboxFile(srcFoldersList[bv]);
 
                         if (mboxType == -1)
                         {
@@ -295,7 +295,7 @@ namespace MBOXConverterWizard
                         string srcSubFolderNameStr = string.Empty;
                         // When srcDirLength + 1 is past the end of the path, Substring throws and
                         // the name stays empty, so no subfolders are built for this file.
-                        try { srcSubFolderNameStr = srcMboxFiles[bv].ToString().Substring(srcDirLength + 1); } catch {}
+                        try { srcSubFolderNameStr = srcMboxFiles[bv].Substring(srcDirLength + 1); } catch {}
 
                         // The length checks keep the four-character Substrings below in range.
                         if (srcSubFolderNameStr.Length > 4)
@@ -314,7 +314,7 @@ namespace MBOXConverterWizard
 
                         bool mozillaMailBox = false;
                         bool tbMailBox = false;
-                        if (srcMboxFiles[bv].ToString().ToLower().EndsWith(".mbox"))
+                        if (srcMboxFiles[bv].ToLower().EndsWith(".mbox"))
                         {
                             mozillaMailBox = true;
 
@@ -328,7 +328,7 @@ namespace MBOXConverterWizard
                             }
 
                         }
-                        else if (srcMboxFiles[bv].ToString().ToLower().EndsWith(".sbd"))
+                        else if (srcMboxFiles[bv].ToLower().EndsWith(".sbd"))
                         {
                             tbMailBox = true;
 
@@ -344,7 +344,7 @@ namespace MBOXConverterWizard
                             // A file without an extension whose folder entry ends in ".sbd" is
                             // treated like a ".mbox" leaf, and its last segment becomes an
                             // "IPF.Note" folder.
-                            if (srcFoldersList[bv].ToString().ToLower().EndsWith(".sbd"))
+                            if (srcFoldersList[bv].ToLower().EndsWith(".sbd"))
                             {
                                 mozillaMailBox = true;
                             }
@@ -354,14 +354,14 @@ namespace MBOXConverterWizard
 
                         itemPos = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (itemPos == -1)
-                            itemPos = srcMboxFiles[bv].ToString().LastIndexOf('\\');
+                            itemPos = srcMboxFiles[bv].LastIndexOf('\\');
 
                         if (itemPos != -1)
                         {
-                            int mboxname = srcMboxFiles[bv].ToString().LastIndexOf('\\');
+                            int mboxname = srcMboxFiles[bv].LastIndexOf('\\');
                             if (mboxname != -1)
                             {
-                                string strpapki = srcMboxFiles[bv].ToString().Substring(mboxname + 1);
+                                string strpapki = srcMboxFiles[bv].Substring(mboxname + 1);
                                 string mboxfoldername = strpapki;
                                 // The name shown for progress keeps only the last 40 characters. A
                                 // 50-character name loses its first 10 and is shown as "..." plus
@@ -436,9 +436,9 @@ namespace MBOXConverterWizard
                         }
                         // Messages go into subPF, the deepest folder reached. When no folder was
                         // resolved, subPF is still the root or Inbox chosen above.
-                        ReadFolderStructure(bv, 0, subPF, "", srcFoldersList[bv].ToString(), "", 
+                        ReadFolderStructure(bv, 0, subPF, "", srcFoldersList[bv], "", 
                             null, null, null
-                            , srcMboxFiles[bv].ToString());
+                            , srcMboxFiles[bv]);
                     }
                     catch (Exception err1)
                     {
@@ -636,11 +636,11 @@ namespace MBOXConverterWizard
                         {
                             if (toEmailAddress.Length == 0)
                             {
-                                toEmailAddress = mm.To[i].Address.ToString();
+                                toEmailAddress = mm.To[i].Address;
                             }
                             else
                             {
-                                toEmailAddress = toEmailAddress + " " + mm.To[i].Address.ToString();
+                                toEmailAddress = toEmailAddress + " " + mm.To[i].Address;
                             }
                         }
                     }
@@ -669,11 +669,11 @@ namespace MBOXConverterWizard
                         {
                             if (ccEmailAddress.Length == 0)
                             {
-                                ccEmailAddress = mm.CC[i].Address.ToString();
+                                ccEmailAddress = mm.CC[i].Address;
                             }
                             else
                             {
-                                ccEmailAddress = ccEmailAddress + " " + mm.CC[i].Address.ToString();
+                                ccEmailAddress = ccEmailAddress + " " + mm.CC[i].Address;
                             }
                         }
                     }

@@ -31,7 +31,7 @@ namespace MBOXConverterWizard
                         // Only a result of 1 makes this entry get its own destination folder. A
                         // result of -1 just advances the progress, and any other value leaves
                         // bIsFldr false.
-                        int mboxCheck = CheckMboxFile(srcFoldersList[i].ToString());
+                        int mboxCheck = CheckMboxFile(srcFoldersList[i]);
                         if (mboxCheck == (-1))
                         {
                             ResetControls();
@@ -44,14 +44,14 @@ namespace MBOXConverterWizard
                         string mboxParentFolderName = string.Empty;
                         // The file name keeps its extension in the field, and the local copy drops
                         // everything from the last dot. For example, "b.mbox" becomes "b".
-                        int k = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                        int k = srcMboxFiles[i].LastIndexOf('\\');
                         if (k != -1)
                         {
-                            mboxParentFolderName = srcMboxFiles[i].ToString().Substring(k + 1);
+                            mboxParentFolderName = srcMboxFiles[i].Substring(k + 1);
                             currentMailboxName = mboxParentFolderName;
-                            k = mboxParentFolderName.ToString().LastIndexOf('.');
+                            k = mboxParentFolderName.LastIndexOf('.');
                             if (k != -1)
-                                mboxParentFolderName = mboxParentFolderName.ToString().Substring(0, k);
+                                mboxParentFolderName = mboxParentFolderName.Substring(0, k);
                         }
                         //---------------------- Make Top Folder ------------------------
                         string folderCreatePath = string.Empty;
@@ -93,7 +93,7 @@ namespace MBOXConverterWizard
                             folderCreatePath = outputPathTextBox.Text;
                         }
                         //---------------------------------------------
-                        string strChildFldr = srcMboxFiles[i].ToString().Substring(intDirStLength + 1);
+                        string strChildFldr = srcMboxFiles[i].Substring(intDirStLength + 1);
                         if (strChildFldr.Length > 4)
                         {
                             string sext = strChildFldr.Substring(strChildFldr.Length - 4, 4);
@@ -102,7 +102,7 @@ namespace MBOXConverterWizard
                         }
                         k = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (k == -1)
-                            k = srcMboxFiles[i].ToString().LastIndexOf('\\');
+                            k = srcMboxFiles[i].LastIndexOf('\\');
                         if (k != -1)
                         {
                             // Each pass consumes one leading path segment and descends into it,
@@ -137,7 +137,7 @@ namespace MBOXConverterWizard
                         }
                         // Any exception for one entry is shown by the catch below, and the loop
                         // continues with the next entry.
-                        ReadFolderStructure(i, 3, null, folderCreatePath, srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+                        ReadFolderStructure(i, 3, null, folderCreatePath, srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
                     }
                     catch (Exception ex)
                     {
@@ -224,7 +224,7 @@ namespace MBOXConverterWizard
                             break;
                         }
                         Boolean bIsFldr = false;
-                        int mboxCheck = CheckMboxFile(srcFoldersList[i].ToString());
+                        int mboxCheck = CheckMboxFile(srcFoldersList[i]);
                         if (mboxCheck == (-1))
                         {
                             ResetControls();
@@ -276,7 +276,7 @@ namespace MBOXConverterWizard
                         string remainingStr = string.Empty;
                         try
                         {
-                            remainingStr = srcMboxFiles[i].ToString().Substring(intDirStLength + 1);
+                            remainingStr = srcMboxFiles[i].Substring(intDirStLength + 1);
                             // The Mime description suffix, the last five characters, is removed
                             // from the relative path before it is split into segments.
                             if (remainingStr.Length > 5)
@@ -450,7 +450,7 @@ namespace MBOXConverterWizard
                         }
                         // Destination is passed empty here because output goes through the open
                         // writer field, not a folder path.
-                        ReadFolderStructure(i, 12, null, "", srcFoldersList[i].ToString(), "", null, null, null, srcMboxFiles[i].ToString());
+                        ReadFolderStructure(i, 12, null, "", srcFoldersList[i], "", null, null, null, srcMboxFiles[i]);
                     }
                     catch (Exception ex)
                     {
@@ -667,7 +667,7 @@ namespace MBOXConverterWizard
                         buffer = br.ReadBytes(10);
 
                         // These are the gzip magic bytes plus the deflate method byte.
-                        if ((buffer[0] == (byte)0x1f) && (buffer[1] == (byte)0x8b) && (buffer[2] == (byte)0x08))
+                        if ((buffer[0] == 0x1f) && (buffer[1] == 0x8b) && (buffer[2] == 0x08))
                             mailboxIsGzip = true;
                     }
                     fs.Close();

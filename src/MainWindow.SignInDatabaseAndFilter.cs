@@ -496,7 +496,7 @@ namespace MBOXConverterWizard
 						strSubject = strSubject.Replace('\n', '_');
 					}
 
-					string sTxt = txtSubject.Text.ToString();
+					string sTxt = txtSubject.Text;
 					if (strSubject.Length > 0 && sTxt.Length > 0)
 					{
 						// Case-insensitive substring match.
@@ -532,7 +532,7 @@ namespace MBOXConverterWizard
 						strMessageBody = strMessageBody.Replace('\n', '_');
 					}
 
-					string sTxt = txtBody.Text.ToString();
+					string sTxt = txtBody.Text;
 					if (strMessageBody.Length > 0 && sTxt.Length > 0)
 					{
 						if (strBody.ToLower().IndexOf(sTxt.ToLower(), 0) != -1)
@@ -566,7 +566,7 @@ namespace MBOXConverterWizard
 						strFrom = strFrom.Replace('\t', '_');
 						strFrom = strFrom.Replace('\n', '_');
 					}
-					string sTxt = txtFrom.Text.ToString();
+					string sTxt = txtFrom.Text;
 					if (strFrom.Length > 0 && sTxt.Length > 0)
 					{
 						if ((msg.SenderName + " " + msg.SenderEmailAddress).ToLower().IndexOf(sTxt.ToLower(), 0) != -1)

@@ -44,10 +44,10 @@ namespace MBOXConverterWizard
                                 string messageName = string.Empty;
                                 // A file name is the text after the last backslash. A path with no
                                 // backslash yields an empty label.
-                                int messageSlash = entryPath.ToString().LastIndexOf('\\');
+                                int messageSlash = entryPath.LastIndexOf('\\');
                                 if (messageSlash != -1)
                                 {
-                                    messageName = entryPath.ToString().Substring(messageSlash + 1);
+                                    messageName = entryPath.Substring(messageSlash + 1);
                                 }
                                 // Invoke blocks until the delegate has run on the UI thread. The
                                 // node is therefore read from addedTreeNode only after that run.
@@ -64,7 +64,7 @@ namespace MBOXConverterWizard
                         int fileSlash = entryPath.LastIndexOf('\\');
                         if (fileSlash != -1)
                         {
-                            fileName = entryPath.ToString().Substring(fileSlash + 1);
+                            fileName = entryPath.Substring(fileSlash + 1);
                         }
 
                         // Three name patterns are grouped under one shared group node instead of
@@ -93,10 +93,10 @@ namespace MBOXConverterWizard
                             }
 
                             string itemName = string.Empty;
-                            int itemSlash = entryPath.ToString().LastIndexOf('\\');
+                            int itemSlash = entryPath.LastIndexOf('\\');
                             if (itemSlash != -1)
                             {
-                                itemName = entryPath.ToString().Substring(itemSlash + 1);
+                                itemName = entryPath.Substring(itemSlash + 1);
                             }
 
                             string tableFolder = folderPath;
@@ -189,10 +189,10 @@ namespace MBOXConverterWizard
                             if (entryPath.ToLower().EndsWith(".pst") || entryPath.ToLower().EndsWith(".ost") || entryPath.ToLower().EndsWith(".nsf") || entryPath.ToLower().StartsWith(".pst"))
                             {
                                 string plainFileName = string.Empty;
-                                int plainSlash = entryPath.ToString().LastIndexOf('\\');
+                                int plainSlash = entryPath.LastIndexOf('\\');
                                 if (plainSlash != -1)
                                 {
-                                    plainFileName = entryPath.ToString().Substring(plainSlash + 1);
+                                    plainFileName = entryPath.Substring(plainSlash + 1);
                                 }
                                 treeView1.Invoke(new Add(AddTreeNode), new object[] { parentNode, plainFileName, 22, 22 });
                                 TreeNode plainNode = addedTreeNode;
@@ -215,10 +215,10 @@ namespace MBOXConverterWizard
                             if (isMailbox == true)
                             {
                                 string storeName = string.Empty;
-                                int storeSlash = entryPath.ToString().LastIndexOf('\\');
+                                int storeSlash = entryPath.LastIndexOf('\\');
                                 if (storeSlash != -1)
                                 {
-                                    storeName = entryPath.ToString().Substring(storeSlash + 1);
+                                    storeName = entryPath.Substring(storeSlash + 1);
                                 }
 
                                 // The length guard keeps a name that is exactly ".pst" unchanged,
@@ -315,10 +315,10 @@ namespace MBOXConverterWizard
                         continue;
 
                     string folderName = string.Empty;
-                    int folderSlash = folders[folderIndex].ToString().LastIndexOf('\\');
+                    int folderSlash = folders[folderIndex].LastIndexOf('\\');
                     if (folderSlash != -1)
                     {
-                        folderName = folders[folderIndex].ToString().Substring(folderSlash + 1);
+                        folderName = folders[folderIndex].Substring(folderSlash + 1);
                     }
 
                     // In auto-scan mode a folder is added only if some .eml or .msg file exists
@@ -668,10 +668,10 @@ namespace MBOXConverterWizard
                                 try
                                 {
                                     string lastSegment = string.Empty;
-                                    int lastSlash = folderPath.ToString().LastIndexOf('\\');
+                                    int lastSlash = folderPath.LastIndexOf('\\');
                                     if (lastSlash != -1)
                                     {
-                                        lastSegment = folderPath.ToString().Substring(lastSlash + 1);
+                                        lastSegment = folderPath.Substring(lastSlash + 1);
                                     }
 
                                     // A stored display name is looked for only when the parent
@@ -687,7 +687,7 @@ namespace MBOXConverterWizard
                                         // lastSlash is valid here because a non-empty last segment
                                         // can only come from a found backslash. The index file is
                                         // read from one level above folderPath.
-                                        string parentFolder = folderPath.ToString().Substring(0, lastSlash);
+                                        string parentFolder = folderPath.Substring(0, lastSlash);
                                         string tableInfoPath = parentFolder + "\\" + "$TableInfo.InfoHex";
                                         if (File.Exists(tableInfoPath) == true)
                                         {

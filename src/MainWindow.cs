@@ -113,10 +113,10 @@ namespace MBOXConverterWizard
                     string shortname = string.Empty;
                     // A path without a backslash leaves the proposed path as the bare desktop
                     // folder. The file name is not set in that case.
-                    int n = srcMboxFiles[0].ToString().LastIndexOf('\\');
+                    int n = srcMboxFiles[0].LastIndexOf('\\');
                     if (n !=  -1)
                     {
-                        shortname = srcMboxFiles[0].ToString().Substring(n + 1);
+                        shortname = srcMboxFiles[0].Substring(n + 1);
                         // Drops the file's extension, so "Inbox.mbox" becomes "Inbox"; a name
                         // without one stays as it is.
                         shortname = Path.GetFileNameWithoutExtension(shortname);
