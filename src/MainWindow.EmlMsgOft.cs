@@ -233,7 +233,7 @@ namespace MBOXConverterWizard
                 // an error.
                 if (System.IO.File.Exists(strPKPath))
                 {
-                    System.Diagnostics.Process pkProcess = System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
+                    System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
                 }
 
                 // Opens the destination in Internet Explorer only if it exists. Process.Start
@@ -473,7 +473,7 @@ namespace MBOXConverterWizard
 
                 if (System.IO.File.Exists(strPKPath))
                 {
-                    System.Diagnostics.Process pkProcess = System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
+                    System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
                 }
 
                 if (System.IO.Directory.Exists(womRequest))
@@ -670,7 +670,7 @@ namespace MBOXConverterWizard
 
                 if (System.IO.File.Exists(strPKPath))
                 {
-                    System.Diagnostics.Process pkProcess = System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
+                    System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
                 }
 
                 if (System.IO.Directory.Exists(womRequest))
@@ -867,7 +867,7 @@ namespace MBOXConverterWizard
 
                 if (System.IO.File.Exists(strPKPath))
                 {
-                    System.Diagnostics.Process pkProcess = System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
+                    System.Diagnostics.Process.Start("IExplore.exe", strPKPath);
                 }
 
                 if (System.IO.Directory.Exists(womRequest))

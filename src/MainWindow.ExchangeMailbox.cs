@@ -779,18 +779,15 @@ namespace MBOXConverterWizard
                 // ended.
                 try
                 {
-                    string Message = MSG_LogFileIsLocatedAt + x1;
-                    WriteLogLine(Message);
+                    WriteLogLine(MSG_LogFileIsLocatedAt + x1);
 
                     if (exportCancelled == true)
                     {
-                        string Message0 = MSG_MigrationCompleted;
-                        WriteLogLine(Message0);
+                        WriteLogLine(MSG_MigrationCompleted);
                     }
                     else
                     {
-                        string Message2 = MSG_SimulationCompleted;
-                        WriteLogLine(Message2);
+                        WriteLogLine(MSG_SimulationCompleted);
                     }
                 }
                 catch { }

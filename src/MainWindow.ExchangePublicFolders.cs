@@ -665,7 +665,7 @@ namespace MBOXConverterWizard
 				// Explorer is opened only if the result path exists as a file.
 				if (File.Exists(strOutPutFile))
 				{
-					Process openOutputPST = Process.Start("explorer.exe", strOutPutFile);
+					Process.Start(PRI_EXPLOREREXE, strOutPutFile);
 				}
 			}
 			catch (Exception scanEx)

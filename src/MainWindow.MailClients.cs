@@ -184,7 +184,7 @@ public partial class MainWindow : Form
 				Process.Start("Explorer.exe", strLog);
 			if (System.IO.Directory.Exists(strDestFile))
 			{
-				Process proc = Process.Start("Explorer.exe", strDestFile);
+				Process.Start("Explorer.exe", strDestFile);
 			}
 		}
 		catch (Exception ex) {
@@ -314,7 +314,7 @@ public partial class MainWindow : Form
 			string strLog = strSourceDirectory + "AppleMailMigrationLog.log";
 			if (File.Exists(strLog))
 			{
-				Process procLog = Process.Start("Explorer.exe", strLog);
+				Process.Start("Explorer.exe", strLog);
 			}
 			if (System.IO.Directory.Exists(strDestFile))
 				Process.Start("Explorer.exe", strDestFile);
@@ -442,7 +442,7 @@ public partial class MainWindow : Form
 			string strLog = strSourceDirectory + "SeaMonkeyMigrationLog.log";
 			if (File.Exists(strLog))
 			{
-				Process procLog = Process.Start("Explorer.exe", strLog);
+				Process.Start("Explorer.exe", strLog);
 			}
 			if (System.IO.Directory.Exists(strDestFile))
 				Process.Start("Explorer.exe", strDestFile);
@@ -570,7 +570,7 @@ public partial class MainWindow : Form
 				Process.Start("Explorer.exe", strLog);
 			if (System.IO.Directory.Exists(strDestFile))
 			{
-				Process proc = Process.Start("Explorer.exe", strDestFile);
+				Process.Start("Explorer.exe", strDestFile);
 			}
 		}
 		catch (Exception ex) {

@@ -538,12 +538,12 @@ namespace MBOXConverterWizard
 
                 if (File.Exists(logTxtFilePath))
                 {
-                    System.Diagnostics.Process proc = System.Diagnostics.Process.Start("explorer", logTxtFilePath);
+                    System.Diagnostics.Process.Start("explorer", logTxtFilePath);
                 }
 
                 if (System.IO.Directory.Exists(destinPath))
                 {
-                    System.Diagnostics.Process proc = System.Diagnostics.Process.Start("explorer", destinPath);
+                    System.Diagnostics.Process.Start("explorer", destinPath);
                 }
             }
             catch (Exception err1)

@@ -191,11 +191,11 @@ namespace MBOXConverterWizard
                 string xFileName = strSourceDirectory + "\\ConversionReport.csv";
                 if (System.IO.File.Exists(xFileName))
                 {
-                    System.Diagnostics.Process Proc = System.Diagnostics.Process.Start("Explorer.exe", xFileName);
+                    System.Diagnostics.Process.Start("Explorer.exe", xFileName);
                 }
                 if (System.IO.Directory.Exists(openDirec))
                 {
-                    System.Diagnostics.Process Proc = System.Diagnostics.Process.Start("Explorer.exe", openDirec);
+                    System.Diagnostics.Process.Start("Explorer.exe", openDirec);
                 }
             }
             catch (Exception ex)
