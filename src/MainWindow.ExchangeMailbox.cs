@@ -346,11 +346,11 @@ namespace MBOXConverterWizard
 
                         // Sources whose folder ends in "$$$mbix" are treated as contacts and
                         // placed under the Contacts folder.
-                        bool testFlag = false;
+                        bool isContactsFolder = false;
 
                         if (srcFoldersList[j].ToLower().EndsWith("$$$mbix"))
                         {
-                            testFlag = true;
+                            isContactsFolder = true;
                         }
 
                         // The state for the current archive is stored in fields before the import
@@ -358,7 +358,7 @@ namespace MBOXConverterWizard
                         cl_userEmail = dstgfn;
                         cl_picExists = picExists;
                         cl_sourcefolder = previousfolderS;
-                        cl_testFlag = testFlag;
+                        cl_isContactsFolder = isContactsFolder;
 
                         #endregion
 
@@ -421,7 +421,7 @@ namespace MBOXConverterWizard
                                             destinationFolderExch = Client.GetFolderInfo(mailboxInfo.OutboxUri);
                                         else if (lastFolder.ToLower().EndsWith(MigrationStrings.JournalSuffix))
                                             destinationFolderExch = Client.GetFolderInfo(mailboxInfo.JournalUri);
-                                        else if (testFlag == true)
+                                        else if (isContactsFolder == true)
                                             destinationFolderExch = Client.GetFolderInfo(mailboxInfo.ContactsUri);
                                         else if (folderPath.IndexOf(MigrationStrings.AltParentMarker, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
@@ -666,7 +666,7 @@ namespace MBOXConverterWizard
                                     folderPath = translatedPath;
                                 }
 
-                                if (testFlag == true)
+                                if (isContactsFolder == true)
                                 {
                                     exchangeFolderName = folderPath.Replace("\\", MigrationStrings.ExchangeFolderSeparator);
 

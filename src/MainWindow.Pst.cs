@@ -57,7 +57,7 @@ namespace MBOXConverterWizard
                         // Each file decides on its own whether its folders start at the PST root,
                         // so this flag is reset before that is worked out.
                         isMailItemArrived = false;
-                        string strFFFF = string.Empty;
+                        string storeDisplayName = string.Empty;
 
                         if (createFolder.Checked && recoverMergeSkipNoPst)
                         {
@@ -221,14 +221,14 @@ namespace MBOXConverterWizard
 
                                     dbname = newPstName;
                                     dbname1 = dbname;
-                                    // strFFFF is cleared at the top of every pass, so dbname2 gets
-                                    // an empty string here, before strFFFF is rebuilt below.
-                                    dbname2 = strFFFF;
+                                    // storeDisplayName is cleared at the top of every pass, so dbname2
+                                    // gets an empty string here, before it is rebuilt below.
+                                    dbname2 = storeDisplayName;
 
                                     personalStorage = PersonalStorage.Create(newPstName.Trim(), FileFormatVersion.Unicode);
 
-                                    strFFFF = saveFileDialog.FileName + Path.DirectorySeparatorChar + currentMBoxDBName;
-                                    personalStorage.Store.ChangeDisplayName(strFFFF);
+                                    storeDisplayName = saveFileDialog.FileName + Path.DirectorySeparatorChar + currentMBoxDBName;
+                                    personalStorage.Store.ChangeDisplayName(storeDisplayName);
 
                                     currDBName = currentMBoxDBName;
                                 }
@@ -361,8 +361,8 @@ namespace MBOXConverterWizard
                             int mboxname = srcMboxFiles[bv].LastIndexOf('\\');
                             if (mboxname != -1)
                             {
-                                string strpapki = srcMboxFiles[bv].Substring(mboxname + 1);
-                                string mboxfoldername = strpapki;
+                                string mailboxFileName = srcMboxFiles[bv].Substring(mboxname + 1);
+                                string mboxfoldername = mailboxFileName;
                                 // The name shown for progress keeps only the last 40 characters. A
                                 // 50-character name loses its first 10 and is shown as "..." plus
                                 // 40 characters, 43 in all.

@@ -262,8 +262,8 @@ namespace MBOXConverterWizard
                                     // An empty file named after the source root is created next to
                                     // the suffixed folder, only when that folder is first made.
                                     mboxWriterPath = outputPathTextBox.Text + '\\' + mboxTmpFolderName;
-                                    FileStream xls = File.Create(mboxWriterPath);
-                                    xls.Close();
+                                    FileStream emptyMboxFile = File.Create(mboxWriterPath);
+                                    emptyMboxFile.Close();
                                 }
                             }
                             catch

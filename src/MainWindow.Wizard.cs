@@ -68,7 +68,7 @@ namespace MBOXConverterWizard
         private int srcMessagesCount;
         private int iAsposeTimeoutCounter;
         private string cl_userEmail, cl_sourcefolder, cl_impersonatedUser;
-        private bool cl_picExists, cl_testFlag;
+        private bool cl_picExists, cl_isContactsFolder;
         private bool boolFolderMaintenece;
         private bool blnMakeOutlookDestination;
         private bool ShowConversionSheet;
