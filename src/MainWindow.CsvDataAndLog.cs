@@ -13,7 +13,7 @@ namespace MBOXConverterWizard
         /// Runs two passes over the source: the first fills the mapping grid from column names, the
         /// second re-reads the data and builds the mailbox text; false means nothing was written.
         /// </summary>
-        private bool ConvertMailDataCsvToMbox(string SourceFilePath, string OutputCSVFilePath)
+        private bool ConvertMailDataCsvToMbox(string SourceFilePath, string OutputMboxFilePath)
         {
             try
             {
@@ -284,7 +284,7 @@ namespace MBOXConverterWizard
                 // survive.
                 Encoding encoding = Encoding.Default;
 
-                string filePath = OutputCSVFilePath;
+                string filePath = OutputMboxFilePath;
                 using (StreamWriter sw = new StreamWriter(filePath, false, encoding))
                     foreach (string Line in LineData)
                     {
